@@ -1,0 +1,9 @@
+namespace Quavilor.ApplicationModel.AppService
+{
+    public interface IAppCommunication
+    {
+        void StopAppService();
+
+        bool IsAppServiceConnected();
+    }
+}
