@@ -1,16 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace Quavilor.String 
+namespace Quavilor.Strings
 {
     public enum StringMaskType
     {
         All = 0, // Mask all characters
         KeepFirstCharacter = 1, // Mask characters except the first character
         KeepFirstCharacterWithSeperator = 2, // Mask characters except the first character and separators(#, :, -, ., ...)
+        MaskAndHash = 3, // Mask as KeepFirstCharacterWithSeperator and add a hash, so equal values can be matched
+        MaskingString = KeepFirstCharacterWithSeperator,
+        Anonymize = All,
     };
 
     public class StringMasker
@@ -178,6 +182,12 @@ namespace Quavilor.String
                 return maskedText;
             }
             
+            if (type == StringMaskType.MaskAndHash)
+            {
+                var value = RemoveBackslashesAndQuotes(match.Groups[3].Value);
+                return "\"" + key + "\":\"" + MaskStringWithSeparators(value) + " (" + GetHash(value) + ")\"";
+            }
+
             // Group 3 still carries the surrounding quotes or escape sequences, so they are
             // stripped before masking. For example \"ab.cd\" becomes ab.cd, which masks to a*.c*
             // with separators.
@@ -186,6 +196,15 @@ namespace Quavilor.String
                 : "\"" + key + "\":\"" + MaskStringWithSeparators(RemoveBackslashesAndQuotes(match.Groups[3].Value)) + "\"";
         }
         
+        private static string GetHash(string value)
+        {
+            using (var sha256 = SHA256.Create())
+            {
+                var hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(value));
+                return BitConverter.ToString(hash, 0, 4).Replace("-", "");
+            }
+        }
+
         private static string RemoveBackslashesAndQuotes(string input)
         {
             // Removes each backslash together with the character after it, plus every bare quote.

@@ -7,7 +7,7 @@ using Quavilor.ValnoRia.Notification.DataContracts;
 using Quavilor.ValnoRia.Notification.Sender;
 using Quavilor.ValnoRia.Settings;
 using Quavilor.ValnoRia.Version;
-using Quavilor.String;
+using Quavilor.Strings;
 using Quavilor.Storage;
 using Quavilor.Threading;
 using System;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq.Expressions;
 using Windows.Foundation.Collections;
-using Quavilor.String;
+using Quavilor.Strings;
 
 namespace Quavilor.Foundation.Collections
 {

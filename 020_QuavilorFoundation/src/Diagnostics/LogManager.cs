@@ -1,4 +1,4 @@
-using Quavilor.String;
+using Quavilor.Strings;
 using System;
 using System.Collections.Generic;
 using System.IO;
