@@ -18,7 +18,7 @@ namespace Quavilor.Microsoft.Office
 
         private object wordAsObject;
 		private Application wordApp;
-		private Windows wordWindows;
+		private global::Microsoft.Office.Interop.Word.Windows wordWindows;
 				
 		public WordShaper()
 		{

@@ -52,7 +52,7 @@ namespace Quavilor.ValnoRia.Notification.Toast.Maker
 
         protected virtual void SetImage()
         {
-            AddImage(PlacementOption.AppLogo, GetIconSource());
+            AddImage(PlacementOption.AppLogoOverride, GetIconSource());
         }
 
         protected void AddImage(PlacementOption placementOption, string source)

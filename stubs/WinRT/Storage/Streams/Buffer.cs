@@ -48,5 +48,10 @@ namespace System.Runtime.InteropServices.WindowsRuntime
             Array.Copy(((global::Windows.Storage.Streams.Buffer)source).Data, array, array.Length);
             return array;
         }
+
+        public static void CopyTo(this IBuffer source, uint sourceIndex, byte[] destination, int destinationIndex, int count)
+        {
+            Array.Copy(((global::Windows.Storage.Streams.Buffer)source).Data, sourceIndex, destination, destinationIndex, count);
+        }
     }
 }

@@ -1,0 +1,130 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Quavilor.Devices.Bluetooth;
+using Quavilor.Devices.Display;
+using Quavilor.Devices.Radios;
+using Quavilor.Devices.WiFi;
+using Windows.Devices.Radios;
+using Xunit;
+
+namespace Tests
+{
+    public class DevicesTests
+    {
+        private const string PairedDeviceId = "Bluetooth#Bluetooth00:11:22:33:44:55-66:77:88:99:aa:bb";
+
+        private const string ProfileXml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\">"
+            + "<name>Phone</name></WLANProfile>";
+
+        [Fact]
+        public async Task BluetoothRadioThatIsOffCountsAsAvailableAndTurnsOn()
+        {
+            var bluetooth = (await Radio.GetRadiosAsync()).First(radio => radio.Kind == RadioKind.Bluetooth);
+            await bluetooth.SetStateAsync(RadioState.Off);
+
+            Assert.True(await RadioController.IsRadioAccessAllowed());
+            Assert.True(await RadioController.IsBluetoothAvailable());
+            Assert.False(await RadioController.IsBluetoothOn());
+            Assert.True(await RadioController.TurnOnBluetooth());
+            Assert.True(await RadioController.IsBluetoothOn());
+        }
+
+        [Fact]
+        public async Task WiFiTurnsOffAndBackOnThroughTheAdapterAndTheRadio()
+        {
+            Assert.True(RadioController.TurnOffWiFi());
+            Assert.False(RadioController.IsWiFiOn());
+            Assert.True(RadioController.IsWiFiAvailable());
+            Assert.True(RadioController.EnsureNetworkAvailable());
+            Assert.True(RadioController.IsWiFiOn());
+
+            Assert.True(RadioController.TurnOffWiFi());
+            Assert.True(await RadioController.TurnOnWiFiWithRadioAccess());
+            Assert.True(RadioController.IsWiFiOn());
+        }
+
+        [Fact]
+        public void StoredProfileConnectsAndDeletingItDisconnects()
+        {
+            RadioController.TurnOnWiFi();
+            using (var client = new WlanClient())
+            {
+                var wlanInterface = client.Interfaces.Single();
+                Assert.False(wlanInterface.ConnectSynchronously(Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, "Phone", 10000));
+
+                wlanInterface.SetProfile(Wlan.WlanProfileFlags.AllUser, ProfileXml, true);
+                Assert.True(wlanInterface.ConnectSynchronously(Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, "Phone", 10000));
+                Assert.Equal(Wlan.WlanInterfaceState.Connected, wlanInterface.InterfaceState);
+                Assert.Equal("Phone", wlanInterface.CurrentConnection.profileName);
+
+                wlanInterface.DeleteProfile("Phone");
+                Assert.Equal(Wlan.WlanInterfaceState.Disconnected, wlanInterface.InterfaceState);
+            }
+        }
+
+        [Fact]
+        public void ConnectingWhileWiFiIsOffFailsWithTheHResultItsCallerChecks()
+        {
+            RadioController.TurnOffWiFi();
+            using (var client = new WlanClient())
+            {
+                var wlanInterface = client.Interfaces.Single();
+                wlanInterface.SetProfile(Wlan.WlanProfileFlags.AllUser, ProfileXml, true);
+
+                var exception = Assert.Throws<Win32Exception>(() =>
+                    wlanInterface.ConnectSynchronously(Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, "Phone", 10000));
+                Assert.Equal(unchecked((int)0x80004005), exception.HResult);
+                wlanInterface.DeleteProfile("Phone");
+            }
+
+            RadioController.TurnOnWiFi();
+        }
+
+        [Fact]
+        public async Task WithoutABluetoothRadioTheLocalAddressIsZero()
+        {
+            Assert.Equal(0UL, BluetoothController.GetLocalBluetoothAddress());
+            Assert.False(BluetoothController.SetBTDiscovery(true));
+            Assert.Equal(0UL, await BluetoothInformation.GetLocalBluetoothAddress());
+        }
+
+        [Fact]
+        public void BluetoothAddressesAndIdsGiveTheSameDeviceIds()
+        {
+            Assert.Equal("261900FB", BluetoothInformation.GetDeviceIdFromMac("aa:bb:cc:dd:ee:ff"));
+            Assert.Equal("261900FB", BluetoothInformation.GetDeviceIdFromBluetoothAddress(0xAABBCCDDEEFF));
+            Assert.Equal("66:77:88:99:aa:bb", BluetoothInformation.GetBluetoothAddressWithColonFromId(PairedDeviceId));
+            Assert.Equal("BEDCC660", BluetoothInformation.GetDeviceIdFromBluetoothId(PairedDeviceId));
+            Assert.Equal(0x66778899AABBUL, BluetoothInformation.ExtractBluetoothAddressFromId(PairedDeviceId));
+        }
+
+        [Fact]
+        public void TooShortBluetoothIdThrowsOnlyWhereTheCodeDoesNotCatch()
+        {
+            const string shortId = "Bluetooth#Bluetooth00:11:22:33:44:55-66:77";
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => BluetoothInformation.GetBluetoothAddressWithColonFromId(shortId));
+            Assert.Equal(0UL, BluetoothInformation.ExtractBluetoothAddressFromId(shortId));
+            Assert.Equal(string.Empty, BluetoothInformation.GetDeviceIdFromBluetoothId(shortId));
+            Assert.Equal(string.Empty, BluetoothInformation.GetDeviceIdFromMac(string.Empty));
+        }
+
+        [Fact]
+        public void DisplayStateHandlerRegistersAndTheCurrentStateIsOn()
+        {
+            var logFile = TestData.LogFile;
+            EventHandler<bool> handler = (sender, isOn) => { };
+
+            DisplayStateNotification.DisplayStateChanged += handler;
+            DisplayStateNotification.DisplayStateChanged -= handler;
+
+            Assert.True(DisplayStateNotification.IsDisplayOn);
+            var log = File.ReadAllText(logFile);
+            Assert.Contains("Type : 8013", log);
+            Assert.Contains("Data : 1", log);
+        }
+    }
+}
