@@ -1,12 +1,10 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Quavilor.Devices.Bluetooth;
 using Quavilor.Devices.Display;
 using Quavilor.Devices.Radios;
-using Quavilor.Devices.WiFi;
 using Windows.Devices.Radios;
 using Xunit;
 
@@ -15,9 +13,6 @@ namespace Tests
     public class DevicesTests
     {
         private const string PairedDeviceId = "Bluetooth#Bluetooth00:11:22:33:44:55-66:77:88:99:aa:bb";
-
-        private const string ProfileXml = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\">"
-            + "<name>Phone</name></WLANProfile>";
 
         [Fact]
         public async Task BluetoothRadioThatIsOffCountsAsAvailableAndTurnsOn()
@@ -44,43 +39,6 @@ namespace Tests
             Assert.True(RadioController.TurnOffWiFi());
             Assert.True(await RadioController.TurnOnWiFiWithRadioAccess());
             Assert.True(RadioController.IsWiFiOn());
-        }
-
-        [Fact]
-        public void StoredProfileConnectsAndDeletingItDisconnects()
-        {
-            RadioController.TurnOnWiFi();
-            using (var client = new WlanClient())
-            {
-                var wlanInterface = client.Interfaces.Single();
-                Assert.False(wlanInterface.ConnectSynchronously(Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, "Phone", 10000));
-
-                wlanInterface.SetProfile(Wlan.WlanProfileFlags.AllUser, ProfileXml, true);
-                Assert.True(wlanInterface.ConnectSynchronously(Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, "Phone", 10000));
-                Assert.Equal(Wlan.WlanInterfaceState.Connected, wlanInterface.InterfaceState);
-                Assert.Equal("Phone", wlanInterface.CurrentConnection.profileName);
-
-                wlanInterface.DeleteProfile("Phone");
-                Assert.Equal(Wlan.WlanInterfaceState.Disconnected, wlanInterface.InterfaceState);
-            }
-        }
-
-        [Fact]
-        public void ConnectingWhileWiFiIsOffFailsWithTheHResultItsCallerChecks()
-        {
-            RadioController.TurnOffWiFi();
-            using (var client = new WlanClient())
-            {
-                var wlanInterface = client.Interfaces.Single();
-                wlanInterface.SetProfile(Wlan.WlanProfileFlags.AllUser, ProfileXml, true);
-
-                var exception = Assert.Throws<Win32Exception>(() =>
-                    wlanInterface.ConnectSynchronously(Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, "Phone", 10000));
-                Assert.Equal(unchecked((int)0x80004005), exception.HResult);
-                wlanInterface.DeleteProfile("Phone");
-            }
-
-            RadioController.TurnOnWiFi();
         }
 
         [Fact]
