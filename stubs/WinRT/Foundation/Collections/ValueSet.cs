@@ -9,5 +9,9 @@ namespace Windows.Foundation.Collections
 
     public sealed class ValueSet : Dictionary<string, object>, IPropertySet
     {
+        public void Add(KeyValuePair<string, object> item)
+        {
+            Add(item.Key, item.Value);
+        }
     }
 }
