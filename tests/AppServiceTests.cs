@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Quavilor.ApplicationModel.AppService;
 using Windows.ApplicationModel.AppService;
 using Xunit;
@@ -41,7 +42,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CallsByNameGoBothWaysWithTheirTypes()
+        public async Task CallsByNameGoBothWaysWithTheirTypes()
         {
             UseFreePort();
             var app = new App();
@@ -58,7 +59,7 @@ namespace Tests
             {
                 var channel = AppCommunication.CreateChannel("ServiceName", "PackageFamily");
                 channel.AddCallbackInstance(new Service());
-                channel.ConnectAppServiceAsync().Wait();
+                await channel.ConnectAppServiceAsync();
                 Assert.Equal(AppServiceConnectionStatus.Success, channel.AppServiceStatus);
                 Assert.True(activated.Wait(5000));
 
@@ -81,14 +82,14 @@ namespace Tests
         }
 
         [Fact]
-        public void WithNobodyListeningTheChannelFailsAndCallsReturnTheDefault()
+        public async Task WithNobodyListeningTheChannelFailsAndCallsReturnTheDefault()
         {
             UseFreePort();
             var channel = AppCommunication.CreateChannel("ServiceName", "PackageFamily");
             var failed = false;
             channel.CommunicationFailed += (sender, args) => failed = true;
 
-            channel.ConnectAppServiceAsync().Wait();
+            await channel.ConnectAppServiceAsync();
 
             Assert.Equal(AppServiceConnectionStatus.AppServiceUnavailable, channel.AppServiceStatus);
             Assert.Equal("none", channel.RunMethod<object>("none", "OnSessionLocked", 1L));

@@ -56,7 +56,7 @@ namespace CompanionDeviceService
         {
             LogManager.Instance.Write($"port : {port}");
 
-            ConnectivityInfo info = new ConnectivityInfo(CONN_TYPE.CONN_TYPE_USB_TEST, CONN_PROTO.CONN_PROTO_RAW_SOCK, port);
+            ConnectivityInfo info = new ConnectivityInfo(CONN_TYPE.CONN_CONNECT, CONN_PROTO.CONN_PROTO_TCP, port);
             ConnectivityWrapper.Instance.OpenConnection(ref info);
         }
 
@@ -223,7 +223,7 @@ namespace CompanionDeviceService
 
         internal void OpenUsbFromPortNumber(ValnoRiaConnectionType type, int portNumber)
         {
-            if (type == ValnoRiaConnectionType.USB)
+            if (type == ValnoRiaConnectionType.Usb)
             {
                 OpenUsbConnection(portNumber);
             }

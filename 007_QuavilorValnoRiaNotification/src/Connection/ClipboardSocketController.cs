@@ -90,7 +90,7 @@ namespace Quavilor.ValnoRia.Notification.Connection
         private bool OpenUsbPort(int port)
         {
             LogManager.Instance.Write(string.Format("{0}", port));
-            var ci = new ConnectivityInfo(CONN_TYPE.CONN_TYPE_USB_ACCESSORY, CONN_PROTO.CONN_PROTO_TCP,
+            var ci = new ConnectivityInfo(CONN_TYPE.CONN_LISTEN, CONN_PROTO.CONN_PROTO_TCP,
                 port);
             return ConnectivityWrapper.Instance.OpenConnection(ref ci);
         }

@@ -763,7 +763,7 @@ namespace Quavilor.ValnoRia.Notification.Connection
 
             RegisterUdpDeviceFoundEvent();
 
-            if (this.ConnectionType == ValnoRiaConnectionType.Wifi)
+            if (this.ConnectionType == ValnoRiaConnectionType.WiFi)
             {
                 //Use broadcast ip for Wifi search
                 UdpConnection.Instance.StartSpecificDeviceWatcher(DeviceId, string.Empty, ApplicationMode.Service, 1);

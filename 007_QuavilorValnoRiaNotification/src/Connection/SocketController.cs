@@ -359,7 +359,7 @@ namespace Quavilor.ValnoRia.Notification.Connection
         {
             LogManager.Instance.Write($"{port}");
 
-            ConnectivityInfo connectivityInfo = new ConnectivityInfo(CONN_TYPE.WIFI_LAN, CONN_PROTO.TCP, port);
+            ConnectivityInfo connectivityInfo = new ConnectivityInfo(CONN_TYPE.CONN_LISTEN, CONN_PROTO.CONN_PROTO_TCP, port);
             return ConnectivityWrapper.Instance.OpenConnection(ref connectivityInfo);
         }
 
@@ -376,7 +376,7 @@ namespace Quavilor.ValnoRia.Notification.Connection
         private bool TryOpenUsbPort(int port)
         {
             // On a non-USB link no port forwarding is needed, so this always succeeds.
-            if (ValnoRiaSettings.ValnoRiaConnectionType != ValnoRiaConnectionType.USB)
+            if (ValnoRiaSettings.ValnoRiaConnectionType != ValnoRiaConnectionType.Usb)
             {
                 return true;
             }
@@ -394,7 +394,7 @@ namespace Quavilor.ValnoRia.Notification.Connection
 
         private void TryCloseUsbPort()
         {
-            if (ValnoRiaSettings.ValnoRiaConnectionType != ValnoRiaConnectionType.USB)
+            if (ValnoRiaSettings.ValnoRiaConnectionType != ValnoRiaConnectionType.Usb)
             {
                 return;
             }

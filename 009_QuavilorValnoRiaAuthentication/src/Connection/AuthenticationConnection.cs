@@ -448,7 +448,7 @@ namespace Quavilor.ValnoRia.Authentication.Connection
 
         private bool PairingBleFailed()
         {
-            if (ValnoRiaSettings.ValnoRiaConnectionType == ValnoRiaConnectionType.Mobile)
+            if (ValnoRiaSettings.ValnoRiaConnectionType == ValnoRiaConnectionType.Bluetooth)
             {
                 // On a mobile connection, an end of stream that comes less than one second after
                 // connecting is reported as a BLE pairing failure.

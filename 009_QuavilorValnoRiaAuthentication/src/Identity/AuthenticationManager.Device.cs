@@ -293,7 +293,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
 
                 authenticationConnection.Dispose();
 
-                if (this.ValnoRiaConnectionType == ValnoRiaConnectionType.Wifi)
+                if (this.ValnoRiaConnectionType == ValnoRiaConnectionType.WiFi)
                 {
                     ConnectWiFi(e);
                 }

@@ -180,7 +180,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
             {
                 ConnectBluetooth(Device.Configuration.BluetoothAddress);
             }
-            else if (this.ValnoRiaConnectionType == ValnoRiaConnectionType.Wifi)
+            else if (this.ValnoRiaConnectionType == ValnoRiaConnectionType.WiFi)
             {
                 StartConnectWiFi(Device.DeviceId);
             }

@@ -82,7 +82,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
             // empty address starts no connection at all.
             if (string.IsNullOrEmpty(remoteAddress))
             {
-                if (ValnoRiaConnectionType == ValnoRiaConnectionType.Wifi)
+                if (ValnoRiaConnectionType == ValnoRiaConnectionType.WiFi)
                 {
                     StartConnectWiFi(Device.DeviceId);
                 }

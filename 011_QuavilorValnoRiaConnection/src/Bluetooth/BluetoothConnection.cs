@@ -257,7 +257,7 @@ namespace Quavilor.ValnoRia.Connection.Bluetooth
             // Carries only the address being searched for, with empty id and name, so listeners
             // can tell which search has finished.
             EnumerationCompleted?.Invoke(this, new ConnectionInformation(string.Empty,string.Empty,
-                QueringBluetoothAddress.ToString("X"),ConnectionKind.Bluetooth));
+                QueringBluetoothAddress.ToString("X"),ConnectionKind.Bluetooth, 0, 0));
         }
     }
 }

@@ -60,7 +60,7 @@ namespace Quavilor.ValnoRia.Connection.Bluetooth
                 // compares against.
                 var bdAddress = BluetoothInformation.ExtractBluetoothAddressFromId(deviceInformation.Id).ToString("X");
 
-                ci = new ConnectionInformation(id, name, bdAddress, ConnectionKind.Bluetooth, internalInfo: deviceInformation);
+                ci = new ConnectionInformation(id, name, bdAddress, ConnectionKind.Bluetooth, 0, 0, deviceInformation);
             }
             catch (System.Exception ex)
             {

@@ -1,5 +1,6 @@
 // Stand-in for device enumeration (Windows.Devices.Enumeration): the devices found are the radios
-// of the radio stand-in; no other device (Bluetooth or other) is attached.
+// of the radio stand-in; no other device (Bluetooth or other) is attached or paired, so a watcher
+// finds nothing and completes its enumeration at once.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -10,6 +11,26 @@ using Windows.Foundation;
 
 namespace Windows.Devices.Enumeration
 {
+    public enum DeviceInformationKind
+    {
+        DeviceInterface,
+        Device,
+        AssociationEndpoint,
+    }
+
+    public enum DeviceWatcherStatus
+    {
+        Created,
+        Started,
+        EnumerationCompleted,
+        Stopped,
+    }
+
+    public enum DeviceUnpairingResultStatus
+    {
+        AlreadyUnpaired,
+    }
+
     public sealed class DeviceInformation
     {
         private DeviceInformation(string id, string name)
@@ -22,12 +43,26 @@ namespace Windows.Devices.Enumeration
 
         public string Name { get; }
 
+        public IReadOnlyDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
+
+        public DeviceInformationPairing Pairing { get; } = new DeviceInformationPairing();
+
         public static IAsyncOperation<DeviceInformationCollection> FindAllAsync(string aqsFilter)
         {
             var devices = aqsFilter == Radio.GetDeviceSelector()
                 ? Radio.All.Select(radio => new DeviceInformation(radio.Id, radio.Kind.ToString())).ToList()
                 : new List<DeviceInformation>();
             return AsyncInfo.Run(token => Task.FromResult(new DeviceInformationCollection(devices)));
+        }
+
+        public static IAsyncOperation<DeviceInformationCollection> FindAllAsync(string aqsFilter, IEnumerable<string> additionalProperties, DeviceInformationKind kind)
+        {
+            return FindAllAsync(aqsFilter);
+        }
+
+        public static DeviceWatcher CreateWatcher(string aqsFilter, IEnumerable<string> additionalProperties, DeviceInformationKind kind)
+        {
+            return new DeviceWatcher();
         }
     }
 
@@ -36,6 +71,71 @@ namespace Windows.Devices.Enumeration
         internal DeviceInformationCollection(IList<DeviceInformation> list)
             : base(list)
         {
+        }
+    }
+
+    public sealed class DeviceInformationPairing
+    {
+        internal DeviceInformationPairing()
+        {
+        }
+
+        public IAsyncOperation<DeviceUnpairingResult> UnpairAsync()
+        {
+            return AsyncInfo.Run(token => Task.FromResult(new DeviceUnpairingResult()));
+        }
+    }
+
+    public sealed class DeviceUnpairingResult
+    {
+        internal DeviceUnpairingResult()
+        {
+        }
+
+        public DeviceUnpairingResultStatus Status => DeviceUnpairingResultStatus.AlreadyUnpaired;
+    }
+
+    public sealed class DeviceInformationUpdate
+    {
+        private DeviceInformationUpdate()
+        {
+        }
+
+        public string Id { get; }
+    }
+
+    public sealed class DeviceWatcher
+    {
+        internal DeviceWatcher()
+        {
+        }
+
+        public event TypedEventHandler<DeviceWatcher, DeviceInformation> Added;
+
+        public event TypedEventHandler<DeviceWatcher, DeviceInformationUpdate> Updated;
+
+        public event TypedEventHandler<DeviceWatcher, DeviceInformationUpdate> Removed;
+
+        public event TypedEventHandler<DeviceWatcher, object> EnumerationCompleted;
+
+        public event TypedEventHandler<DeviceWatcher, object> Stopped;
+
+        public DeviceWatcherStatus Status { get; private set; }
+
+        public void Start()
+        {
+            Status = DeviceWatcherStatus.Started;
+            Task.Run(() =>
+            {
+                Status = DeviceWatcherStatus.EnumerationCompleted;
+                EnumerationCompleted?.Invoke(this, null);
+            });
+        }
+
+        public void Stop()
+        {
+            Status = DeviceWatcherStatus.Stopped;
+            Stopped?.Invoke(this, null);
         }
     }
 }

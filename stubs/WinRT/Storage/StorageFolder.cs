@@ -1,6 +1,16 @@
 // Stand-in for a storage folder: a folder of the file system, by its path.
+using System.IO;
+using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading.Tasks;
+using Windows.Foundation;
+
 namespace Windows.Storage
 {
+    public enum CreationCollisionOption
+    {
+        ReplaceExisting = 1,
+    }
+
     public sealed class StorageFolder
     {
         internal StorageFolder(string path)
@@ -9,5 +19,31 @@ namespace Windows.Storage
         }
 
         public string Path { get; }
+
+        // ReplaceExisting: an existing file of that name is replaced by an empty one.
+        public IAsyncOperation<StorageFile> CreateFileAsync(string desiredName, CreationCollisionOption options)
+        {
+            return AsyncInfo.Run(token => Task.Run(() =>
+            {
+                var path = global::System.IO.Path.Combine(Path, desiredName);
+                File.Create(path).Dispose();
+                return new StorageFile(path);
+            }));
+        }
+
+        // A missing file fails the operation with FileNotFoundException.
+        public IAsyncOperation<StorageFile> GetFileAsync(string name)
+        {
+            return AsyncInfo.Run(token => Task.Run(() =>
+            {
+                var path = global::System.IO.Path.Combine(Path, name);
+                if (!File.Exists(path))
+                {
+                    throw new FileNotFoundException("The system cannot find the file specified.", path);
+                }
+
+                return new StorageFile(path);
+            }));
+        }
     }
 }

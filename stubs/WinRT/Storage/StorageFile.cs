@@ -1,0 +1,35 @@
+// Stand-in for a storage file: a file of the file system, by its path, opened as a FileStream.
+using System.IO;
+using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading.Tasks;
+using Windows.Foundation;
+using Windows.Storage.FileProperties;
+using Windows.Storage.Streams;
+
+namespace Windows.Storage
+{
+    public enum FileAccessMode
+    {
+        ReadWrite = 1,
+    }
+
+    public sealed class StorageFile
+    {
+        internal StorageFile(string path)
+        {
+            Path = path;
+        }
+
+        public string Path { get; }
+
+        public IAsyncOperation<IRandomAccessStream> OpenAsync(FileAccessMode accessMode)
+        {
+            return AsyncInfo.Run(token => Task.Run<IRandomAccessStream>(() => new RandomAccessStream(new FileStream(Path, FileMode.Open, FileAccess.ReadWrite))));
+        }
+
+        public IAsyncOperation<BasicProperties> GetBasicPropertiesAsync()
+        {
+            return AsyncInfo.Run(token => Task.Run(() => new BasicProperties(File.GetLastWriteTime(Path))));
+        }
+    }
+}
