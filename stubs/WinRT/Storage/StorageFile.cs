@@ -13,6 +13,11 @@ namespace Windows.Storage
         ReadWrite = 1,
     }
 
+    public enum NameCollisionOption
+    {
+        ReplaceExisting = 1,
+    }
+
     public sealed class StorageFile
     {
         internal StorageFile(string path)
@@ -25,6 +30,16 @@ namespace Windows.Storage
         public IAsyncOperation<IRandomAccessStream> OpenAsync(FileAccessMode accessMode)
         {
             return AsyncInfo.Run(token => Task.Run<IRandomAccessStream>(() => new RandomAccessStream(new FileStream(Path, FileMode.Open, FileAccess.ReadWrite))));
+        }
+
+        public IAsyncOperation<StorageFile> CopyAsync(StorageFolder destinationFolder, string desiredNewName, NameCollisionOption option)
+        {
+            return AsyncInfo.Run(token => Task.Run(() =>
+            {
+                var path = global::System.IO.Path.Combine(destinationFolder.Path, desiredNewName);
+                File.Copy(Path, path, option == NameCollisionOption.ReplaceExisting);
+                return new StorageFile(path);
+            }));
         }
 
         public IAsyncOperation<BasicProperties> GetBasicPropertiesAsync()

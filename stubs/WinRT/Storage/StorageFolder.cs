@@ -31,6 +31,21 @@ namespace Windows.Storage
             }));
         }
 
+        // A missing folder fails the operation with FileNotFoundException.
+        public IAsyncOperation<StorageFolder> GetFolderAsync(string name)
+        {
+            return AsyncInfo.Run(token => Task.Run(() =>
+            {
+                var path = global::System.IO.Path.Combine(Path, name);
+                if (!Directory.Exists(path))
+                {
+                    throw new FileNotFoundException("The system cannot find the file specified.", path);
+                }
+
+                return new StorageFolder(path);
+            }));
+        }
+
         // A missing file fails the operation with FileNotFoundException.
         public IAsyncOperation<StorageFile> GetFileAsync(string name)
         {

@@ -100,7 +100,7 @@ namespace Windows.ApplicationModel.AppService
             return AsyncInfo.Run(async token =>
             {
                 var id = Interlocked.Increment(ref lastRequestId);
-                var reply = new TaskCompletionSource<ValueSet>();
+                var reply = new TaskCompletionSource<ValueSet>(TaskCreationOptions.RunContinuationsAsynchronously);
                 pendingRequests[id] = reply;
                 using (token.Register(() => reply.TrySetCanceled()))
                 {
@@ -131,7 +131,7 @@ namespace Windows.ApplicationModel.AppService
         {
             client = tcpClient;
             stream = tcpClient.GetStream();
-            Task.Run(() => ReadMessages());
+            Task.Factory.StartNew(ReadMessages, TaskCreationOptions.LongRunning);
         }
 
         internal void Accept(TcpClient tcpClient)
