@@ -93,6 +93,7 @@ namespace Tests
             var logFile = TestData.LogFile;
             var service = Service.Instance;
             Assert.False(service.OpenUsb(0));
+            service.OpenUsbDevice(@"USB\VID_04E8&PID_6860\R3CN");
             Assert.Null(service.GetOpenedUsbPath());
             ValnoRiaSettings.ValnoRiaConnectionType = ValnoRiaConnectionType.Usb;
             try
