@@ -60,6 +60,7 @@ namespace Tests
             ValnoRiaSettings.AuthenticationPortNumber = 0;
             Assert.Equal(ValnoRiaSettings.DefaultAuthenticationPortNumber, ValnoRiaSettings.AuthenticationPortNumber);
             Assert.Equal("AuthenticationPortNumber", ValnoRiaSettings.DataChangedKey);
+            LocalSettings.RemoveLocalSettings("ValnoRiaConnectionType");
             Assert.Equal(ValnoRiaConnectionType.Bluetooth, ValnoRiaSettings.ValnoRiaConnectionType);
         }
 

@@ -4,7 +4,7 @@ using Windows.Storage;
 
 namespace Quavilor.ValnoRia.Settings
 {
-    public enum ValnoRiaConnectionType { Bluetooth, WiFi, Usb }
+    public enum ValnoRiaConnectionType { Bluetooth, WiFi, Usb, WiFiDirect }
     public enum ValnoRiaShowNotificationType { OnDashboard, SmartView }
     public enum ValnoRiaDisplayModeType { System, Dark, Light }
     /// <summary>

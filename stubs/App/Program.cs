@@ -1,7 +1,8 @@
 // Stand-in for the UWP app: it takes the app-service connections of the desktop programs, sends
 // their operations by name from the lines typed on standard input, prints each reply and every
 // callback it receives. A line is "<app service name> <operation> [argument ...]", for example
-// "CompanionDeviceService IsFirewallAllowed PackageName".
+// "CompanionDeviceService IsFirewallAllowed PackageName", or one of the app's own library calls
+// (LibraryCalls.cs).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -57,6 +58,11 @@ namespace App
 
         private static void Run(string[] words)
         {
+            if (words.Length == 0 || LibraryCalls.Run(words))
+            {
+                return;
+            }
+
             if (words.Length < 2)
             {
                 return;

@@ -197,14 +197,14 @@ namespace Quavilor.ValnoRia.Notification.Connection
             if (isSending)
             {
                 socketCompletedEventArgs.LastFileShareStatus = isSuccess ?
-                    FileShareStatus.SendSucceed :
-                    FileShareStatus.SendFailed;
+                    FileShareStatus.Sent :
+                    FileShareStatus.SendingFailed;
             }
             else
             {
                 socketCompletedEventArgs.LastFileShareStatus = isSuccess ?
-                     FileShareStatus.ReceiveSucceed :
-                     FileShareStatus.ReceiveFailed;
+                     FileShareStatus.Received :
+                     FileShareStatus.ReceivingFailed;
 
                 socketCompletedEventArgs.FileList = fileList;
                 socketCompletedEventArgs.ClipboardStrings = html;

@@ -354,10 +354,10 @@ namespace Quavilor.ValnoRia.Notification.Connection
         private async Task<(FileShareStatus, FileShareStatus, FileShareStatus)> GetReceiveCompletedFileStatus()
         {
             // A canceled file cancels folder and package too; otherwise the file is Received and
-            // the others Completed unless promoted below.
-            FileShareStatus fileStatus = fileProgressData.Status == (int)FileShareStatus.Canceled ? FileShareStatus.Canceled : FileShareStatus.Received;
-            FileShareStatus folderStatus = fileProgressData.Status == (int)FileShareStatus.Canceled ? FileShareStatus.Canceled : FileShareStatus.Completed;
-            FileShareStatus packageStatus = fileProgressData.Status == (int)FileShareStatus.Canceled ? FileShareStatus.Canceled : FileShareStatus.Completed;
+            // the others still Receiving unless promoted below.
+            FileShareStatus fileStatus = fileProgressData.Status == (int)FileShareStatus.ReceivingCanceled ? FileShareStatus.ReceivingCanceled : FileShareStatus.Received;
+            FileShareStatus folderStatus = fileProgressData.Status == (int)FileShareStatus.ReceivingCanceled ? FileShareStatus.ReceivingCanceled : FileShareStatus.Receiving;
+            FileShareStatus packageStatus = fileProgressData.Status == (int)FileShareStatus.ReceivingCanceled ? FileShareStatus.ReceivingCanceled : FileShareStatus.Receiving;
 
             await Task.Delay(200);
 

@@ -46,13 +46,13 @@ namespace Quavilor.ValnoRia.Notification.Data
         }
 
         /// <summary>
-        /// Private so that instances come only from the factories; both codes start as the NULL
-        /// value.
+        /// Private so that instances come only from the factories; the type starts as NULL and the
+        /// event request as None.
         /// </summary>
         private ClipboardData()
         {
             Type = (int)ClipboardType.NULL;
-            EventRequestType = (int)ClipboardEventRequestType.NULL;
+            EventRequestType = (int)ClipboardEventRequestType.None;
         }
         #endregion
 
@@ -65,7 +65,7 @@ namespace Quavilor.ValnoRia.Notification.Data
 
         public static ClipboardData Create(SocketCompletedEventArgs args)
         {
-            // Built through the private constructor, so EventRequestType keeps its NULL default
+            // Built through the private constructor, so EventRequestType keeps its None default
             // and IsForSending stays false.
             return new ClipboardData
             {

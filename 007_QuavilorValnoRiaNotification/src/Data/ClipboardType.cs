@@ -2,6 +2,7 @@ namespace Quavilor.ValnoRia.Notification.Data
 {
     public enum ClipboardType
     {
+        NULL = -1,
         ForSync,
         Text,            //plain text
         Image,           //bitmap

@@ -21,6 +21,8 @@ namespace Quavilor.ValnoRia.Notification.Data
         Received,
         Failed,
         NotFile,
-        RemovedFromDB
+        RemovedFromDB,
+        SendingCanceled,
+        ReceivingCanceled
     }
 }

@@ -68,8 +68,8 @@ namespace Quavilor.ValnoRia.Notification.Data
         public bool IsTransferProgress { get; set; }
 
         /// <summary>
-        /// Defaults to Unknown. GetDeferNotificationData sets a real state only for the Clipboard,
-        /// Link and File categories.
+        /// Defaults to Unknown. GetDeferNotificationData sets a real state only for the Text, URL
+        /// and File categories.
         /// </summary>
         [NotNull]
         public FileShareStatus FileTransferStatus { get; set; } = FileShareStatus.Unknown;
@@ -88,7 +88,7 @@ namespace Quavilor.ValnoRia.Notification.Data
         public bool IsSuccessGettingMessage { get; set; }
         public bool IsGhostToast { get; set; }
         public bool IsSlientToast { get; set; }
-        public DeviceKind DeviceType { get; set; } = DeviceKind.S5060;
+        public DeviceKind DeviceType { get; set; } = DeviceKind.Unknown;
         public string RelativeFilePath { get; set; }
         public string ReceivedFolderPath { get; set; }
         public bool IsFolderTransfer { get; set; }
@@ -159,19 +159,19 @@ namespace Quavilor.ValnoRia.Notification.Data
             data.Sender = ValnoRiaSettings.PhoneDeviceName;
             data.DeviceType = GetDeviceType();
 
-            if (category == NotificationCategory.Clipboard ||
-                category == NotificationCategory.Link)
+            if (category == NotificationCategory.Text ||
+                category == NotificationCategory.URL)
             {
                 data.FileTransferStatus = FileShareStatus.NotFile;
             }
             else if (category == NotificationCategory.File)
             {
-                // A zero-size file record marks an ended transfer. When isMine is true it was
-                // Rejected, otherwise Canceled. Any other size starts at Connecting.
+                // A zero-size file record marks an ended transfer: its sending or its receiving
+                // was canceled. Any other size starts at Connecting.
                 if (data.FileSize == "0")
                 {
                     data.FileTransferStatus = isMine ?
-                        FileShareStatus.Rejected : FileShareStatus.Canceled;
+                        FileShareStatus.SendingCanceled : FileShareStatus.ReceivingCanceled;
                 }
                 else
                 {
@@ -224,15 +224,15 @@ namespace Quavilor.ValnoRia.Notification.Data
         }
 
         /// <summary>
-        /// Falls back to S5060 when no device is authenticated. Otherwise it returns the
+        /// Falls back to Unknown when no device is authenticated. Otherwise it returns the
         /// authenticated device's type.
         /// </summary>
         public static DeviceKind GetDeviceType()
         {
             if (AuthenticationLocalSettings.AuthenticatedDevice == null ||
-                AuthenticationLocalSettings.AuthenticatedDevice?.DeviceType == DeviceKind.S5060)
+                AuthenticationLocalSettings.AuthenticatedDevice?.DeviceType == DeviceKind.Unknown)
             {
-                return DeviceKind.S5060;
+                return DeviceKind.Unknown;
             }
 
             return AuthenticationLocalSettings.AuthenticatedDevice.DeviceType;

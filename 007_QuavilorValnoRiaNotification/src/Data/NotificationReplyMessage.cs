@@ -64,7 +64,7 @@ namespace Quavilor.ValnoRia.Notification.Data
         {
             PackageName = arguments?.GetStringValueOrEmptyFromStringKey("PackageName");
             Key = arguments?.GetStringValueOrEmptyFromStringKey("Key");
-            Content = userInput.GetStringOrDefault(REPLY_KEY_NAME);
+            Content = ValueSetConverter.GetStringOrDefault(userInput, REPLY_KEY_NAME);
             PhoneNumber = arguments?.GetStringValueOrEmptyFromStringKey("PhoneNumber");
             MsgId = arguments?.GetStringValueOrEmptyFromStringKey("MsgId");
             Group = arguments?.GetStringValueOrEmptyFromStringKey("Group");

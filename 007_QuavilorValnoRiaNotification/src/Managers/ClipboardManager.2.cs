@@ -16,7 +16,7 @@ using Quavilor.ValnoRia.Notification.DataContracts;
 using Quavilor.ValnoRia.Notification.Sender;
 using Quavilor.ValnoRia.Settings.Authentication;
 using Quavilor.Storage;
-using Quavilor.System.Runtime.InteropServices;
+using Quavilor.Interop;
 using DataFormats = System.Windows.DataFormats;
 
 namespace Quavilor.ValnoRia.Notification.Managers

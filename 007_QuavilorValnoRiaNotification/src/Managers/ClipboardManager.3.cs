@@ -88,14 +88,14 @@ namespace Quavilor.ValnoRia.Notification.Managers
 
             OnStatusChanged(ClipboardStatus.Connecting, true);
 
-            if (ValnoRiaSettings.ValnoRiaConnectionType == ValnoRiaConnectionType.WifiDirect)
+            if (ValnoRiaSettings.ValnoRiaConnectionType == ValnoRiaConnectionType.WiFiDirect)
                 RegisterWiFiDirectEvent();
 
             // The phone is told to sync first; the socket is set up later from
             // WiFiDirectConnector_Connected.
             if (!AnyTypeOfConnectivityIsConnected())
             {
-                if (ValnoRiaSettings.ValnoRiaConnectionType == ValnoRiaConnectionType.WifiDirect)
+                if (ValnoRiaSettings.ValnoRiaConnectionType == ValnoRiaConnectionType.WiFiDirect)
                     await WiFiDirectConnector.Instance.Initialize(false);
 
                 await FlowSessionManager.Instance.SendFlowMessage(new SendClipdataSyncCommand(true));
@@ -130,7 +130,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
         {
             // Other connection types are taken as always connected, so only Wi-Fi Direct can reach
             // the first branch.
-            if (ValnoRiaSettings.ValnoRiaConnectionType != ValnoRiaConnectionType.WifiDirect)
+            if (ValnoRiaSettings.ValnoRiaConnectionType != ValnoRiaConnectionType.WiFiDirect)
                 return true;
 
             return WiFiDirectConnector.Instance.IsConnected();
@@ -138,7 +138,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
 
         private string GetLocalHostName()
         {
-            if (ValnoRiaSettings.ValnoRiaConnectionType == ValnoRiaConnectionType.WifiDirect)
+            if (ValnoRiaSettings.ValnoRiaConnectionType == ValnoRiaConnectionType.WiFiDirect)
                 return WiFiDirectConnector.Instance.LocalHostName;
 
             return AuthenticationLocalSettings.AuthenticatedDevice?.LocalAddress;

@@ -59,7 +59,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
 
         private async Task DeinitializeWiFiDirect(bool needWiFiDirectDeinitialize, WiFiDirectDisconnectReason reason)
         {
-            if (ValnoRiaSettings.ValnoRiaConnectionType != ValnoRiaConnectionType.WifiDirect)
+            if (ValnoRiaSettings.ValnoRiaConnectionType != ValnoRiaConnectionType.WiFiDirect)
                 return;
 
             // When the clipboard never started, only the event handlers are removed and the link

@@ -8,7 +8,7 @@ using Quavilor.ValnoRia.Notification.Sender;
 using Quavilor.ValnoRia.Settings.Authentication;
 using Quavilor.Foundation.Diagnostics;
 using Quavilor.Storage;
-using Quavilor.System;
+using Quavilor.Interop;
 using Quavilor.Threading;
 using System;
 using System.Collections.Generic;

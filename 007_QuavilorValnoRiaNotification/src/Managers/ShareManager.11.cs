@@ -37,7 +37,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
                 {
                     NotificationData notificationData = NotificationData.GetDeferNotificationData(
                         shareContents.TextInfoData.Title, shareContents.TextInfoData.Body,
-                        shareContents.ContentType == UrlContentType ? NotificationCategory.PhoneShare_Url : NotificationCategory.PhoneShare_Text,
+                        shareContents.ContentType == UrlContentType ? NotificationCategory.URL : NotificationCategory.Text,
                         "", tag, uniqueId, true, shareContents.ShareId, "", 0, "", "", false);
 
                     await NotificationDataManager.Instance.AddSendingTextUrlData(notificationData, false);

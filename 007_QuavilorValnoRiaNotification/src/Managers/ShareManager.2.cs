@@ -13,7 +13,7 @@ using Quavilor.ValnoRia.Settings;
 using Quavilor.ValnoRia.Settings.Authentication;
 using Quavilor.ValnoRia.Version;
 using Quavilor.Storage;
-using Quavilor.System;
+using Quavilor.Interop;
 using Quavilor.Threading;
 using Quavilor.Toast;
 using System;

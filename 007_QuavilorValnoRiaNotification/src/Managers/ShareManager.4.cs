@@ -22,7 +22,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
             LogManager.Instance.Write("(+)");
             try
             {
-                if (args.FailedReason != SocketFailedReason.None)
+                if (args.FailedReason != FileShareFailedReason.None)
                 {
                     LogManager.Instance.Write(string.Format("Failed. Reason : {0}", args.FailedReason));
 

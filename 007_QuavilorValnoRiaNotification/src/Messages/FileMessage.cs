@@ -145,7 +145,7 @@ namespace Quavilor.ValnoRia.Notification.Messages
             /// </summary>
             protected override void SetValues(ValueSet valueSet)
             {
-                this.fileMessage.ID = ValueSetConverter.GetData<long>(valueSet, () => this.fileMessage.ID);
+                this.fileMessage.ID = (long)ValueSetConverter.GetData<long>(valueSet, () => this.fileMessage.ID);
                 this.fileMessage.UniqueIds = ValueSetConverter.GetData<Guid[]>(valueSet, () => this.fileMessage.UniqueIds) as Guid[];
                 this.fileMessage.NotiType = ValueSetConverter.GetData<string>(valueSet, () => this.fileMessage.NotiType) as string;
                 this.fileMessage.Title = ValueSetConverter.GetData<string>(valueSet, () => this.fileMessage.Title) as string;
@@ -156,16 +156,16 @@ namespace Quavilor.ValnoRia.Notification.Messages
                 this.fileMessage.FileGuids = ValueSetConverter.GetData<Guid[]>(valueSet, () => this.fileMessage.FileGuids) as Guid[];
                 this.fileMessage.FolderGuids = ValueSetConverter.GetData<Guid[]>(valueSet, () => this.fileMessage.FolderGuids) as Guid[];
                 this.fileMessage.FileTokens = ValueSetConverter.GetData<string[]>(valueSet, () => this.fileMessage.FileTokens) as string[];
-                this.fileMessage.IsSending = ValueSetConverter.GetData<bool>(valueSet, () => this.fileMessage.IsSending);
-                this.fileMessage.SavedCount = ValueSetConverter.GetData<int>(valueSet, () => this.fileMessage.SavedCount);
-                this.fileMessage.SucceedCount = ValueSetConverter.GetData<int>(valueSet, () => this.fileMessage.SucceedCount);
-                this.fileMessage.FailedCount = ValueSetConverter.GetData<int>(valueSet, () => this.fileMessage.FailedCount);
+                this.fileMessage.IsSending = (bool)ValueSetConverter.GetData<bool>(valueSet, () => this.fileMessage.IsSending);
+                this.fileMessage.SavedCount = (int)ValueSetConverter.GetData<int>(valueSet, () => this.fileMessage.SavedCount);
+                this.fileMessage.SucceedCount = (int)ValueSetConverter.GetData<int>(valueSet, () => this.fileMessage.SucceedCount);
+                this.fileMessage.FailedCount = (int)ValueSetConverter.GetData<int>(valueSet, () => this.fileMessage.FailedCount);
                 this.fileMessage.RelativeFilePaths = ValueSetConverter.GetData<string[]>(valueSet, () => this.fileMessage.RelativeFilePaths) as string[];
                 this.fileMessage.DropFolderPaths = ValueSetConverter.GetData<string[]>(valueSet, () => this.fileMessage.DropFolderPaths) as string[];
-                this.fileMessage.DropPoint = ValueSetConverter.GetData<Point>(valueSet, () => this.fileMessage.DropPoint);
-                this.fileMessage.IsOnlyForUIUpdate = ValueSetConverter.GetData<bool>(valueSet, () => this.fileMessage.IsOnlyForUIUpdate);
-                this.fileMessage.AddItemByForce = ValueSetConverter.GetData<bool>(valueSet, () => this.fileMessage.AddItemByForce);
-                this.fileMessage.PackageId = ValueSetConverter.GetData<Guid>(valueSet, () => this.fileMessage.PackageId);
+                this.fileMessage.DropPoint = (Point)ValueSetConverter.GetData<Point>(valueSet, () => this.fileMessage.DropPoint);
+                this.fileMessage.IsOnlyForUIUpdate = (bool)ValueSetConverter.GetData<bool>(valueSet, () => this.fileMessage.IsOnlyForUIUpdate);
+                this.fileMessage.AddItemByForce = (bool)ValueSetConverter.GetData<bool>(valueSet, () => this.fileMessage.AddItemByForce);
+                this.fileMessage.PackageId = (Guid)ValueSetConverter.GetData<Guid>(valueSet, () => this.fileMessage.PackageId);
                 this.fileMessage.IvStrings = ValueSetConverter.GetData<string[]>(valueSet, () => this.fileMessage.IvStrings) as string[];
 
                 // LaunchUri is not read from the ValueSet; it is derived again from the restored

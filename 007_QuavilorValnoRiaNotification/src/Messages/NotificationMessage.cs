@@ -1,3 +1,4 @@
+using Quavilor.Foundation.Collections;
 using Quavilor.Foundation.Diagnostics;
 using Quavilor.ValnoRia.Notification.Data;
 
@@ -130,10 +131,10 @@ namespace Quavilor.ValnoRia.Notification.Messages
                 this.Tag = ValueSetConverter.GetData<string>(valueSet, () => this.Tag) as string;
                 this.PhoneName = ValueSetConverter.GetData<string>(valueSet, () => this.PhoneName) as string;
                 this.Ticks = ValueSetConverter.GetData<string>(valueSet, () => this.Ticks) as string;
-                this.IsWarning = ValueSetConverter.GetData<bool>(valueSet, () => this.IsWarning);
-                this.IsGhostToast = ValueSetConverter.GetData<bool>(valueSet, () => this.IsGhostToast);
-                this.IsSilentToast = ValueSetConverter.GetData<bool>(valueSet, () => this.IsSilentToast);
-                this.IsSuccessGettingMessage = ValueSetConverter.GetData<bool>(valueSet, () => this.IsSuccessGettingMessage);
+                this.IsWarning = (bool)ValueSetConverter.GetData<bool>(valueSet, () => this.IsWarning);
+                this.IsGhostToast = (bool)ValueSetConverter.GetData<bool>(valueSet, () => this.IsGhostToast);
+                this.IsSilentToast = (bool)ValueSetConverter.GetData<bool>(valueSet, () => this.IsSilentToast);
+                this.IsSuccessGettingMessage = (bool)ValueSetConverter.GetData<bool>(valueSet, () => this.IsSuccessGettingMessage);
             }
 
             public NotificationMessageBuilder SetPhoneName(string phoneName)

@@ -25,7 +25,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
             // The flow key is mapped to the local tag that identifies the thread.
             string tag = FlowKeyManager.Instance.GetTag(notiDataContract.FlowKey);
-            NotificationDataManager.Instance.MarkMessageThreadAsReplyFailed(tag, notiDataContract.Ticks);
+            NotificationDataManager.Instance.MarkMessageThreadAsReplyFailed(tag, notiDataContract.Ticks, true);
         }
     }
 }

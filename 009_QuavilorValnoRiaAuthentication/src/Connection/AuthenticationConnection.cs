@@ -450,8 +450,8 @@ namespace Quavilor.ValnoRia.Authentication.Connection
         {
             if (ValnoRiaSettings.ValnoRiaConnectionType == ValnoRiaConnectionType.Bluetooth)
             {
-                // On a mobile connection, an end of stream that comes less than one second after
-                // connecting is reported as a BLE pairing failure.
+                // On a Bluetooth connection, an end of stream that comes less than one second
+                // after connecting is reported as a BLE pairing failure.
                 var lapse = DateTime.Now.Ticks - LastConnectedTime.Ticks;
                 var timeSpan = TimeSpan.FromTicks(lapse);
                 return timeSpan.TotalSeconds < 1;

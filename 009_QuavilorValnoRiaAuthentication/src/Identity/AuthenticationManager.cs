@@ -265,7 +265,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
                     // Device is null when no registered device was supplied. It is then resolved
                     // from the peer's Bluetooth address. If nothing matches it stays null, and the
                     // request step reports NoRegisteredDevice.
-                    ulong bluetoothAddress = ValnoRia.Connection.RegistrationManager.ConverHexStringToUlong(e.RemoteHostName.DisplayName);
+                    ulong bluetoothAddress = RegistrationManager.ConverHexStringToUlong(e.RemoteHostName.DisplayName);
                     string deviceId = BluetoothInformation.GetDeviceIdFromBluetoothAddress(bluetoothAddress);
 
                     CompanionDeviceInfo device = AuthenticationLocalSettings.FindCompanionDevices().FirstOrDefault(x => { return x.DeviceId == deviceId; });
@@ -687,7 +687,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
 
             LogManager.Instance.Write("AuthenticationResponse ErrorCode : " + responseBody.ErrorCode.ToString());
 
-            if ( CdfAuthenticationResultType.CDF_AUTH_ERRORCODE_SUC == responseBody.ErrorCode )
+            if ( CdfAuthenticationResultType.OK == responseBody.ErrorCode )
             {
                 // Order matters here. The remote session key must be decrypted before
                 // SaveAuthenticationInfo, because the stored session key needs both halves.
@@ -908,7 +908,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
             {
                 // Bluetooth addresses are normalized to uppercase hex without leading zeros. For
                 // example, 0x0A1B becomes "A1B".
-                return ValnoRia.Connection.RegistrationManager.ConverHexStringToUlong(e.LocalHostName.DisplayName).ToString("X");
+                return RegistrationManager.ConverHexStringToUlong(e.LocalHostName.DisplayName).ToString("X");
             }
         }
 
@@ -927,7 +927,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
             {
                 // This uses the same normalization as the local address, so stored pairs are
                 // compared in one format.
-                return ValnoRia.Connection.RegistrationManager.ConverHexStringToUlong(e.RemoteHostName.DisplayName).ToString("X");
+                return RegistrationManager.ConverHexStringToUlong(e.RemoteHostName.DisplayName).ToString("X");
             }
         }
 

@@ -277,6 +277,12 @@ namespace Quavilor.ValnoRia.Authentication.Identity
         /// </summary>
         [EnumMember]
         ScreenSaverIsRunning = 36866,
+
+        [EnumMember]
+        ToBeDeletedOnPeer = 36867,
+
+        [EnumMember]
+        RemovedOnPeer = 36868,
         #endregion
     }
 }

@@ -14,7 +14,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
 {
     /// <summary>
     /// Runs one AuthenticationManager per companion device at once and forwards their results; the
-    /// first Complete stops all others.
+    /// first Success stops all others.
     /// </summary>
     public class MultiAuthenticationManager
     {
@@ -105,7 +105,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
         }
 
         /// <summary>
-        /// Unsubscribes first so each manager reports once; a Complete result stops every remaining
+        /// Unsubscribes first so each manager reports once; a Success result stops every remaining
         /// run, any other result drops only this one.
         /// </summary>
         internal void AuthenticationManager_AuthenticationCompleted(AuthenticationManager sender, AuthenticationCompletedEventArgs args)
@@ -122,7 +122,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
             // forward event
             AuthenticationCompleted?.Invoke(sender, args);
 
-            if (args.ErrorCode == AuthenticationErrorCode.Complete)
+            if (args.ErrorCode == CompanionDeviceErrorCode.Success)
             {
                 this.StopAuthentication();
             }

@@ -15,7 +15,6 @@ using Quavilor.Devices;
 using Windows.Networking;
 using Windows.Security.ExchangeActiveSyncProvisioning;
 using Windows.Storage.Streams;
-using Windows.UI.Core;
 
 namespace Quavilor.ValnoRia.Authentication.Identity
 {
@@ -67,7 +66,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
             // This is a placeholder configuration with no key, pass type Unknown and Bluetooth
             // address 0. The values are filled in from the registration response and in
             // FinishRegisteringInAppDevice.
-            ConfigData config = new ConfigData(null, null, QuavilorPassType.Unknown, DeviceKind.Pc, 0, authenticationVersion.GetPCVersion());
+            ConfigData config = new ConfigData(null, null, QuavilorPassType.Unknown, DeviceKind.PC, 0, authenticationVersion.GetPCVersion());
             Device = new CompanionDeviceInfo(deviceId, string.Empty, config, string.Empty);
 
             AuthenticationKind = AuthenticationKind.Register;
@@ -104,7 +103,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
                 else
                 {
                     HostName remoteHostName = new HostName(remoteAddress);
-                    authenticationConnection.Connect(remoteHostName, ValnoRiaSettings.AuthenticationPortNumber.ToString());
+                    authenticationConnection.Connect(remoteHostName, ValnoRiaSettings.AuthenticationPortNumber.ToString(), Windows.Networking.Sockets.SocketProtectionLevel.PlainSocket, true);
                 }
             }
         }
@@ -142,7 +141,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
                 var sendChallengeDataBytes = EcdhHelper.Instance.CreateChallengeData();
                 var manufacturerType = GetManufacturerType();
 
-                IRequestBodyPacket body = new CdfRegistrationRequestBody(hostPublicKey, sendChallengeDataBytes, RfcommPhoneTriggerUuid.ToString("D"), manufacturerType);
+                IRequestBodyPacket body = new CdfRegistrationRequestBody(hostPublicKey, sendChallengeDataBytes, RfcommPhoneTriggerUuid.ToString("D"), manufacturerType, true);
 
                 packet = new RequestPacket(TagType.Cdf, SubTagType.RegistrationRequest, "RegisterCDF", body, LocalDeviceId, ValnoRiaSettings.LocalBluetoothAddress, LocalDeviceName, authenticationVersion.GetPCVersion());
 
@@ -368,13 +367,13 @@ namespace Quavilor.ValnoRia.Authentication.Identity
                 switch (supportedBioAuthType)
                 {
                     case SupportedBioAuthType.BIO_AUTH_TYPE_FINGER:
-                        quavilorPassType = QuavilorPassType.Finger;
+                        quavilorPassType = QuavilorPassType.FingerPrint;
                         break;
                     case SupportedBioAuthType.BIO_AUTH_TYPE_IRIS:
                         quavilorPassType = QuavilorPassType.Iris;
                         break;
                     case SupportedBioAuthType.BIO_AUTH_TYPE_MULTI:
-                        quavilorPassType = QuavilorPassType.All;
+                        quavilorPassType = QuavilorPassType.FingerPrintIris;
                         break;
                     case SupportedBioAuthType.BIO_AUTH_TYPE_NONE:
                     default:
@@ -392,7 +391,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
                 {
                     if (isLegacyFingerAvailable)
                     {
-                        quavilorPassType = QuavilorPassType.LegacyBiometric;
+                        quavilorPassType = QuavilorPassType.LegacyFingerprint;
                     }
                     else
                     {

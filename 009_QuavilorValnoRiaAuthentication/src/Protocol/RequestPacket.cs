@@ -49,7 +49,7 @@ namespace Quavilor.ValnoRia.Authentication.Protocol
         private void SetDefaultWindowsRequests()
         {
             this.Description = WindowsDescription;
-            this.DeviceType = (int)DeviceKind.Windows;
+            this.DeviceType = (int)DeviceKind.PC;
         }
         
         /// <summary>

@@ -65,7 +65,7 @@ namespace Quavilor.ValnoRia.Authentication.Protocol
             this.MacAddress = BluetoothInformation.ConvertPhysicalAddress(localBluetoothAddress);
             this.DeviceName = deviceName;
             this.Version = version;
-            this.DeviceType = (int)DeviceKind.Windows;
+            this.DeviceType = (int)DeviceKind.PC;
         }
 
         /// <summary>

@@ -22,7 +22,9 @@ namespace Quavilor.ValnoRia.Settings.Authentication
         [EnumMember]
         LegacyFingerprint = 3,
         [EnumMember]
-        Confirm = 4
+        Confirm = 4,
+        [EnumMember]
+        Unknown = 5
     }
 
     [DataContract]

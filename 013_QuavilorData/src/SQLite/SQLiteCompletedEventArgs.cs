@@ -13,8 +13,8 @@ namespace Quavilor.Data.SQLite
         public SQLiteCompletedEventArgs(SQLiteCommandType type, Type dataType, bool needEvent)
         {
             Type = type;
-            // Stores the type's full name including its namespace, unlike the other constructor.
-            DataType = dataType.ToString();
+            // Stores only the short type name without namespace, as the other constructor does.
+            DataType = dataType.Name;
             NeedEvent = needEvent;
             // -1 distinguishes "count not supplied" from a real count of zero.
             CompletedCount = -1;
@@ -24,8 +24,7 @@ namespace Quavilor.Data.SQLite
             List<object> completedObjects, int completedCount)
         {
             Type = type;
-            // Stores only the short type name without namespace, so DataType differs by
-            // constructor for the same type.
+            // Stores only the short type name without namespace.
             DataType = dataType.Name;
             NeedEvent = needEvent;
             CompletedObjects = completedObjects;

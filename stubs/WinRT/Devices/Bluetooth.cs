@@ -1,20 +1,42 @@
 // Stand-in for Windows.Devices.Bluetooth: the selectors of Bluetooth devices, of which device
-// enumeration finds none (no device is paired), and RFCOMM services, which cannot be provided: the
-// PC has no Bluetooth radio service.
+// enumeration finds none and FromIdAsync finds none (no device is paired), and RFCOMM services,
+// which cannot be provided: the PC has no Bluetooth radio service.
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
+using Windows.Devices.Enumeration;
 using Windows.Foundation;
+using Windows.Networking;
 using Windows.Networking.Sockets;
 
 namespace Windows.Devices.Bluetooth
 {
     public sealed class BluetoothDevice
     {
+        private BluetoothDevice()
+        {
+        }
+
+        public HostName HostName { get; }
+
+        public DeviceInformation DeviceInformation { get; }
+
+        public ulong BluetoothAddress { get; }
+
+        public string Name { get; }
+
         public static string GetDeviceSelector()
         {
             return @"BluetoothDevice";
+        }
+
+        /// <summary>
+        /// No Bluetooth device exists, so none is found for any id.
+        /// </summary>
+        public static IAsyncOperation<BluetoothDevice> FromIdAsync(string deviceId)
+        {
+            return AsyncInfo.Run(token => Task.FromResult<BluetoothDevice>(null));
         }
     }
 

@@ -1,12 +1,14 @@
 // Stand-in for device enumeration (Windows.Devices.Enumeration): the devices found are the radios
-// of the radio stand-in; no other device (Bluetooth or other) is attached or paired, so a watcher
-// finds nothing and completes its enumeration at once.
+// of the radio stand-in and the Wi-Fi Direct devices that the Wi-Fi Direct stand-in finds; no other
+// device (Bluetooth or other) is attached or paired. A watcher finds what FindAllAsync finds, then
+// completes its enumeration.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Devices.Radios;
+using Windows.Devices.WiFiDirect;
 using Windows.Foundation;
 
 namespace Windows.Devices.Enumeration
@@ -28,6 +30,7 @@ namespace Windows.Devices.Enumeration
 
     public enum DeviceUnpairingResultStatus
     {
+        Unpaired,
         AlreadyUnpaired,
     }
 
@@ -49,10 +52,7 @@ namespace Windows.Devices.Enumeration
 
         public static IAsyncOperation<DeviceInformationCollection> FindAllAsync(string aqsFilter)
         {
-            var devices = aqsFilter == Radio.GetDeviceSelector()
-                ? Radio.All.Select(radio => new DeviceInformation(radio.Id, radio.Kind.ToString())).ToList()
-                : new List<DeviceInformation>();
-            return AsyncInfo.Run(token => Task.FromResult(new DeviceInformationCollection(devices)));
+            return AsyncInfo.Run(token => Task.Run(() => new DeviceInformationCollection(Find(aqsFilter))));
         }
 
         public static IAsyncOperation<DeviceInformationCollection> FindAllAsync(string aqsFilter, IEnumerable<string> additionalProperties, DeviceInformationKind kind)
@@ -60,9 +60,29 @@ namespace Windows.Devices.Enumeration
             return FindAllAsync(aqsFilter);
         }
 
+        public static DeviceWatcher CreateWatcher(string aqsFilter, IEnumerable<string> additionalProperties)
+        {
+            return new DeviceWatcher(aqsFilter);
+        }
+
         public static DeviceWatcher CreateWatcher(string aqsFilter, IEnumerable<string> additionalProperties, DeviceInformationKind kind)
         {
-            return new DeviceWatcher();
+            return new DeviceWatcher(aqsFilter);
+        }
+
+        internal static List<DeviceInformation> Find(string aqsFilter)
+        {
+            if (aqsFilter == Radio.GetDeviceSelector())
+            {
+                return Radio.All.Select(radio => new DeviceInformation(radio.Id, radio.Kind.ToString())).ToList();
+            }
+
+            if (aqsFilter == WiFiDirectDevice.GetDeviceSelector(WiFiDirectDeviceSelectorType.AssociationEndpoint))
+            {
+                return WiFiDirectDevice.Search().Select(device => new DeviceInformation(device.Key, device.Value)).ToList();
+            }
+
+            return new List<DeviceInformation>();
         }
     }
 
@@ -79,6 +99,8 @@ namespace Windows.Devices.Enumeration
         internal DeviceInformationPairing()
         {
         }
+
+        public bool IsPaired { get; }
 
         public IAsyncOperation<DeviceUnpairingResult> UnpairAsync()
         {
@@ -106,8 +128,11 @@ namespace Windows.Devices.Enumeration
 
     public sealed class DeviceWatcher
     {
-        internal DeviceWatcher()
+        private readonly string aqsFilter;
+
+        internal DeviceWatcher(string aqsFilter)
         {
+            this.aqsFilter = aqsFilter;
         }
 
         public event TypedEventHandler<DeviceWatcher, DeviceInformation> Added;
@@ -127,6 +152,11 @@ namespace Windows.Devices.Enumeration
             Status = DeviceWatcherStatus.Started;
             Task.Run(() =>
             {
+                foreach (var device in DeviceInformation.Find(aqsFilter))
+                {
+                    Added?.Invoke(this, device);
+                }
+
                 Status = DeviceWatcherStatus.EnumerationCompleted;
                 EnumerationCompleted?.Invoke(this, null);
             });

@@ -38,7 +38,12 @@ namespace System.Runtime.InteropServices.WindowsRuntime
         }
     }
 
-    internal sealed class TaskAsyncInfo<TResult> : IAsyncOperation<TResult>, IAsyncAction
+    internal interface ITaskAsyncInfo<TResult>
+    {
+        Task<TResult> Task { get; }
+    }
+
+    internal sealed class TaskAsyncInfo<TResult> : IAsyncOperation<TResult>, IAsyncAction, ITaskAsyncInfo<TResult>
     {
         private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
 
@@ -47,7 +52,7 @@ namespace System.Runtime.InteropServices.WindowsRuntime
             Task = taskProvider(cancellation.Token);
         }
 
-        internal Task<TResult> Task { get; }
+        public Task<TResult> Task { get; }
 
         public void Cancel()
         {
@@ -62,7 +67,7 @@ namespace System
     {
         public static Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> source)
         {
-            return ((TaskAsyncInfo<TResult>)source).Task;
+            return ((ITaskAsyncInfo<TResult>)source).Task;
         }
 
         public static Task<TResult> AsTask<TResult>(this IAsyncOperation<TResult> source, CancellationToken cancellationToken)

@@ -10,6 +10,7 @@ namespace Windows.Storage
 {
     public enum FileAccessMode
     {
+        Read = 0,
         ReadWrite = 1,
     }
 
@@ -18,7 +19,12 @@ namespace Windows.Storage
         ReplaceExisting = 1,
     }
 
-    public sealed class StorageFile
+    public enum StorageDeleteOption
+    {
+        PermanentDelete = 1,
+    }
+
+    public sealed class StorageFile : IStorageItem
     {
         internal StorageFile(string path)
         {
@@ -27,9 +33,24 @@ namespace Windows.Storage
 
         public string Path { get; }
 
+        // A missing file fails the operation with FileNotFoundException.
+        public static IAsyncOperation<StorageFile> GetFileFromPathAsync(string path)
+        {
+            return AsyncInfo.Run(token => Task.Run(() =>
+            {
+                if (!File.Exists(path))
+                {
+                    throw new FileNotFoundException("The system cannot find the file specified.", path);
+                }
+
+                return new StorageFile(path);
+            }));
+        }
+
         public IAsyncOperation<IRandomAccessStream> OpenAsync(FileAccessMode accessMode)
         {
-            return AsyncInfo.Run(token => Task.Run<IRandomAccessStream>(() => new RandomAccessStream(new FileStream(Path, FileMode.Open, FileAccess.ReadWrite))));
+            var access = accessMode == FileAccessMode.Read ? FileAccess.Read : FileAccess.ReadWrite;
+            return AsyncInfo.Run(token => Task.Run<IRandomAccessStream>(() => new RandomAccessStream(new FileStream(Path, FileMode.Open, access))));
         }
 
         public IAsyncOperation<StorageFile> CopyAsync(StorageFolder destinationFolder, string desiredNewName, NameCollisionOption option)
@@ -45,6 +66,11 @@ namespace Windows.Storage
         public IAsyncOperation<BasicProperties> GetBasicPropertiesAsync()
         {
             return AsyncInfo.Run(token => Task.Run(() => new BasicProperties(File.GetLastWriteTime(Path))));
+        }
+
+        public IAsyncAction DeleteAsync(StorageDeleteOption option)
+        {
+            return AsyncInfo.Run(token => Task.Run(() => File.Delete(Path)));
         }
     }
 }

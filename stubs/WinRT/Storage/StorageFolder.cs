@@ -9,9 +9,11 @@ namespace Windows.Storage
     public enum CreationCollisionOption
     {
         ReplaceExisting = 1,
+        FailIfExists = 2,
+        OpenIfExists = 3,
     }
 
-    public sealed class StorageFolder
+    public sealed class StorageFolder : IStorageItem
     {
         internal StorageFolder(string path)
         {
@@ -20,14 +22,31 @@ namespace Windows.Storage
 
         public string Path { get; }
 
+        // An existing file of that name fails the operation with IOException.
+        public IAsyncOperation<StorageFile> CreateFileAsync(string desiredName)
+        {
+            return CreateFileAsync(desiredName, CreationCollisionOption.FailIfExists);
+        }
+
         // ReplaceExisting: an existing file of that name is replaced by an empty one.
         public IAsyncOperation<StorageFile> CreateFileAsync(string desiredName, CreationCollisionOption options)
         {
             return AsyncInfo.Run(token => Task.Run(() =>
             {
                 var path = global::System.IO.Path.Combine(Path, desiredName);
-                File.Create(path).Dispose();
+                new FileStream(path, options == CreationCollisionOption.FailIfExists ? FileMode.CreateNew : FileMode.Create).Dispose();
                 return new StorageFile(path);
+            }));
+        }
+
+        // OpenIfExists: an existing folder of that name is returned as it is.
+        public IAsyncOperation<StorageFolder> CreateFolderAsync(string desiredName, CreationCollisionOption options)
+        {
+            return AsyncInfo.Run(token => Task.Run(() =>
+            {
+                var path = global::System.IO.Path.Combine(Path, desiredName);
+                Directory.CreateDirectory(path);
+                return new StorageFolder(path);
             }));
         }
 

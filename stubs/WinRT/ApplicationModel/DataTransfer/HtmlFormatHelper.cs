@@ -1,7 +1,8 @@
 // Stand-in for Windows.ApplicationModel.DataTransfer.HtmlFormatHelper: builds the clipboard's
 // HTML format (CF_HTML), a header of byte offsets into the UTF-8 text followed by the fragment
-// wrapped in a document.
+// wrapped in a document, and takes the fragment out of it again, without its scripts.
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Windows.ApplicationModel.DataTransfer
 {
@@ -18,6 +19,22 @@ namespace Windows.ApplicationModel.DataTransfer
             int endFragment = startFragment + Encoding.UTF8.GetByteCount(htmlFragment);
             int endHtml = endFragment + Encoding.UTF8.GetByteCount(DocumentEnd);
             return string.Format(HeaderFormat, startHtml, endHtml, startFragment, endFragment) + DocumentStart + htmlFragment + DocumentEnd;
+        }
+
+        // Text without the header's fragment offsets has no fragment: the result is empty.
+        public static string GetStaticFragment(string htmlFormat)
+        {
+            var start = Regex.Match(htmlFormat, @"^StartFragment:(\d+)", RegexOptions.Multiline);
+            var end = Regex.Match(htmlFormat, @"^EndFragment:(\d+)", RegexOptions.Multiline);
+            if (!start.Success || !end.Success)
+            {
+                return string.Empty;
+            }
+
+            var bytes = Encoding.UTF8.GetBytes(htmlFormat);
+            var startFragment = int.Parse(start.Groups[1].Value);
+            var fragment = Encoding.UTF8.GetString(bytes, startFragment, int.Parse(end.Groups[1].Value) - startFragment);
+            return Regex.Replace(fragment, @"<script\b.*?</script\s*>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
         }
     }
 }

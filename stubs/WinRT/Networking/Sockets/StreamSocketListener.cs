@@ -33,6 +33,14 @@ namespace Windows.Networking.Sockets
             });
         }
 
+        /// <summary>
+        /// Ends the pending accept: the listener stops listening.
+        /// </summary>
+        public IAsyncAction CancelIOAsync()
+        {
+            return AsyncInfo.Run(async token => { listener?.Stop(); });
+        }
+
         public void Dispose()
         {
             listener?.Stop();

@@ -1,4 +1,5 @@
 // Stand-in for Windows.Security.Cryptography on the framework's cryptography.
+using System.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Security.Cryptography;
 using Windows.Storage.Streams;
@@ -16,6 +17,24 @@ namespace Windows.Security.Cryptography
             }
 
             return data.AsBuffer();
+        }
+
+        public static IBuffer CreateFromByteArray(byte[] value)
+        {
+            return ((byte[])value.Clone()).AsBuffer();
+        }
+
+        public static void CopyToByteArray(IBuffer buffer, out byte[] value)
+        {
+            value = buffer.ToArray();
+        }
+
+        /// <summary>
+        /// True when both buffers have the same length and the same bytes.
+        /// </summary>
+        public static bool Compare(IBuffer object1, IBuffer object2)
+        {
+            return object1.ToArray().SequenceEqual(object2.ToArray());
         }
     }
 }

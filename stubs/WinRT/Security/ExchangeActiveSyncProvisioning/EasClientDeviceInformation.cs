@@ -1,7 +1,9 @@
 // Stand-in for Windows.Security.ExchangeActiveSyncProvisioning.EasClientDeviceInformation: the id
 // is a GUID made from the machine name, so it stays the same on this machine, and the friendly name
-// is the machine name.
+// is the machine name. The system manufacturer and product name are the firmware's (SMBIOS) values
+// that the system shows in /sys/class/dmi/id, empty where the machine shows none.
 using System;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -21,5 +23,15 @@ namespace Windows.Security.ExchangeActiveSyncProvisioning
         }
 
         public string FriendlyName => Environment.MachineName;
+
+        public string SystemManufacturer => ReadDmi("sys_vendor");
+
+        public string SystemProductName => ReadDmi("product_name");
+
+        private static string ReadDmi(string name)
+        {
+            var path = Path.Combine("/sys/class/dmi/id", name);
+            return File.Exists(path) ? File.ReadAllText(path).Trim() : string.Empty;
+        }
     }
 }

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading.Tasks;
 using Windows.Foundation;
 
 namespace Windows.Storage.Streams
@@ -25,16 +26,19 @@ namespace Windows.Storage.Streams
 
         public InputStreamOptions InputStreamOptions { get; set; }
 
+        // Only bytes are read, whose order it does not change.
+        public ByteOrder ByteOrder { get; set; }
+
         public uint UnconsumedBufferLength => (uint)unconsumed.Count;
 
-        public IAsyncOperation<uint> LoadAsync(uint count)
+        public DataReaderLoadOperation LoadAsync(uint count)
         {
-            return AsyncInfo.Run(async token =>
+            return new DataReaderLoadOperation(AsyncInfo.Run(async token =>
             {
                 var buffer = await inputStream.ReadAsync(new Buffer(count), count, InputStreamOptions);
                 unconsumed.AddRange(buffer.ToArray());
                 return buffer.Length;
-            });
+            }));
         }
 
         public void ReadBytes(byte[] value)
@@ -53,6 +57,23 @@ namespace Windows.Storage.Streams
         public void Dispose()
         {
             inputStream?.Dispose();
+        }
+    }
+
+    public sealed class DataReaderLoadOperation : IAsyncOperation<uint>, ITaskAsyncInfo<uint>
+    {
+        private readonly IAsyncOperation<uint> operation;
+
+        internal DataReaderLoadOperation(IAsyncOperation<uint> operation)
+        {
+            this.operation = operation;
+        }
+
+        Task<uint> ITaskAsyncInfo<uint>.Task => operation.AsTask();
+
+        public void Cancel()
+        {
+            operation.Cancel();
         }
     }
 }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading.Tasks;
 using Windows.Foundation;
 
 namespace Windows.Storage.Streams
@@ -22,11 +23,11 @@ namespace Windows.Storage.Streams
             unstored.AddRange(value);
         }
 
-        public IAsyncOperation<uint> StoreAsync()
+        public DataWriterStoreOperation StoreAsync()
         {
             var data = unstored.ToArray();
             unstored.Clear();
-            return outputStream.WriteAsync(data.AsBuffer());
+            return new DataWriterStoreOperation(outputStream.WriteAsync(data.AsBuffer()));
         }
 
         public IOutputStream DetachStream()
@@ -39,6 +40,23 @@ namespace Windows.Storage.Streams
         public void Dispose()
         {
             outputStream?.Dispose();
+        }
+    }
+
+    public sealed class DataWriterStoreOperation : IAsyncOperation<uint>, ITaskAsyncInfo<uint>
+    {
+        private readonly IAsyncOperation<uint> operation;
+
+        internal DataWriterStoreOperation(IAsyncOperation<uint> operation)
+        {
+            this.operation = operation;
+        }
+
+        Task<uint> ITaskAsyncInfo<uint>.Task => operation.AsTask();
+
+        public void Cancel()
+        {
+            operation.Cancel();
         }
     }
 }

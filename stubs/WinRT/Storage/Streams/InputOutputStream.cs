@@ -10,6 +10,12 @@ namespace Windows.Storage.Streams
         Partial,
     }
 
+    public enum ByteOrder
+    {
+        LittleEndian,
+        BigEndian,
+    }
+
     public interface IInputStream : IDisposable
     {
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the WinRT random-access stream of a file: it writes to a framework FileStream.
+// Stand-in for the WinRT random-access stream of a file: it reads and writes a framework FileStream.
 using System;
 using System.IO;
 using System.Runtime.InteropServices.WindowsRuntime;
@@ -6,9 +6,9 @@ using Windows.Foundation;
 
 namespace Windows.Storage.Streams
 {
-    public interface IRandomAccessStream : IDisposable
+    public interface IRandomAccessStream : IInputStream, IOutputStream
     {
-        IAsyncOperation<uint> WriteAsync(IBuffer buffer);
+        ulong Size { get; }
 
         IAsyncOperation<bool> FlushAsync();
     }
@@ -20,6 +20,31 @@ namespace Windows.Storage.Streams
         internal RandomAccessStream(FileStream stream)
         {
             this.stream = stream;
+        }
+
+        public ulong Size => (ulong)stream.Length;
+
+        public IAsyncOperation<IBuffer> ReadAsync(IBuffer buffer, uint count, InputStreamOptions options)
+        {
+            return AsyncInfo.Run(async token =>
+            {
+                var data = ((Buffer)buffer).Data;
+                var read = 0;
+                do
+                {
+                    var received = await stream.ReadAsync(data, read, (int)count - read, token);
+                    if (received == 0)
+                    {
+                        break;
+                    }
+
+                    read += received;
+                }
+                while (options == InputStreamOptions.None && read < count);
+
+                buffer.Length = (uint)read;
+                return buffer;
+            });
         }
 
         public IAsyncOperation<uint> WriteAsync(IBuffer buffer)

@@ -9,6 +9,8 @@ namespace Windows.Security.Cryptography.Core
     public static class HashAlgorithmNames
     {
         public static string Sha256 => "SHA256";
+
+        public static string Sha512 => "SHA512";
     }
 
     public sealed class HashAlgorithmProvider
@@ -23,6 +25,20 @@ namespace Windows.Security.Cryptography.Core
         public static HashAlgorithmProvider OpenAlgorithm(string algorithm)
         {
             return new HashAlgorithmProvider(algorithm);
+        }
+
+        /// <summary>
+        /// The length of a hash in bytes.
+        /// </summary>
+        public uint HashLength
+        {
+            get
+            {
+                using (var hash = HashAlgorithm.Create(algorithm))
+                {
+                    return (uint)hash.HashSize / 8;
+                }
+            }
         }
 
         public IBuffer HashData(IBuffer data)

@@ -11,7 +11,7 @@ namespace Quavilor.ValnoRia.Notification.DataConverter.Parser.Notification.MMS
         {
         }
 
-        protected override int GetMMSType() => (int)MMSDataType.Audio;
+        protected override int GetMMSType() => (int)MMSContentsType.Audio;
 
         /// <summary>
         /// The extension is taken from the part of the MIME type after the last '/'. For example,

@@ -12,7 +12,7 @@ namespace Quavilor.ValnoRia.Notification.DataConverter.Parser.Notification.MMS
         {
         }
 
-        protected override int GetMMSType() => (int)MMSDataType.Calendar;
+        protected override int GetMMSType() => (int)MMSContentsType.Calendar;
 
         /// <summary>
         /// Calendar parts are always saved with the fixed "ics" extension, whatever their MIME

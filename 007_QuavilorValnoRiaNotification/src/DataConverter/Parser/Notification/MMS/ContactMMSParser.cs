@@ -14,7 +14,7 @@ namespace Quavilor.ValnoRia.Notification.DataConverter.Parser.Notification.MMS
 
         protected override int GetMMSType()
         {
-            return (int)MMSType.Contact;
+            return (int)MMSContentsType.Contact;
         }
 
         protected override string GetNewExtension()

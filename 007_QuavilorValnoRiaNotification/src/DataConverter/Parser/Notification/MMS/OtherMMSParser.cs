@@ -14,7 +14,7 @@ namespace Quavilor.ValnoRia.Notification.DataConverter.Parser.Notification.MMS
 
         protected override int GetMMSType()
         {
-            return (int)MMSType.Other;
+            return (int)MMSContentsType.Others;
         }
 
         protected override string GetNewExtension()

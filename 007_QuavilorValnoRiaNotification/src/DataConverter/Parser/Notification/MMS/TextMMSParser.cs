@@ -12,7 +12,7 @@ namespace Quavilor.ValnoRia.Notification.DataConverter.Parser.Notification.MMS
 
         protected override int GetMMSType()
         {
-            return (int)MMSType.Text;
+            return (int)MMSContentsType.Text;
         }
 
         protected override string GetNewExtension()

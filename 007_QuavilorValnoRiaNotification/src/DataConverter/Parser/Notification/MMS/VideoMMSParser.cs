@@ -11,7 +11,7 @@ namespace Quavilor.ValnoRia.Notification.DataConverter.Parser.Notification.MMS
 
         protected override int GetMMSType()
         {
-            return (int)MMSType.Video;
+            return (int)MMSContentsType.Video;
         }
 
         protected override string GetNewExtension()

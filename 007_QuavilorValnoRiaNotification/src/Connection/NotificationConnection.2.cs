@@ -1,0 +1,13 @@
+namespace Quavilor.ValnoRia.Notification.Connection
+{
+    public partial class NotificationConnection
+    {
+        private void ReleaseConnectionReceivedEvent()
+        {
+            if (socketListener != null)
+            {
+                socketListener.ConnectionReceived -= OnConnectionReceived;
+            }
+        }
+    }
+}

@@ -1,0 +1,52 @@
+// Stand-in for the phone (console program): it answers the PC's UDP discovery and its
+// authentication connection on 127.0.0.1 (pairing and authentication), prints what it does (the
+// PIN it computes, the session key it derives) and keeps the PCs it is paired with in Phone.json
+// in the app data folder. Options: --max-pcs <n> (the PCs it pairs with, 2 unless given: a PC is
+// refused with "maximum devices registered" while the phone is paired with that many others) and
+// --wrong-skhmac (it answers each authentication with a wrong skHMAC). It runs until its standard
+// input ends.
+using System;
+using System.IO;
+using Quavilor.Foundation.Diagnostics;
+using Quavilor.ValnoRia.Settings;
+
+namespace Phone
+{
+    internal static class Program
+    {
+        private static void Main(string[] args)
+        {
+            LogManager.Instance.Start("Phone");
+
+            var maxPcs = 2;
+            var wrongSkHmac = false;
+            for (var i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--max-pcs")
+                {
+                    maxPcs = int.Parse(args[++i]);
+                }
+                else if (args[i] == "--wrong-skhmac")
+                {
+                    wrongSkHmac = true;
+                }
+            }
+
+            var folder = Environment.GetEnvironmentVariable("PROGRAM_DATA_DIR");
+            if (string.IsNullOrEmpty(folder))
+            {
+                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".program-data");
+            }
+
+            Directory.CreateDirectory(folder);
+            using (var phone = new PhoneDevice("02:00:00:00:00:01", "Phone", ValnoRiaSettings.DefaultAuthenticationPortNumber, ValnoRiaSettings.DefaultNotificationPortNumber, Path.Combine(folder, "Phone.json"), maxPcs, wrongSkHmac))
+            {
+                phone.Start();
+                Console.WriteLine("Phone " + phone.DeviceId + " : discovery on UDP 127.0.0.1:" + ValnoRiaSettings.NetWorkAdvertisingPortNumber + ", authentication on TCP 127.0.0.1:" + phone.AuthenticationPort);
+                while (Console.ReadLine() != null)
+                {
+                }
+            }
+        }
+    }
+}
