@@ -309,14 +309,14 @@ namespace ConnectionManagerService
         }
 
         /// <summary>
-        /// Cancelling only marks the stored share content as Cancelled, passing false as the last
+        /// Cancelling only marks the stored share content as SendingCanceled, passing false as the last
         /// argument. It doesn't go through ShareManager.
         /// </summary>
         public async void CancelShareContent(string shareId)
         {
             LogManager.Instance.Write("(+)");
 
-            await NotificationDataManager.Instance.UpdateShareContent(shareId, FileShareStatus.Cancelled, false);
+            await NotificationDataManager.Instance.UpdateShareContent(shareId, FileShareStatus.SendingCanceled, false);
         }
 
         public async void SendShareContent(string type, string title, string body, Guid shareId, Guid uniqueId, string tag)
@@ -390,9 +390,9 @@ namespace ConnectionManagerService
             {
                 var status = ShareManager.ShareStatus;
 
-                if (status == ShareStatus.Progress
-                    || status == ShareStatus.TransferWaiting
-                    || status == ShareStatus.TransferProgress)
+                if (status == ShareStatus.Started
+                    || status == ShareStatus.Connecting
+                    || status == ShareStatus.Sharing)
                 {
                     LogManager.Instance.Write("File Sharing in Progress");
 
@@ -471,12 +471,12 @@ namespace ConnectionManagerService
         }
 
         /// <summary>
-        /// A stop from the app always records TurnedOff as the status and ClipboardOff as the Wi-Fi
-        /// Direct disconnect reason. False is always passed as the first argument.
+        /// A stop from the app always records ClosedByUser as the status and ClipboardFinished as the
+        /// Wi-Fi Direct disconnect reason. False is always passed as the first argument.
         /// </summary>
         public void StopClipboard()
         {
-            ClipboardManager.Instance.WaitAndStopClipboard(false, ClipboardStatus.TurnedOff, WiFiDirectDisconnectReason.ClipboardOff);
+            ClipboardManager.Instance.WaitAndStopClipboard(false, ClipboardStatus.ClosedByUser, WiFiDirectDisconnectReason.ClipboardFinished);
         }
 
         /// <summary>
