@@ -56,7 +56,7 @@ namespace Phone
         /// <summary>
         /// The session key of the last authentication.
         /// </summary>
-        public byte[] SessionKey { get; internal set; }
+        public byte[] SessionKey { get; set; }
 
         public void Start()
         {

@@ -3,8 +3,13 @@
 // PIN it computes, the session key it derives) and keeps the PCs it is paired with in Phone.json
 // in the app data folder. Options: --max-pcs <n> (the PCs it pairs with, 2 unless given: a PC is
 // refused with "maximum devices registered" while the phone is paired with that many others) and
-// --wrong-skhmac (it answers each authentication with a wrong skHMAC). It runs until its standard
-// input ends.
+// --wrong-skhmac (it answers each authentication with a wrong skHMAC). It also listens on the
+// notification port (TCP 45922) for the PC's notification channel: it answers the PC's handshake
+// (not with --no-handshake), prints each command it receives, and sends each line typed on its
+// standard input, a JSON command such as
+// {"CMD":"RecvAlarmCommand","BODY":{"alarmData":{"sName":"Wake up","sAlarmStatus":"Alert"}},"VERSION":14}
+// encrypted with the session key of the last authentication. It runs until its standard input
+// ends.
 using System;
 using System.IO;
 using Quavilor.Foundation.Diagnostics;
@@ -20,6 +25,7 @@ namespace Phone
 
             var maxPcs = 2;
             var wrongSkHmac = false;
+            var answerHandshake = true;
             for (var i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--max-pcs")
@@ -29,6 +35,10 @@ namespace Phone
                 else if (args[i] == "--wrong-skhmac")
                 {
                     wrongSkHmac = true;
+                }
+                else if (args[i] == "--no-handshake")
+                {
+                    answerHandshake = false;
                 }
             }
 
@@ -42,9 +52,26 @@ namespace Phone
             using (var phone = new PhoneDevice("02:00:00:00:00:01", "Phone", ValnoRiaSettings.DefaultAuthenticationPortNumber, ValnoRiaSettings.DefaultNotificationPortNumber, Path.Combine(folder, "Phone.json"), maxPcs, wrongSkHmac))
             {
                 phone.Start();
-                Console.WriteLine("Phone " + phone.DeviceId + " : discovery on UDP 127.0.0.1:" + ValnoRiaSettings.NetWorkAdvertisingPortNumber + ", authentication on TCP 127.0.0.1:" + phone.AuthenticationPort);
-                while (Console.ReadLine() != null)
+                using (var channel = new NotificationChannel(phone, answerHandshake))
                 {
+                    Console.WriteLine("Phone " + phone.DeviceId + " : discovery on UDP 127.0.0.1:" + ValnoRiaSettings.NetWorkAdvertisingPortNumber + ", authentication on TCP 127.0.0.1:" + phone.AuthenticationPort + ", notifications on TCP 127.0.0.1:" + channel.Port);
+                    string line;
+                    while ((line = Console.ReadLine()) != null)
+                    {
+                        if (line.Trim().Length == 0)
+                        {
+                            continue;
+                        }
+
+                        try
+                        {
+                            channel.Send(line).Wait();
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine("Error : " + ex.GetBaseException().Message);
+                        }
+                    }
                 }
             }
         }
