@@ -8,8 +8,10 @@
 // (not with --no-handshake), prints each command it receives, and sends each line typed on its
 // standard input, a JSON command such as
 // {"CMD":"RecvAlarmCommand","BODY":{"alarmData":{"sName":"Wake up","sAlarmStatus":"Alert"}},"VERSION":14}
-// encrypted with the session key of the last authentication. It runs until its standard input
-// ends.
+// encrypted with the session key of the last authentication. It answers the PC's hotspot and
+// Wi-Fi Direct commands (Radios.cs) and takes the files the PC shares into PhoneFiles in the app
+// data folder (FileTransfer.cs); a line "SendFile <path>" shares that file with the PC. It runs
+// until its standard input ends.
 using System;
 using System.IO;
 using Quavilor.Foundation.Diagnostics;
@@ -54,6 +56,8 @@ namespace Phone
                 phone.Start();
                 using (var channel = new NotificationChannel(phone, answerHandshake))
                 {
+                    new Radios(phone, channel, folder);
+                    var files = new FileTransfer(channel, phone, Path.Combine(folder, "PhoneFiles"));
                     Console.WriteLine("Phone " + phone.DeviceId + " : discovery on UDP 127.0.0.1:" + ValnoRiaSettings.NetWorkAdvertisingPortNumber + ", authentication on TCP 127.0.0.1:" + phone.AuthenticationPort + ", notifications on TCP 127.0.0.1:" + channel.Port);
                     string line;
                     while ((line = Console.ReadLine()) != null)
@@ -65,7 +69,7 @@ namespace Phone
 
                         try
                         {
-                            channel.Send(line).Wait();
+                            (line.StartsWith("SendFile ") ? files.SendFile(line.Substring(9)) : channel.Send(line)).Wait();
                         }
                         catch (Exception ex)
                         {

@@ -1,0 +1,299 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using ConnectionManagerService;
+using Phone;
+using Quavilor.ApplicationModel.AppService;
+using Quavilor.Data.Json;
+using Quavilor.Foundation.Diagnostics;
+using Quavilor.ValnoRia.Notification.Configuration;
+using Quavilor.ValnoRia.Notification.Data;
+using Quavilor.ValnoRia.Notification.Managers;
+using Quavilor.ValnoRia.Notification.Messages;
+using Quavilor.ValnoRia.Settings;
+using Quavilor.ValnoRia.Settings.Authentication;
+using Windows.ApplicationModel.AppService;
+using Windows.Foundation;
+using Windows.Foundation.Collections;
+using Windows.UI.Notifications;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The sharing jobs of ConnectionManagerService through ChildService as the program joins it,
+    /// with the phone stand-in's notification channel and file transfer on free ports.
+    /// </summary>
+    public class SharingTests : IDisposable
+    {
+        private static readonly byte[] SessionKey = Enumerable.Range(7, 32).Select(i => (byte)i).ToArray();
+
+        private readonly PhoneDevice phone;
+        private readonly NotificationChannel phoneChannel;
+        private readonly FileTransfer phoneFiles;
+        private readonly string phoneFolder = Path.Combine(TestData.Folder, "PhoneFiles-" + Guid.NewGuid().ToString("N"));
+        private readonly BlockingCollection<string> phoneReceived = new BlockingCollection<string>();
+        private readonly AppServiceListener listener;
+        private readonly ManualResetEventSlim connected = new ManualResetEventSlim();
+        private readonly BlockingCollection<string> callbacks = new BlockingCollection<string>();
+        private readonly AppCommunication channel;
+        private readonly Process appProcess;
+        private AppServiceConnection app;
+
+        public SharingTests()
+        {
+            phone = new PhoneDevice("02:00:00:00:00:01", "Phone", 0, 0, Path.Combine(TestData.Folder, "Phone-" + Guid.NewGuid().ToString("N") + ".json"), 2, false) { SessionKey = SessionKey };
+            phoneChannel = new NotificationChannel(phone, true);
+            phoneChannel.Received += json => phoneReceived.Add(json);
+            phoneFiles = new FileTransfer(phoneChannel, phone, phoneFolder);
+            ValnoRiaSettings.ValnoRiaConnectionType = ValnoRiaConnectionType.WiFi;
+            ValnoRiaSettings.NotificationPortNumber = phoneChannel.Port;
+            ValnoRiaSettings.PhoneDeviceName = "Phone";
+            AuthenticationLocalSettings.TargetAuthenticationProtocolVersion = 13;
+            AuthenticationLocalSettings.AuthenticatedDevice = new AuthenticatedDeviceInfo("A1", "127.0.0.1", "127.0.0.1", SessionKey, DeviceKind.Phone);
+
+            // The app's own process, which the service looks for by name before it reports a
+            // finished transfer.
+            var appFile = Path.Combine(TestData.Folder, "ValnoRia");
+            if (!File.Exists(appFile))
+            {
+                File.Copy("/bin/sleep", appFile);
+            }
+
+            appProcess = Process.Start(appFile, "600");
+
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            Environment.SetEnvironmentVariable("PROGRAM_APPSERVICE_PORT", ((IPEndPoint)port.LocalEndpoint).Port.ToString());
+            port.Stop();
+            listener = new AppServiceListener();
+            listener.Start(details =>
+            {
+                app = details.AppServiceConnection;
+                app.RequestReceived += async (sender, args) =>
+                {
+                    var message = args.Request.Message;
+                    callbacks.Add((string)message["MethodName"] + (message.ContainsKey("Parameter0") ? " " + message["Parameter0"] : string.Empty));
+                    await args.Request.SendResponseAsync(new ValueSet());
+                };
+                connected.Set();
+            });
+            channel = AppCommunication.CreateChannel("ConnectionManagerService", "Program");
+            channel.AddCallbackInstance(ChildService.Instance);
+            channel.ConnectAppServiceAsync().Wait();
+            Assert.True(connected.Wait(10000));
+        }
+
+        public void Dispose()
+        {
+            ChildService.Instance.Deinitialize().Wait();
+            LogManager.Instance.Start(TestData.Channel);
+            channel.StopAppService();
+            listener.Stop();
+            phoneChannel.Dispose();
+            appProcess.Kill();
+            AuthenticationLocalSettings.AuthenticatedDevice = null;
+            ValnoRiaSettings.ValnoRiaConnectionType = ValnoRiaConnectionType.Bluetooth;
+        }
+
+        private object Call(string method, params object[] parameters)
+        {
+            var response = app.SendMessageAsync(new MessageContainer(method, parameters.Length == 0 ? null : parameters).ToValueSet()).AsTask().Result;
+            Assert.Equal(AppServiceResponseStatus.Success, response.Status);
+            return response.Message["return"];
+        }
+
+        private string NextCallback(string name, string part = "")
+        {
+            string callback;
+            while (callbacks.TryTake(out callback, 20000))
+            {
+                if (callback.StartsWith(name + " ") && callback.Contains(part) || callback == name)
+                {
+                    return callback;
+                }
+            }
+
+            throw new TimeoutException(name);
+        }
+
+        private string NextPhoneCommand(string cmd, string part = "")
+        {
+            string json;
+            while (phoneReceived.TryTake(out json, 20000))
+            {
+                if (json.Contains("\"CMD\":\"" + cmd + "\"") && json.Contains(part))
+                {
+                    return json;
+                }
+            }
+
+            throw new TimeoutException(cmd);
+        }
+
+        private static void WaitUntil(Func<bool> condition)
+        {
+            for (var i = 0; i < 150 && !condition(); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.True(condition());
+        }
+
+        private void StartSession()
+        {
+            Call("StartService");
+            NextPhoneCommand("RecvHandshakeCommand");
+            WaitUntil(() => (bool)Call("IsTargetDeviceNotificationVersionEqualOrHigherThanThisVersion", 14));
+        }
+
+        private static string NewFile(string name, int size)
+        {
+            var folder = Path.Combine(TestData.Folder, "PC-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var path = Path.Combine(folder, name);
+            File.WriteAllBytes(path, Enumerable.Range(0, size).Select(i => (byte)(i * 31 + size)).ToArray());
+            return path;
+        }
+
+        private static NotificationData StoredFile(Guid shareId) =>
+            NotificationDataManager.Instance.GetNotificationDataList(true).Result.FirstOrDefault(n => n.ShareID == shareId.ToString());
+
+        [Fact]
+        public void FileShareFromThePcReachesThePhoneWithTheSameBytesAndIsRecorded()
+        {
+            StartSession();
+            var files = new[] { NewFile("a.bin", 700000), NewFile("b.txt", 1234) };
+            var bytes = files.Select(File.ReadAllBytes).ToList();
+            var packageId = Guid.NewGuid();
+            var shareIds = new List<Guid> { Guid.NewGuid(), Guid.NewGuid() };
+            var uniqueIds = new List<Guid> { Guid.NewGuid(), Guid.NewGuid() };
+            var sizes = files.Select(f => (ulong)new FileInfo(f).Length).ToList();
+            var empties = new List<string> { string.Empty, string.Empty };
+            var noFolders = new List<Guid> { Guid.Empty, Guid.Empty };
+
+            // The app gives Windows paths, which the service splits at backslashes.
+            var paths = files.Select(f => f.Replace('/', '\\')).ToList();
+            var names = files.Select(Path.GetFileName).ToList();
+            var tag = (string)Call("AddFileContents", packageId, DateTime.Now.Ticks.ToString(), paths, sizes, shareIds, noFolders, empties, uniqueIds, names, empties, true);
+            Call("StartFileSharing", "Files", string.Empty, shareIds, noFolders, packageId, paths, sizes, names, empties, true, new Point(-1, -1), uniqueIds, new List<string>(), tag);
+
+            NextCallback("OnFileTransferProgressChanged");
+            Assert.Equal(new object[] { true, 2 }, new[] { Call("IsFileSharing"), Call("GetSharingFilesCount") });
+            Assert.Equal("OnFileTransferFinished 0", NextCallback("OnFileTransferFinished"));
+            Assert.Equal(bytes, files.Select(f => File.ReadAllBytes(Path.Combine(phoneFolder, Path.GetFileName(f)))));
+            WaitUntil(() => StoredFile(packageId)?.FileTransferStatus == FileShareStatus.Sent);
+            Assert.Equal(new object[] { false, 0 }, new[] { Call("IsFileSharing"), Call("GetSharingFilesCount") });
+
+            Call("RequestWaitingFileShareStatus", packageId.ToString());
+            Assert.Contains(packageId.ToString(), NextCallback("OnCurrentFileStatusReceived"));
+            Call("UpdateFileDataToDatabase", "{\"PackageId\":\"" + packageId + "\",\"Details\":[{\"ShareId\":\"" + shareIds[1] + "\",\"Token\":\"token-b\"}]}");
+            WaitUntil(() => StoredFile(packageId).Files.Single(f => f.UniqueId == uniqueIds[1]).FileToken == "token-b");
+
+            Call("SetIsRemovedFile", uniqueIds[0].ToString(), true);
+            WaitUntil(() => StoredFile(packageId).Files.Single(f => f.UniqueId == uniqueIds[0]).IsRemovedFile);
+            File.Delete(files[1]);
+            Call("CheckPackageFilesExist", packageId.ToString());
+            WaitUntil(() => StoredFile(packageId).Files.Single(f => f.UniqueId == uniqueIds[1]).IsRemovedFile);
+            Assert.Equal(false, Call("CheckFileExist", paths[1]));
+            Call("CheckFilesExist");
+
+            Call("SetFileSharing", true);
+            Assert.Equal(true, Call("IsFileSharing"));
+            Call("SetFileSharing", false);
+            Assert.Equal(false, Call("IsFileSharing"));
+            Assert.True((long)Call("GetFreeSpace", string.Empty) > 0);
+        }
+
+        [Fact]
+        public void FileShareFromThePhoneLandsInTheIncomingFolderAndShowsAFileToast()
+        {
+            StartSession();
+            var file = NewFile("photo.jpg", 600000);
+            var before = Directory.GetFiles(TestData.Folder, "FileTransfer_*.txt");
+            phoneFiles.SendFile(file).Wait();
+
+            // The app, launched by the service, reads what to receive and asks for it.
+            string[] saved = null;
+            WaitUntil(() => (saved = Directory.GetFiles(TestData.Folder, "FileTransfer_*.txt").Except(before).ToArray()).Length == 1);
+            var info = JsonDataSerializer.Deserialize<FileTransferInfo>(File.ReadAllText(saved[0]));
+            var tag = (string)Call("AddFileContents", info.PackageId, info.CreatedTicks, info.FileNames, info.FileSizes, info.FileGuids, info.FolderGuids, info.FileTokens, info.UniqueIds, info.RelativeFilePaths, info.DropFolderPaths, false);
+            Call("StartFileSharing", string.Empty, string.Empty, info.FileGuids, info.FolderGuids, info.PackageId, info.FileNames, info.FileSizes, info.RelativeFilePaths, info.DropFolderPaths, false, info.DropPoint, info.UniqueIds, info.IvStrings, tag);
+
+            Assert.Equal("OnFileTransferFinished 0", NextCallback("OnFileTransferFinished"));
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(FlowFolders.GetFlowFolderPath().Result, "photo.jpg")));
+            WaitUntil(() => ToastNotificationManager.History.GetHistory().Any(t => t.Content.DocumentElement.GetAttribute("launch").StartsWith("Category=FileTransfer;")));
+        }
+
+        [Fact]
+        public void TextAndUrlSharesReachThePhoneAreAcknowledgedAndThePhonesShowTheirToasts()
+        {
+            StartSession();
+            var textId = Guid.NewGuid();
+            Call("SendShareContent", "TEXT", "Note", "Buy milk", textId, Guid.NewGuid(), DateTime.Now.Ticks.ToString());
+            Assert.Contains("\"body\":\"Buy milk\"", NextPhoneCommand("RecvShareStartCommand", textId.ToString()));
+            WaitUntil(() => StoredFile(textId)?.FileTransferStatus == FileShareStatus.Sent);
+
+            var urlId = Guid.NewGuid();
+            var urlItem = Guid.NewGuid();
+            Call("SendShareContent", "URL", string.Empty, "http://127.0.0.1/page", urlId, urlItem, DateTime.Now.Ticks.ToString());
+            NextPhoneCommand("RecvShareStartCommand", urlId.ToString());
+            WaitUntil(() => StoredFile(urlId)?.FileTransferStatus == FileShareStatus.Sent);
+            Call("SaveOgData", urlItem, "Page", "A page", "http://127.0.0.1/page");
+            WaitUntil(() => StoredFile(urlId)?.OgTitle == "Page" && StoredFile(urlId).OgDescription == "A page");
+            Call("CancelShareContent", urlId.ToString());
+            WaitUntil(() => StoredFile(urlId).FileTransferStatus == FileShareStatus.SendingCanceled);
+
+            var fromPhone = Guid.NewGuid();
+            phoneChannel.Send("{\"CMD\":\"RecvShareStartCommand\",\"VERSION\":14,\"BODY\":{\"shareContentsDataList\":[{\"contentType\":\"URL\",\"shareId\":\"" + fromPhone + "\",\"textInfoData\":{\"title\":\"\",\"body\":\"http://127.0.0.1/news\"}}]}}").Wait();
+            Assert.Contains("\"remainCnt\":-1", NextPhoneCommand("RecvSocketTransferCompletedCommand", fromPhone.ToString()));
+            WaitUntil(() => ToastNotificationManager.History.GetHistory().Any(t => t.Content.DocumentElement.GetAttribute("launch") == "http://127.0.0.1/news"));
+        }
+
+        [Fact]
+        public void DragFromThePhoneReachesTheAppAndIsAnswered()
+        {
+            StartSession();
+            phoneChannel.Send("{\"CMD\":\"RecvDragStartCommand\",\"VERSION\":14,\"BODY\":{\"dragStartData\":{\"fileList\":[{\"fileName\":\"pic.jpg\",\"fileSize\":1234}],\"thumbnail\":\"\"}}}").Wait();
+            var drag = NextCallback("OnDragStart").Substring("OnDragStart ".Length);
+            Assert.Contains("pic.jpg", drag);
+
+            // The watcher on every drive can't start here (Mono walks /proc from the root and is
+            // refused), so no drop is seen; the calls still answer.
+            Call("RegisterFileWatcher", "~ValnoRia.tmp");
+            Call("SetDropProcessInformation");
+            Call("ReturnDragStart", drag);
+            Assert.Contains("pic.jpg", NextPhoneCommand("RecvDragStartCommand"));
+            Call("DeregisterFileWatcher", true, string.Empty);
+
+            var dropped = NewFile("pic.jpg", 10);
+            Call("RemoveFile", dropped);
+            WaitUntil(() => !File.Exists(dropped));
+        }
+
+        [Fact]
+        public void ClipboardStartsOnTheClipboardSocketTakesThePhonesDataAndStops()
+        {
+            StartSession();
+            Call("StartClipboard", false);
+            Assert.Contains("\"isSync\":true", NextPhoneCommand("RecvClipdataSyncCommand"));
+            NextPhoneCommand("RecvSocketServerOpenedCommand", "\"CLIPBOARD\"");
+            WaitUntil(() => (int)Call("GetClipboardStatus") == (int)ClipboardStatus.Connected);
+            Assert.Equal(true, Call("IsClipboardOn"));
+            NextCallback("OnClipboardStatusChanged", ((int)ClipboardStatus.Connected).ToString());
+
+            phoneChannel.Send("{\"CMD\":\"RecvClipdataSyncCommand\",\"VERSION\":14,\"BODY\":{\"clipboardSyncData\":{\"isSync\":true,\"type\":1,\"clipData\":\"hello\"}}}").Wait();
+
+            Call("StopClipboard");
+            Assert.Contains("\"isSync\":false", NextPhoneCommand("RecvClipdataSyncCommand"));
+            WaitUntil(() => !(bool)Call("IsClipboardOn"));
+        }
+    }
+}
