@@ -30,33 +30,15 @@ namespace Tests
     /// The sharing jobs of ConnectionManagerService through ChildService as the program joins it,
     /// with the phone stand-in's notification channel and file transfer on free ports.
     /// </summary>
-    public class SharingTests : IDisposable
+    public class SharingTests : ServiceSession
     {
-        private static readonly byte[] SessionKey = Enumerable.Range(7, 32).Select(i => (byte)i).ToArray();
-
-        private readonly PhoneDevice phone;
-        private readonly NotificationChannel phoneChannel;
-        private readonly FileTransfer phoneFiles;
         private readonly string phoneFolder = Path.Combine(TestData.Folder, "PhoneFiles-" + Guid.NewGuid().ToString("N"));
-        private readonly BlockingCollection<string> phoneReceived = new BlockingCollection<string>();
-        private readonly AppServiceListener listener;
-        private readonly ManualResetEventSlim connected = new ManualResetEventSlim();
-        private readonly BlockingCollection<string> callbacks = new BlockingCollection<string>();
-        private readonly AppCommunication channel;
+        private readonly FileTransfer phoneFiles;
         private readonly Process appProcess;
-        private AppServiceConnection app;
 
         public SharingTests()
         {
-            phone = new PhoneDevice("02:00:00:00:00:01", "Phone", 0, 0, Path.Combine(TestData.Folder, "Phone-" + Guid.NewGuid().ToString("N") + ".json"), 2, false) { SessionKey = SessionKey };
-            phoneChannel = new NotificationChannel(phone, true);
-            phoneChannel.Received += json => phoneReceived.Add(json);
             phoneFiles = new FileTransfer(phoneChannel, phone, phoneFolder);
-            ValnoRiaSettings.ValnoRiaConnectionType = ValnoRiaConnectionType.WiFi;
-            ValnoRiaSettings.NotificationPortNumber = phoneChannel.Port;
-            ValnoRiaSettings.PhoneDeviceName = "Phone";
-            AuthenticationLocalSettings.TargetAuthenticationProtocolVersion = 13;
-            AuthenticationLocalSettings.AuthenticatedDevice = new AuthenticatedDeviceInfo("A1", "127.0.0.1", "127.0.0.1", SessionKey, DeviceKind.Phone);
 
             // The app's own process, which the service looks for by name before it reports a
             // finished transfer.
@@ -67,91 +49,12 @@ namespace Tests
             }
 
             appProcess = Process.Start(appFile, "600");
-
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            Environment.SetEnvironmentVariable("PROGRAM_APPSERVICE_PORT", ((IPEndPoint)port.LocalEndpoint).Port.ToString());
-            port.Stop();
-            listener = new AppServiceListener();
-            listener.Start(details =>
-            {
-                app = details.AppServiceConnection;
-                app.RequestReceived += async (sender, args) =>
-                {
-                    var message = args.Request.Message;
-                    callbacks.Add((string)message["MethodName"] + (message.ContainsKey("Parameter0") ? " " + message["Parameter0"] : string.Empty));
-                    await args.Request.SendResponseAsync(new ValueSet());
-                };
-                connected.Set();
-            });
-            channel = AppCommunication.CreateChannel("ConnectionManagerService", "Program");
-            channel.AddCallbackInstance(ChildService.Instance);
-            channel.ConnectAppServiceAsync().Wait();
-            Assert.True(connected.Wait(10000));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            ChildService.Instance.Deinitialize().Wait();
-            LogManager.Instance.Start(TestData.Channel);
-            channel.StopAppService();
-            listener.Stop();
-            phoneChannel.Dispose();
             appProcess.Kill();
-            AuthenticationLocalSettings.AuthenticatedDevice = null;
-            ValnoRiaSettings.ValnoRiaConnectionType = ValnoRiaConnectionType.Bluetooth;
-        }
-
-        private object Call(string method, params object[] parameters)
-        {
-            var response = app.SendMessageAsync(new MessageContainer(method, parameters.Length == 0 ? null : parameters).ToValueSet()).AsTask().Result;
-            Assert.Equal(AppServiceResponseStatus.Success, response.Status);
-            return response.Message["return"];
-        }
-
-        private string NextCallback(string name, string part = "")
-        {
-            string callback;
-            while (callbacks.TryTake(out callback, 20000))
-            {
-                if (callback.StartsWith(name + " ") && callback.Contains(part) || callback == name)
-                {
-                    return callback;
-                }
-            }
-
-            throw new TimeoutException(name);
-        }
-
-        private string NextPhoneCommand(string cmd, string part = "")
-        {
-            string json;
-            while (phoneReceived.TryTake(out json, 20000))
-            {
-                if (json.Contains("\"CMD\":\"" + cmd + "\"") && json.Contains(part))
-                {
-                    return json;
-                }
-            }
-
-            throw new TimeoutException(cmd);
-        }
-
-        private static void WaitUntil(Func<bool> condition)
-        {
-            for (var i = 0; i < 150 && !condition(); i++)
-            {
-                Thread.Sleep(100);
-            }
-
-            Assert.True(condition());
-        }
-
-        private void StartSession()
-        {
-            Call("StartService");
-            NextPhoneCommand("RecvHandshakeCommand");
-            WaitUntil(() => (bool)Call("IsTargetDeviceNotificationVersionEqualOrHigherThanThisVersion", 14));
+            base.Dispose();
         }
 
         private static string NewFile(string name, int size)
