@@ -47,7 +47,7 @@ namespace Phone
             try
             {
                 byte[] tag;
-                while ((tag = await ReadAsync(2)) != null)
+                while ((tag = await NotificationChannel.ReadAsync(stream, 2)) != null)
                 {
                     if (tag[0] == 0xFF && (tag[1] == 0xFD || tag[1] == 0xFE))
                     {
@@ -55,8 +55,8 @@ namespace Phone
                         continue;
                     }
 
-                    var length = await ReadAsync(2);
-                    var value = await ReadAsync(length[0] << 8 | length[1]);
+                    var length = await NotificationChannel.ReadAsync(stream, 2);
+                    var value = await NotificationChannel.ReadAsync(stream, length[0] << 8 | length[1]);
                     var packet = new ResponsePacket(tag.Concat(length).Concat(value).ToArray());
                     pcId = packet.DeviceId;
                     pcName = packet.DeviceName;
@@ -85,24 +85,6 @@ namespace Phone
         /// <summary>
         /// Null when the PC closes the connection first.
         /// </summary>
-        private async Task<byte[]> ReadAsync(int count)
-        {
-            var data = new byte[count];
-            var read = 0;
-            while (read < count)
-            {
-                var received = await stream.ReadAsync(data, read, count - read);
-                if (received == 0)
-                {
-                    return null;
-                }
-
-                read += received;
-            }
-
-            return data;
-        }
-
         private async Task OnRegistrationRequest(CdfRegistrationRequestBody request)
         {
             if (phone.PairedPcs.Read().Count(x => x.PcId != pcId) >= phone.MaxPcs)

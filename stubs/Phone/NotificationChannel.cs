@@ -104,7 +104,7 @@ namespace Phone
             Console.WriteLine("PC disconnected : notification channel");
         }
 
-        private static async Task<byte[]> ReadAsync(NetworkStream stream, int count)
+        internal static async Task<byte[]> ReadAsync(NetworkStream stream, int count)
         {
             var data = new byte[count];
             var read = 0;
