@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using ConnectionManagerService;
 using Phone;
+using Quavilor.Devices.WiFi;
 using Quavilor.ApplicationModel.AppService;
 using Quavilor.Foundation.Diagnostics;
 using Quavilor.ValnoRia.Settings;
@@ -44,6 +45,27 @@ namespace Tests
             Assert.Equal(true, Call("TurnOnWiFi"));
             Assert.Equal(-1, Call("GetNetworkAdapterErrorCode", "Wi-Fi"));
         }
+
+        [Fact]
+        public void MobileHotspotIsEnabledOnThePhoneJoinedWithItsInfoAndDisabled()
+        {
+            StartSession();
+            Call("StartMobileHotspot", true, true);
+            NextPhoneCommand("RecvHotspotControlCommand", "ENABLE");
+            WaitUntil(() => HotspotControlManager.Instance.HotspotStatus == HotspotStatus.Connected);
+            Assert.Equal(Radios.HotspotSsid, new WlanClient().Interfaces.Single().CurrentConnection.profileName);
+
+            // Past the code's check, 5 s after joining, that the connection is the hotspot's.
+            Thread.Sleep(6000);
+            Assert.Equal(HotspotStatus.Connected, HotspotControlManager.Instance.HotspotStatus);
+            Assert.Contains("<HotspotStatus>3<", (string)Call("GetNotificationSessionInfos"));
+
+            Call("StopMobileHotspot");
+            NextPhoneCommand("RecvHotspotControlCommand", "DISABLE");
+            WaitUntil(() => HotspotControlManager.Instance.HotspotStatus == HotspotStatus.Disconnected);
+            Assert.Null(new WlanClient().Interfaces.Single().CurrentConnection.profileName);
+        }
+
         [Fact]
         public void WiFiDirectConnectsToThePhoneAsGroupOwnerAndDisconnects()
         {

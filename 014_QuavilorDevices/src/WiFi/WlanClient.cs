@@ -1,9 +1,11 @@
 // The Wi-Fi adapter behind this client is a plain stand-in (wlanapi on Windows): one interface
-// whose radio is the Wi-Fi radio of Windows.Devices.Radios, with its profiles and its connection
-// kept in memory. No network is joined.
+// whose radio is the Wi-Fi radio of Windows.Devices.Radios, with its profiles kept in memory. The
+// network it joins is named in WiFiConnection.txt in the app data folder, where the connection
+// profile stand-in of Windows.Networking.Connectivity reads it. No network is joined.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Windows.Devices.Radios;
@@ -50,10 +52,27 @@ namespace Quavilor.Devices.WiFi
         {
             private readonly HashSet<string> profiles = new HashSet<string>();
             private readonly object profileLock = new object();
-            private string connectedProfile;
 
             internal WlanInterface()
             {
+            }
+
+            private static string ConnectionPath => Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "WiFiConnection.txt");
+
+            private string ConnectedProfile
+            {
+                get => File.Exists(ConnectionPath) ? File.ReadAllText(ConnectionPath) : null;
+                set
+                {
+                    if (value == null)
+                    {
+                        File.Delete(ConnectionPath);
+                    }
+                    else
+                    {
+                        File.WriteAllText(ConnectionPath, value);
+                    }
+                }
             }
 
             public string InterfaceName => "Wi-Fi";
@@ -71,15 +90,15 @@ namespace Quavilor.Devices.WiFi
                     {
                         if (GetWiFiRadio().State != RadioState.On)
                         {
-                            connectedProfile = null;
+                            ConnectedProfile = null;
                         }
 
-                        return connectedProfile != null ? Wlan.WlanInterfaceState.Connected : Wlan.WlanInterfaceState.Disconnected;
+                        return ConnectedProfile != null ? Wlan.WlanInterfaceState.Connected : Wlan.WlanInterfaceState.Disconnected;
                     }
                 }
             }
 
-            public Wlan.WlanConnectionAttributes CurrentConnection => new Wlan.WlanConnectionAttributes { isState = InterfaceState, profileName = connectedProfile };
+            public Wlan.WlanConnectionAttributes CurrentConnection => new Wlan.WlanConnectionAttributes { isState = InterfaceState, profileName = ConnectedProfile };
 
             /// <summary>
             /// Stores the profile by the name its XML gives.
@@ -114,7 +133,7 @@ namespace Quavilor.Devices.WiFi
                         return false;
                     }
 
-                    connectedProfile = profile;
+                    ConnectedProfile = profile;
                     return true;
                 }
             }
@@ -127,9 +146,9 @@ namespace Quavilor.Devices.WiFi
                 lock (profileLock)
                 {
                     profiles.Remove(profileName);
-                    if (connectedProfile == profileName)
+                    if (ConnectedProfile == profileName)
                     {
-                        connectedProfile = null;
+                        ConnectedProfile = null;
                     }
                 }
             }

@@ -1,7 +1,9 @@
-// Stand-in for Windows.Networking.Connectivity connection profiles: this machine reports the
-// loopback interface only, so its one profile is the loopback one, connected with local access
-// and no internet access.
+// Stand-in for Windows.Networking.Connectivity connection profiles, with local access and no
+// internet access. While the Wi-Fi adapter stand-in has joined a network (its name in
+// WiFiConnection.txt in the app data folder), the profile is that Wi-Fi network's; otherwise it
+// is the loopback one.
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Foundation;
@@ -18,12 +20,14 @@ namespace Windows.Networking.Connectivity
     {
         public static ConnectionProfile GetInternetConnectionProfile()
         {
-            return ConnectionProfile.Loopback;
+            var path = Path.Combine(Windows.Storage.AppDataFolder.Get(), ConnectionProfile.WiFiConnectionFileName);
+            var wifiName = File.Exists(path) ? File.ReadAllText(path).Trim() : string.Empty;
+            return wifiName.Length > 0 ? new ConnectionProfile(wifiName, true) : ConnectionProfile.Loopback;
         }
 
         public static IAsyncOperation<IReadOnlyList<ConnectionProfile>> FindConnectionProfilesAsync(ConnectionProfileFilter pProfileFilter)
         {
-            return AsyncInfo.Run(token => Task.FromResult<IReadOnlyList<ConnectionProfile>>(new[] { ConnectionProfile.Loopback }));
+            return AsyncInfo.Run(token => Task.FromResult<IReadOnlyList<ConnectionProfile>>(new[] { GetInternetConnectionProfile() }));
         }
     }
 
@@ -34,17 +38,21 @@ namespace Windows.Networking.Connectivity
 
     public sealed class ConnectionProfile
     {
-        internal static readonly ConnectionProfile Loopback = new ConnectionProfile();
+        internal const string WiFiConnectionFileName = "WiFiConnection.txt";
+        internal static readonly ConnectionProfile Loopback = new ConnectionProfile("Loopback", false);
 
-        private ConnectionProfile()
+        internal ConnectionProfile(string profileName, bool isWlanConnectionProfile)
         {
+            ProfileName = profileName;
+            IsWlanConnectionProfile = isWlanConnectionProfile;
+            NetworkAdapter = new NetworkAdapter(isWlanConnectionProfile ? 71u : 24u);
         }
 
-        public string ProfileName => "Loopback";
+        public string ProfileName { get; }
 
-        public bool IsWlanConnectionProfile => false;
+        public bool IsWlanConnectionProfile { get; }
 
-        public NetworkAdapter NetworkAdapter { get; } = new NetworkAdapter();
+        public NetworkAdapter NetworkAdapter { get; }
 
         public NetworkConnectivityLevel GetNetworkConnectivityLevel()
         {
@@ -54,11 +62,12 @@ namespace Windows.Networking.Connectivity
 
     public sealed class NetworkAdapter
     {
-        internal NetworkAdapter()
+        internal NetworkAdapter(uint ianaInterfaceType)
         {
+            IanaInterfaceType = ianaInterfaceType;
         }
 
-        // 24 is the IANA interface type of a software loopback interface.
-        public uint IanaInterfaceType => 24;
+        // IANA interface types: 24 a software loopback interface, 71 an IEEE 802.11 (Wi-Fi) one.
+        public uint IanaInterfaceType { get; }
     }
 }
