@@ -14,6 +14,7 @@ using Quavilor.Data.Json;
 using Quavilor.Foundation.Diagnostics;
 using Quavilor.ValnoRia.Notification.Configuration;
 using Quavilor.ValnoRia.Notification.Data;
+using Quavilor.ValnoRia.Notification.DataContracts;
 using Quavilor.ValnoRia.Notification.Managers;
 using Quavilor.ValnoRia.Notification.Messages;
 using Quavilor.ValnoRia.Settings;
@@ -69,6 +70,23 @@ namespace Tests
         private static NotificationData StoredFile(Guid shareId) =>
             NotificationDataManager.Instance.GetNotificationDataList(true).Result.FirstOrDefault(n => n.ShareID == shareId.ToString());
 
+        /// <summary>
+        /// The app's calls that share the files from the PC; gives their paths as the app gives them.
+        /// </summary>
+        private List<string> ShareFromThePc(string[] files, Guid packageId, List<Guid> shareIds, List<Guid> uniqueIds)
+        {
+            var sizes = files.Select(f => (ulong)new FileInfo(f).Length).ToList();
+            var empties = files.Select(f => string.Empty).ToList();
+            var noFolders = files.Select(f => Guid.Empty).ToList();
+
+            // The app gives Windows paths, which the service splits at backslashes.
+            var paths = files.Select(f => f.Replace('/', '\\')).ToList();
+            var names = files.Select(Path.GetFileName).ToList();
+            var tag = (string)Call("AddFileContents", packageId, DateTime.Now.Ticks.ToString(), paths, sizes, shareIds, noFolders, empties, uniqueIds, names, empties, true);
+            Call("StartFileSharing", "Files", string.Empty, shareIds, noFolders, packageId, paths, sizes, names, empties, true, new Point(-1, -1), uniqueIds, new List<string>(), tag);
+            return paths;
+        }
+
         [Fact]
         public void FileShareFromThePcReachesThePhoneWithTheSameBytesAndIsRecorded()
         {
@@ -78,15 +96,7 @@ namespace Tests
             var packageId = Guid.NewGuid();
             var shareIds = new List<Guid> { Guid.NewGuid(), Guid.NewGuid() };
             var uniqueIds = new List<Guid> { Guid.NewGuid(), Guid.NewGuid() };
-            var sizes = files.Select(f => (ulong)new FileInfo(f).Length).ToList();
-            var empties = new List<string> { string.Empty, string.Empty };
-            var noFolders = new List<Guid> { Guid.Empty, Guid.Empty };
-
-            // The app gives Windows paths, which the service splits at backslashes.
-            var paths = files.Select(f => f.Replace('/', '\\')).ToList();
-            var names = files.Select(Path.GetFileName).ToList();
-            var tag = (string)Call("AddFileContents", packageId, DateTime.Now.Ticks.ToString(), paths, sizes, shareIds, noFolders, empties, uniqueIds, names, empties, true);
-            Call("StartFileSharing", "Files", string.Empty, shareIds, noFolders, packageId, paths, sizes, names, empties, true, new Point(-1, -1), uniqueIds, new List<string>(), tag);
+            var paths = ShareFromThePc(files, packageId, shareIds, uniqueIds);
 
             NextCallback("OnFileTransferProgressChanged");
             Assert.Equal(new object[] { true, 2 }, new[] { Call("IsFileSharing"), Call("GetSharingFilesCount") });
@@ -113,6 +123,52 @@ namespace Tests
             Call("SetFileSharing", false);
             Assert.Equal(false, Call("IsFileSharing"));
             Assert.True((long)Call("GetFreeSpace", string.Empty) > 0);
+        }
+
+        [Fact]
+        public void CancelFileTransferStopsARunningTransferAndCleanUpRecordsTheAppsStatus()
+        {
+            // A phone that answers the transfer start but reads only the first byte holds the PC's
+            // sending of a file larger than the loopback socket buffers.
+            using (var holding = new NotificationChannel(phone, true))
+            {
+                var received = new BlockingCollection<FlowMessage>();
+                holding.Received += json => received.Add(JsonDataSerializer.Deserialize<FlowMessage>(json));
+                ValnoRiaSettings.NotificationPortNumber = holding.Port;
+                Call("StartService");
+                WaitUntil(() => (bool)Call("IsTargetDeviceNotificationVersionEqualOrHigherThanThisVersion", 14));
+                var packageId = Guid.NewGuid();
+                var shareIds = new List<Guid> { Guid.NewGuid() };
+                ShareFromThePc(new[] { NewFile("held.bin", 16 << 20) }, packageId, shareIds, new List<Guid> { Guid.NewGuid() });
+
+                var sockets = new Dictionary<string, TcpClient>();
+                FlowMessage message;
+                while (received.TryTake(out message, 20000) && message.Cmd != nameof(FlowCommandType.RecvSocketTransferStartCommand))
+                {
+                    if (message.Cmd == nameof(FlowCommandType.RecvSocketServerOpenedCommand))
+                    {
+                        var server = message.Body.SocketServerInfo;
+                        sockets[server.Type] = new TcpClient { ReceiveBufferSize = 4096 };
+                        sockets[server.Type].Connect(server.Address, server.Port);
+                    }
+                }
+
+                holding.Send(JsonDataSerializer.Serialize(message)).Wait();
+                sockets["FILE_SHARE"].GetStream().ReadByte();
+                Assert.Equal(true, Call("IsFileSharing"));
+                Call("CancelFileTransfer", new List<string>(), false);
+                while (received.TryTake(out message, 20000) && message.Cmd != nameof(FlowCommandType.RecvShareStopCommand))
+                {
+                }
+
+                Assert.Equal(nameof(FlowCommandType.RecvShareStopCommand), message.Cmd);
+                Assert.Equal("OnFileTransferFinished 0", NextCallback("OnFileTransferFinished"));
+                WaitUntil(() => !(bool)Call("IsFileSharing"));
+
+                Call("CleanUpFileTransferStatus", shareIds, new List<int> { (int)FileShareStatus.SendingCanceled }, true);
+                WaitUntil(() => StoredFile(packageId).Files.Single().FileTransferStatus == FileShareStatus.SendingCanceled);
+                sockets.Values.ToList().ForEach(socket => socket.Close());
+            }
         }
 
         [Fact]
