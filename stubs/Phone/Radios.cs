@@ -1,10 +1,10 @@
 // Stand-in for the phone: its mobile hotspot and its Wi-Fi Direct radio, as the notification
 // channel's commands drive them. Asked to enable its hotspot (RESULT "ENABLE" or "CheckPassword"),
 // the phone answers with the hotspot's SSID, password and address; asked to disable it, it answers
-// "DISABLE" once its hotspot is off, a second later. Asked to start Wi-Fi Direct as group owner (RecvWidiStartMemberCommand), it announces
-// itself ("mac address|name") in WiFiDirectDevices.txt in the app data folder, where the PC's
-// Wi-Fi Direct stand-in finds it, and answers with its address; asked to stop
-// (RecvWidiStopMemberCommand), it takes its line out again. No radio is used.
+// "DISABLE" once its hotspot is off, a second later. Asked to start Wi-Fi Direct as group owner
+// (RecvWidiStartMemberCommand), it announces itself ("mac address|name") in WiFiDirectDevices.txt
+// in the app data folder, where the PC's Wi-Fi Direct stand-in finds it, and answers with its
+// address; asked to stop (RecvWidiStopMemberCommand), it takes its line out again. No radio is used.
 using System;
 using System.IO;
 using System.Linq;
