@@ -1,19 +1,13 @@
 using System;
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using Quavilor.ApplicationModel.AppService;
 using Quavilor.ValnoRia.Settings;
 using Quavilor.ValnoRia.Settings.Authentication;
-using Windows.ApplicationModel.AppService;
-using Windows.Foundation.Collections;
 using Xunit;
 using Service = CompanionDeviceService.CompanionDeviceService;
 
@@ -21,43 +15,6 @@ namespace Tests
 {
     public class CompanionDeviceServiceTests
     {
-        /// <summary>
-        /// Plays the app: takes the service's connection, records the callbacks it receives and
-        /// answers each of them.
-        /// </summary>
-        private sealed class AppSide : IDisposable
-        {
-            private readonly AppServiceListener listener;
-            private readonly ManualResetEventSlim connected = new ManualResetEventSlim();
-
-            public AppSide()
-            {
-                var port = new TcpListener(IPAddress.Loopback, 0);
-                port.Start();
-                Environment.SetEnvironmentVariable("PROGRAM_APPSERVICE_PORT", ((IPEndPoint)port.LocalEndpoint).Port.ToString());
-                port.Stop();
-                listener = new AppServiceListener();
-                listener.Start(details =>
-                {
-                    Connection = details.AppServiceConnection;
-                    Connection.RequestReceived += async (sender, args) =>
-                    {
-                        Callbacks.Add((string)args.Request.Message["MethodName"]);
-                        await args.Request.SendResponseAsync(new ValueSet());
-                    };
-                    connected.Set();
-                });
-            }
-
-            public AppServiceConnection Connection { get; private set; }
-
-            public BlockingCollection<string> Callbacks { get; } = new BlockingCollection<string>();
-
-            public bool WaitConnected() => connected.Wait(10000);
-
-            public void Dispose() => listener.Stop();
-        }
-
         [Fact]
         public async Task SessionLockClearsTheAuthenticatedDeviceAndTellsTheApp()
         {

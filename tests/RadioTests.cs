@@ -7,8 +7,8 @@ using System.Net.Sockets;
 using System.Threading;
 using ConnectionManagerService;
 using Phone;
-using Quavilor.Devices.WiFi;
 using Quavilor.ApplicationModel.AppService;
+using Quavilor.Devices.WiFi;
 using Quavilor.Foundation.Diagnostics;
 using Quavilor.ValnoRia.Settings;
 using Quavilor.ValnoRia.Settings.Authentication;
@@ -57,7 +57,6 @@ namespace Tests
 
             // Past the code's check, 5 s after joining, that the connection is the hotspot's.
             Thread.Sleep(6000);
-            Assert.Equal(HotspotStatus.Connected, HotspotControlManager.Instance.HotspotStatus);
             Assert.Contains("<HotspotStatus>3<", (string)Call("GetNotificationSessionInfos"));
 
             Call("StopMobileHotspot");

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using ConnectionManagerService;
 using Phone;
@@ -13,7 +11,6 @@ using Quavilor.ValnoRia.Notification.Configuration;
 using Quavilor.ValnoRia.Settings;
 using Quavilor.ValnoRia.Settings.Authentication;
 using Windows.ApplicationModel.AppService;
-using Windows.Foundation.Collections;
 using Xunit;
 
 namespace Tests
@@ -29,11 +26,9 @@ namespace Tests
         protected readonly PhoneDevice phone;
         protected readonly NotificationChannel phoneChannel;
         private readonly BlockingCollection<string> phoneReceived = new BlockingCollection<string>();
-        private readonly AppServiceListener listener;
-        private readonly ManualResetEventSlim connected = new ManualResetEventSlim();
-        protected readonly BlockingCollection<string> callbacks = new BlockingCollection<string>();
+        private readonly AppSide app;
+        protected readonly BlockingCollection<string> callbacks;
         private readonly AppCommunication channel;
-        private AppServiceConnection app;
 
         protected ServiceSession()
         {
@@ -46,26 +41,12 @@ namespace Tests
             AuthenticationLocalSettings.TargetAuthenticationProtocolVersion = 13;
             AuthenticationLocalSettings.AuthenticatedDevice = new AuthenticatedDeviceInfo("A1", "127.0.0.1", "127.0.0.1", SessionKey, DeviceKind.Phone);
 
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            Environment.SetEnvironmentVariable("PROGRAM_APPSERVICE_PORT", ((IPEndPoint)port.LocalEndpoint).Port.ToString());
-            port.Stop();
-            listener = new AppServiceListener();
-            listener.Start(details =>
-            {
-                app = details.AppServiceConnection;
-                app.RequestReceived += async (sender, args) =>
-                {
-                    var message = args.Request.Message;
-                    callbacks.Add((string)message["MethodName"] + (message.ContainsKey("Parameter0") ? " " + message["Parameter0"] : string.Empty));
-                    await args.Request.SendResponseAsync(new ValueSet());
-                };
-                connected.Set();
-            });
+            app = new AppSide();
+            callbacks = app.Callbacks;
             channel = AppCommunication.CreateChannel("ConnectionManagerService", "Program");
             channel.AddCallbackInstance(ChildService.Instance);
             channel.ConnectAppServiceAsync().Wait();
-            Assert.True(connected.Wait(10000));
+            Assert.True(app.WaitConnected());
         }
 
         public virtual void Dispose()
@@ -73,7 +54,7 @@ namespace Tests
             ChildService.Instance.Deinitialize().Wait();
             LogManager.Instance.Start(TestData.Channel);
             channel.StopAppService();
-            listener.Stop();
+            app.Dispose();
             phoneChannel.Dispose();
             AuthenticationLocalSettings.AuthenticatedDevice = null;
             NotificationLocalSettings.DoNotDisturbMode = false;
@@ -85,7 +66,7 @@ namespace Tests
         /// </summary>
         protected object Call(string method, params object[] parameters)
         {
-            var response = app.SendMessageAsync(new MessageContainer(method, parameters.Length == 0 ? null : parameters).ToValueSet()).AsTask().Result;
+            var response = app.Connection.SendMessageAsync(new MessageContainer(method, parameters.Length == 0 ? null : parameters).ToValueSet()).AsTask().Result;
             Assert.Equal(AppServiceResponseStatus.Success, response.Status);
             return response.Message["return"];
         }

@@ -148,11 +148,12 @@ namespace Tests
                     if (message.Cmd == nameof(FlowCommandType.RecvSocketServerOpenedCommand))
                     {
                         var server = message.Body.SocketServerInfo;
-                        sockets[server.Type] = new TcpClient { ReceiveBufferSize = 4096 };
+                        sockets[server.Type] = new TcpClient { ReceiveBufferSize = 4096, ReceiveTimeout = 20000 };
                         sockets[server.Type].Connect(server.Address, server.Port);
                     }
                 }
 
+                Assert.Equal(nameof(FlowCommandType.RecvSocketTransferStartCommand), message.Cmd);
                 holding.Send(JsonDataSerializer.Serialize(message)).Wait();
                 sockets["FILE_SHARE"].GetStream().ReadByte();
                 Assert.Equal(true, Call("IsFileSharing"));
