@@ -62,7 +62,16 @@ namespace Windows.Storage
             var path = Path.Combine(AppDataFolder.Get(), SignalFileName);
             try
             {
-                return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
+                if (!File.Exists(path))
+                {
+                    return string.Empty;
+                }
+
+                // Read without holding off a writer of the same process, which Mono would refuse.
+                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                {
+                    return reader.ReadToEnd();
+                }
             }
             catch (IOException)
             {
