@@ -19,7 +19,8 @@ namespace Tests
 
                 OfficeWorker.Create(shaper).AddFile(file, "received - " + shaper.ProgramID);
 
-                var added = File.ReadAllLines(TestData.LogFile).Skip(before).ToList();
+                // Lines of other parts still at work after an earlier test are left aside.
+                var added = File.ReadAllLines(TestData.LogFile).Skip(before).Where(line => line.Contains("[OfficeShaperBase]")).ToList();
                 Assert.Single(added);
                 Assert.Contains("[OfficeShaperBase][Add](31) Exception : ", added[0]);
             }
