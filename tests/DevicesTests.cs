@@ -28,20 +28,6 @@ namespace Tests
         }
 
         [Fact]
-        public async Task WiFiTurnsOffAndBackOnThroughTheAdapterAndTheRadio()
-        {
-            Assert.True(RadioController.TurnOffWiFi());
-            Assert.False(RadioController.IsWiFiOn());
-            Assert.True(RadioController.IsWiFiAvailable());
-            Assert.True(RadioController.EnsureNetworkAvailable());
-            Assert.True(RadioController.IsWiFiOn());
-
-            Assert.True(RadioController.TurnOffWiFi());
-            Assert.True(await RadioController.TurnOnWiFiWithRadioAccess());
-            Assert.True(RadioController.IsWiFiOn());
-        }
-
-        [Fact]
         public async Task WithoutABluetoothRadioTheLocalAddressIsZero()
         {
             Assert.Equal(0UL, BluetoothController.GetLocalBluetoothAddress());

@@ -8,6 +8,7 @@ using System.Threading;
 using ConnectionManagerService;
 using Phone;
 using Quavilor.ApplicationModel.AppService;
+using Quavilor.Devices.Radios;
 using Quavilor.Devices.WiFi;
 using Quavilor.Foundation.Diagnostics;
 using Quavilor.ValnoRia.Settings;
@@ -35,12 +36,17 @@ namespace Tests
         }
 
         [Fact]
-        public void WiFiRadioAndAdapterAnswerOnTheStandIns()
+        public void WiFiTurnsOffAndBackOnThroughTheAdapterAndTheRadio()
         {
             Assert.Equal(true, Call("IsWiFiAvailable"));
             Assert.Equal(true, Call("TurnOffWiFi"));
             Assert.Equal(false, Call("IsWiFiOn"));
             Assert.Equal(true, Call("EnsureNetworkAvailable"));
+            Assert.Equal(true, Call("IsWiFiOn"));
+
+            // One radio: turned on by radio access, the adapter's radio is on.
+            Assert.Equal(true, Call("TurnOffWiFi"));
+            Assert.True(RadioController.TurnOnWiFiWithRadioAccess().Result);
             Assert.Equal(true, Call("IsWiFiOn"));
             Assert.Equal(true, Call("TurnOnWiFi"));
             Assert.Equal(-1, Call("GetNetworkAdapterErrorCode", "Wi-Fi"));
@@ -62,7 +68,25 @@ namespace Tests
             Call("StopMobileHotspot");
             NextPhoneCommand("RecvHotspotControlCommand", "DISABLE");
             WaitUntil(() => HotspotControlManager.Instance.HotspotStatus == HotspotStatus.Disconnected);
-            Assert.Null(new WlanClient().Interfaces.Single().CurrentConnection.profileName);
+            Assert.Equal(Wlan.WlanInterfaceState.Disconnected, new WlanClient().Interfaces.Single().InterfaceState);
+        }
+
+        [Fact]
+        public void HotspotJoinedWithWiFiOffTurnsWiFiOnAndItsLinkEndsWhenWiFiIsTurnedOff()
+        {
+            StartSession();
+            Call("TurnOffWiFi");
+            Call("StartMobileHotspot", true, true);
+            NextPhoneCommand("RecvHotspotControlCommand", "ENABLE");
+            WaitUntil(() => HotspotControlManager.Instance.HotspotStatus == HotspotStatus.Connected);
+            Assert.Equal(true, Call("IsWiFiOn"));
+
+            // Once the code watches the link, 5 s after joining.
+            Thread.Sleep(6000);
+            Call("TurnOffWiFi");
+            WaitUntil(() => HotspotControlManager.Instance.HotspotStatus == HotspotStatus.Disconnected);
+            Assert.Contains("<HotspotStatus>1<", (string)Call("GetNotificationSessionInfos"));
+            Call("TurnOnWiFi");
         }
 
         [Fact]

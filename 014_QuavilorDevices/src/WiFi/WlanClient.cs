@@ -1,155 +1,150 @@
-// The Wi-Fi adapter behind this client is a plain stand-in (wlanapi on Windows): one interface
-// whose radio is the Wi-Fi radio of Windows.Devices.Radios, with its profiles kept in memory. The
-// network it joins is named in WiFiConnection.txt in the app data folder, where the connection
-// profile stand-in of Windows.Networking.Connectivity reads it. No network is joined.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.IO;
 using System.Linq;
-using System.Xml.Linq;
-using Windows.Devices.Radios;
+using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
+using System.Threading;
 
 namespace Quavilor.Devices.WiFi
 {
     /// <summary>
-    /// Client of the Wi-Fi adapter: its interfaces and its radio.
+    /// Client of the Native Wifi API: a handle, open until Dispose, to the Wi-Fi interfaces and
+    /// their radios.
     /// </summary>
     public class WlanClient : IDisposable
     {
-        private static readonly WlanInterface wlanInterface = new WlanInterface();
+        private IntPtr clientHandle;
 
-        public IEnumerable<WlanInterface> Interfaces => new[] { wlanInterface };
+        public WlanClient()
+        {
+            Wlan.ThrowIfError(Wlan.WlanOpenHandle(Wlan.ClientVersion, IntPtr.Zero, out _, out clientHandle));
+        }
+
+        public IEnumerable<WlanInterface> Interfaces
+        {
+            get
+            {
+                Wlan.ThrowIfError(Wlan.WlanEnumInterfaces(clientHandle, IntPtr.Zero, out var list));
+                try
+                {
+                    // Two DWORDs (the count and the index) come before the entries.
+                    var size = Marshal.SizeOf<Wlan.WlanInterfaceInfo>();
+                    return Enumerable.Range(0, Marshal.ReadInt32(list))
+                        .Select(i => new WlanInterface(this, Marshal.PtrToStructure<Wlan.WlanInterfaceInfo>(list + 8 + i * size)))
+                        .ToList();
+                }
+                finally
+                {
+                    Wlan.WlanFreeMemory(list);
+                }
+            }
+        }
 
         public bool IsWiFiOn()
         {
-            return GetWiFiRadio().State == RadioState.On;
+            return Interfaces.Any(wlanInterface => wlanInterface.RadioState == Wlan.Dot11RadioState.On);
         }
 
         public bool TurnOnWiFi()
         {
-            return GetWiFiRadio().SetStateAsync(RadioState.On).AsTask().Result == RadioAccessStatus.Allowed;
+            return SetRadioState(Wlan.Dot11RadioState.On);
         }
 
         public bool TurnOffWiFi()
         {
-            return GetWiFiRadio().SetStateAsync(RadioState.Off).AsTask().Result == RadioAccessStatus.Allowed;
+            return SetRadioState(Wlan.Dot11RadioState.Off);
         }
 
         public void Dispose()
         {
+            if (clientHandle != IntPtr.Zero)
+            {
+                Wlan.WlanCloseHandle(clientHandle, IntPtr.Zero);
+                clientHandle = IntPtr.Zero;
+            }
         }
 
-        private static Radio GetWiFiRadio()
+        private bool SetRadioState(Wlan.Dot11RadioState state)
         {
-            return Radio.GetRadiosAsync().AsTask().Result.First(radio => radio.Kind == RadioKind.WiFi);
+            var interfaces = Interfaces.ToList();
+            interfaces.ForEach(wlanInterface => wlanInterface.SetRadioState(state));
+            return interfaces.Count > 0;
         }
 
         /// <summary>
-        /// A Wi-Fi interface: the names of its stored profiles, and the profile it is connected with.
+        /// A Wi-Fi interface of the client.
         /// </summary>
         public class WlanInterface
         {
-            private readonly HashSet<string> profiles = new HashSet<string>();
-            private readonly object profileLock = new object();
+            private readonly WlanClient client;
+            private Wlan.WlanInterfaceInfo info;
 
-            internal WlanInterface()
+            internal WlanInterface(WlanClient client, Wlan.WlanInterfaceInfo info)
             {
+                this.client = client;
+                this.info = info;
             }
 
-            private static string ConnectionPath => Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "WiFiConnection.txt");
+            public string InterfaceName => NetworkInterface.GetAllNetworkInterfaces()
+                .FirstOrDefault(networkInterface => string.Equals(networkInterface.Id, info.interfaceGuid.ToString("B"), StringComparison.OrdinalIgnoreCase))?.Name;
 
-            private string ConnectedProfile
-            {
-                get => File.Exists(ConnectionPath) ? File.ReadAllText(ConnectionPath) : null;
-                set
-                {
-                    if (value == null)
-                    {
-                        File.Delete(ConnectionPath);
-                    }
-                    else
-                    {
-                        File.WriteAllText(ConnectionPath, value);
-                    }
-                }
-            }
+            public string InterfaceDescription => info.interfaceDescription;
 
-            public string InterfaceName => "Wi-Fi";
+            public Wlan.WlanInterfaceState InterfaceState => (Wlan.WlanInterfaceState)Query(Wlan.WlanIntfOpcode.InterfaceState, Marshal.ReadInt32);
 
-            public string InterfaceDescription => "Wi-Fi adapter (stand-in)";
+            public Wlan.WlanConnectionAttributes CurrentConnection => Query(Wlan.WlanIntfOpcode.CurrentConnection, Marshal.PtrToStructure<Wlan.WlanConnectionAttributes>);
 
-            /// <summary>
-            /// The connection ends when the radio is off.
-            /// </summary>
-            public Wlan.WlanInterfaceState InterfaceState
-            {
-                get
-                {
-                    lock (profileLock)
-                    {
-                        if (GetWiFiRadio().State != RadioState.On)
-                        {
-                            ConnectedProfile = null;
-                        }
+            // The software state of the first PHY, after the PHY count.
+            internal Wlan.Dot11RadioState RadioState => Query(Wlan.WlanIntfOpcode.RadioState, data => Marshal.PtrToStructure<Wlan.WlanPhyRadioState>(data + 4)).dot11SoftwareRadioState;
 
-                        return ConnectedProfile != null ? Wlan.WlanInterfaceState.Connected : Wlan.WlanInterfaceState.Disconnected;
-                    }
-                }
-            }
-
-            public Wlan.WlanConnectionAttributes CurrentConnection => new Wlan.WlanConnectionAttributes { isState = InterfaceState, profileName = ConnectedProfile };
-
-            /// <summary>
-            /// Stores the profile by the name its XML gives.
-            /// </summary>
             public Wlan.WlanReasonCode SetProfile(Wlan.WlanProfileFlags flags, string profileXml, bool overwrite)
             {
-                var root = XDocument.Parse(profileXml).Root;
-                var name = root.Element(root.Name.Namespace + "name").Value;
-                lock (profileLock)
-                {
-                    profiles.Add(name);
-                }
-
-                return Wlan.WlanReasonCode.Success;
+                Wlan.ThrowIfError(Wlan.WlanSetProfile(client.clientHandle, ref info.interfaceGuid, flags, profileXml, null, overwrite, IntPtr.Zero, out var reasonCode));
+                return reasonCode;
             }
 
             /// <summary>
-            /// Connects with a stored profile; false when there is none of that name. A powered-down
-            /// interface fails with a Win32Exception.
+            /// Connects and waits up to the timeout (milliseconds) for the connection to complete.
             /// </summary>
             public bool ConnectSynchronously(Wlan.WlanConnectionMode connectionMode, Wlan.Dot11BssType bssType, string profile, int connectTimeout)
             {
-                if (GetWiFiRadio().State != RadioState.On)
+                var parameters = new Wlan.WlanConnectionParameters { wlanConnectionMode = connectionMode, profile = profile, dot11BssType = bssType };
+                Wlan.ThrowIfError(Wlan.WlanConnect(client.clientHandle, ref info.interfaceGuid, ref parameters, IntPtr.Zero));
+                var deadline = DateTime.UtcNow.AddMilliseconds(connectTimeout);
+                while (InterfaceState != Wlan.WlanInterfaceState.Connected || CurrentConnection.profileName != profile)
                 {
-                    throw new Win32Exception("The wireless local area network interface is powered down.");
-                }
-
-                lock (profileLock)
-                {
-                    if (!profiles.Contains(profile))
+                    if (DateTime.UtcNow >= deadline)
                     {
                         return false;
                     }
 
-                    ConnectedProfile = profile;
-                    return true;
+                    Thread.Sleep(100);
                 }
+
+                return true;
             }
 
-            /// <summary>
-            /// Deleting the profile of the current connection disconnects.
-            /// </summary>
             public void DeleteProfile(string profileName)
             {
-                lock (profileLock)
+                Wlan.ThrowIfError(Wlan.WlanDeleteProfile(client.clientHandle, ref info.interfaceGuid, profileName, IntPtr.Zero));
+            }
+
+            internal void SetRadioState(Wlan.Dot11RadioState state)
+            {
+                var radioState = new Wlan.WlanPhyRadioState { dot11SoftwareRadioState = state };
+                Wlan.ThrowIfError(Wlan.WlanSetInterface(client.clientHandle, ref info.interfaceGuid, Wlan.WlanIntfOpcode.RadioState, Marshal.SizeOf(radioState), ref radioState, IntPtr.Zero));
+            }
+
+            private T Query<T>(Wlan.WlanIntfOpcode opCode, Func<IntPtr, T> read)
+            {
+                Wlan.ThrowIfError(Wlan.WlanQueryInterface(client.clientHandle, ref info.interfaceGuid, opCode, IntPtr.Zero, out _, out var data, IntPtr.Zero));
+                try
                 {
-                    profiles.Remove(profileName);
-                    if (ConnectedProfile == profileName)
-                    {
-                        ConnectedProfile = null;
-                    }
+                    return read(data);
+                }
+                finally
+                {
+                    Wlan.WlanFreeMemory(data);
                 }
             }
         }

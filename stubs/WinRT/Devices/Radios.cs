@@ -1,7 +1,9 @@
-// Stand-in for the radios of the PC (Windows.Devices.Radios): one Bluetooth radio and one Wi-Fi
-// radio, both on at start; their states are kept in memory and no hardware is switched. Access is
-// always allowed.
+// Stand-in for the radios of the PC (Windows.Devices.Radios): one Bluetooth radio, on at start with
+// its state kept in memory, and one Wi-Fi radio, the Wi-Fi adapter stand-in's (stubs/native/wlanapi.c):
+// "On" or "Off" in WiFiRadio.txt in the app data folder (on while there is none), and turning it off
+// leaves the joined network (WiFiConnection.txt). No hardware is switched. Access is always allowed.
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
@@ -43,11 +45,26 @@ namespace Windows.Devices.Radios
             Kind = kind;
         }
 
+        private RadioState state = RadioState.On;
+
         internal string Id { get; }
 
         public RadioKind Kind { get; }
 
-        public RadioState State { get; private set; } = RadioState.On;
+        private static string WiFiRadioPath => Path.Combine(Storage.AppDataFolder.Get(), "WiFiRadio.txt");
+
+        public RadioState State
+        {
+            get
+            {
+                if (Kind != RadioKind.WiFi)
+                {
+                    return state;
+                }
+
+                return File.Exists(WiFiRadioPath) && File.ReadAllText(WiFiRadioPath).Trim() == "Off" ? RadioState.Off : RadioState.On;
+            }
+        }
 
         public static string GetDeviceSelector()
         {
@@ -71,7 +88,19 @@ namespace Windows.Devices.Radios
 
         public IAsyncOperation<RadioAccessStatus> SetStateAsync(RadioState value)
         {
-            State = value;
+            if (Kind != RadioKind.WiFi)
+            {
+                state = value;
+            }
+            else
+            {
+                File.WriteAllText(WiFiRadioPath, value == RadioState.Off ? "Off" : "On");
+                if (value == RadioState.Off)
+                {
+                    File.Delete(Path.Combine(Storage.AppDataFolder.Get(), Networking.Connectivity.ConnectionProfile.WiFiConnectionFileName));
+                }
+            }
+
             return AsyncInfo.Run(token => Task.FromResult(RadioAccessStatus.Allowed));
         }
     }
