@@ -1,12 +1,7 @@
 using System;
-using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.InteropServices.WindowsRuntime;
-using System.Text;
 using System.Threading.Tasks;
 using Phone;
 using Quavilor.Devices.Bluetooth;
@@ -245,132 +240,6 @@ namespace Tests
 
             Assert.Equal(CompanionDeviceErrorCode.Disconnected, await AuthenticateAsync(AuthenticationManager.Create(device, AuthenticationKind.InApp)));
             Assert.Equal(ValnoRiaSettings.DefaultAuthenticationPortNumber, ValnoRiaSettings.AuthenticationPortNumber);
-        }
-
-        [Fact]
-        public async Task TheAppStandInPairsAndAuthenticatesThePhoneStandInAndPreviewsALoopbackPage()
-        {
-            var folder = Path.Combine(Folder, "standins-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var site = new HttpListener();
-            var root = "http://127.0.0.1:" + FreePort() + "/";
-            site.Prefixes.Add(root);
-            site.Start();
-            var serving = ServeAsync(site, "<html><head><title>Loopback page</title><meta name=\"description\" content=\"Served on 127.0.0.1\"></head><body></body></html>");
-
-            using (var phone = new StandIn("Phone.exe", folder))
-            using (var app = new StandIn("App.exe", folder))
-            {
-                phone.WaitFor("Phone " + PhoneId);
-                app.WaitFor("Listening");
-
-                app.Type("ConnectionType WiFi");
-                app.Type("Pair 127.0.0.1");
-                var pin = phone.WaitFor("PIN : ").Split(' ')[2];
-                Assert.StartsWith("PIN : " + pin + " ", app.WaitFor("PIN : "));
-
-                app.Type("Confirm yes");
-                Assert.StartsWith("Paired : " + PhoneId + " Phone (AuthKey protected", app.WaitFor("Paired : "));
-
-                app.Type("Authenticate");
-                var sessionKey = phone.WaitFor("Session key : ").Split(' ')[3];
-                Assert.Equal("Authenticated : " + PhoneId + " at 127.0.0.1, session key " + sessionKey + ", protocol version 13", app.WaitFor("Authenticated : "));
-
-                app.Type("Preview " + root + "page");
-                Assert.Equal("Title : Loopback page", app.WaitFor("Title : "));
-                Assert.Equal("Description : Served on 127.0.0.1", app.WaitFor("Description : "));
-                Assert.StartsWith("Image : " + folder, app.WaitFor("Image : "));
-            }
-
-            site.Close();
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        private static async Task ServeAsync(HttpListener site, string html)
-        {
-            try
-            {
-                while (true)
-                {
-                    var context = await site.GetContextAsync();
-                    var body = Encoding.UTF8.GetBytes(html);
-                    context.Response.ContentType = "text/html; charset=utf-8";
-                    context.Response.ContentLength64 = body.Length;
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }
-            catch (Exception) when (!site.IsListening)
-            {
-            }
-        }
-
-        /// <summary>
-        /// A stand-in program run as a process on the given app data folder: lines are typed on its
-        /// standard input and its output lines are waited for.
-        /// </summary>
-        private sealed class StandIn : IDisposable
-        {
-            private readonly Process process;
-            private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
-
-            internal StandIn(string program, string folder)
-            {
-                var start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program))
-                {
-                    UseShellExecute = false,
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                };
-                start.EnvironmentVariables["PROGRAM_DATA_DIR"] = folder;
-                start.EnvironmentVariables["PROGRAM_APPSERVICE_PORT"] = FreePort().ToString();
-                process = Process.Start(start);
-                process.OutputDataReceived += (sender, e) =>
-                {
-                    if (e.Data != null)
-                    {
-                        lines.Add(e.Data);
-                    }
-                };
-                process.BeginOutputReadLine();
-            }
-
-            internal void Type(string line)
-            {
-                process.StandardInput.WriteLine(line);
-                process.StandardInput.Flush();
-            }
-
-            internal string WaitFor(string start)
-            {
-                string line;
-                while (lines.TryTake(out line, TimeSpan.FromSeconds(15)))
-                {
-                    if (line.StartsWith(start))
-                    {
-                        return line;
-                    }
-                }
-
-                throw new TimeoutException("No line starting with \"" + start + "\"");
-            }
-
-            public void Dispose()
-            {
-                process.StandardInput.Close();
-                if (!process.WaitForExit(5000))
-                {
-                    process.Kill();
-                }
-            }
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PhoneThatNeverAnswersTheHandshakeIsDroppedWithItsPairing()
+        public void PhoneThatNeverAnswersTheHandshakeIsDroppedAndItsAuthenticationForgotten()
         {
             using (var silent = new NotificationChannel(phone, false))
             {

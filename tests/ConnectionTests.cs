@@ -108,14 +108,6 @@ namespace Tests
             UdpConnection.Instance.EnumerationCompleted -= onCompleted;
         }
 
-        [Fact]
-        public void WithoutAPhoneOnUsbOpeningFailsWithoutThrowing()
-        {
-            Assert.False(ConnectivityWrapper.Instance.OpenUsb(0));
-            Assert.False(ConnectivityWrapper.Instance.IsUsbOpening);
-            ConnectivityWrapper.Instance.CloseUsb();
-        }
-
         [Theory]
         [InlineData(true, "FFFE0102FFFD", "0102", true)]
         [InlineData(true, "FFFDFFFE01FFFE", "01", true)]

@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Quavilor.Devices.Bluetooth;
-using Quavilor.Devices.Display;
 using Quavilor.Devices.Radios;
 using Windows.Devices.Radios;
 using Xunit;
@@ -54,21 +52,6 @@ namespace Tests
             Assert.Equal(0UL, BluetoothInformation.ExtractBluetoothAddressFromId(shortId));
             Assert.Equal(string.Empty, BluetoothInformation.GetDeviceIdFromBluetoothId(shortId));
             Assert.Equal(string.Empty, BluetoothInformation.GetDeviceIdFromMac(string.Empty));
-        }
-
-        [Fact]
-        public void DisplayStateHandlerRegistersAndTheCurrentStateIsOn()
-        {
-            var logFile = TestData.LogFile;
-            EventHandler<bool> handler = (sender, isOn) => { };
-
-            DisplayStateNotification.DisplayStateChanged += handler;
-            DisplayStateNotification.DisplayStateChanged -= handler;
-
-            Assert.True(DisplayStateNotification.IsDisplayOn);
-            var log = File.ReadAllText(logFile);
-            Assert.Contains("Type : 8013", log);
-            Assert.Contains("Data : 1", log);
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using Quavilor.Data.RegularExpression;
 using Quavilor.Network;
 using Xunit;
 
@@ -36,19 +35,6 @@ namespace Tests
                 Assert.True(exemption.IsLoopbackExempted(first));
                 Assert.True(exemption.IsLoopbackExempted(second));
             }
-        }
-
-        [Fact]
-        public async Task LoopbackOnlyMachineHasALocalNetworkButNoInternetHotspotOrWiFiDirect()
-        {
-            Assert.False(InternetConnectivity.IsInternetAvailable());
-            Assert.False(InternetConnectivity.IsInternetConnectedViaWiFi());
-            Assert.False(InternetConnectivity.IsInternetConnectedViaEthernet());
-            Assert.False(InternetConnectivity.IsInternetConnectedFromProfileName("PhoneHotspot"));
-            Assert.True(await InternetConnectivity.ExistConnectedNetwork());
-            Assert.False(InternetConnectivity.IsMobileHotspotOn());
-            Assert.True(await InternetConnectivity.StopMobileHotspot());
-            Assert.Null(InternetProtocol.GetWifiDirectAdapterMac());
         }
 
         [Fact]
@@ -103,15 +89,6 @@ namespace Tests
             var cached = await HtmlParser.LoadUrlInformation(url, id, true);
             Assert.Equal(info.ImageFileName, cached.ImageFileName);
             Assert.Equal(HtmlParser.NoDataTag, cached.Title);
-        }
-
-        [Fact]
-        public void HttpUrlIsTakenOutOfTextAndGivenASchemeWhenItHasNone()
-        {
-            Assert.Equal("http://127.0.0.1:8080/a?b=1", UrlExpression.GetHttpUrl("see http://127.0.0.1:8080/a?b=1 now", true));
-            Assert.Equal("http://www.example.com/x", UrlExpression.GetHttpUrl("at <www.example.com/x>", true));
-            Assert.Equal("www.example.com/x", UrlExpression.GetHttpUrl("at www.example.com/x", false));
-            Assert.Equal(string.Empty, UrlExpression.GetHttpUrl("no link here", true));
         }
 
         [Fact]

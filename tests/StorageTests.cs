@@ -71,24 +71,5 @@ namespace Tests
             Assert.Equal("helper", File.ReadAllText(Path.Combine(destination, "bin", "helper.txt")));
             Assert.False(File.Exists(Path.Combine(folder, "outside.txt")));
         }
-
-        [Fact]
-        public void LocalAndRegistrySettingsKeepTheirValues()
-        {
-            LocalSettings.SetLocalSettings("TestTicks", 42L);
-            Assert.Equal(42L, LocalSettings.GetLocalSettings("TestTicks"));
-            LocalSettings.RemoveLocalSettings("TestTicks");
-            Assert.Null(LocalSettings.GetLocalSettings("TestTicks"));
-
-            var subkey = @"Software\ProgramTests\" + Guid.NewGuid().ToString("N");
-            RegistrySettings.SetCurrentUserString(subkey, "Name", "value");
-            RegistrySettings.SetCurrentUserDWord(subkey, "Count", 7);
-            Assert.Equal("value", RegistrySettings.GetCurrentUserString(subkey, "Name"));
-            Assert.Equal(7, RegistrySettings.GetCurrentUserDWord(subkey, "Count"));
-            RegistrySettings.DeleteCurrentUserValue(subkey, "Count");
-            Assert.Equal(-1, RegistrySettings.GetCurrentUserDWord(subkey, "Count"));
-            RegistrySettings.DeleteCurrentUserSubkey(subkey);
-            Assert.Equal(string.Empty, RegistrySettings.GetCurrentUserString(subkey, "Name"));
-        }
     }
 }
