@@ -255,5 +255,20 @@ namespace Tests
             Assert.Contains("\"isSync\":false", NextPhoneCommand("RecvClipdataSyncCommand"));
             WaitUntil(() => !(bool)Call("IsClipboardOn"));
         }
+
+        [Fact]
+        public void ClipboardStartedWithSavingReachesConnectedAndStoresTheSetting()
+        {
+            AuthenticationLocalSettings.AppCompanionDevices = new List<CompanionDeviceInfo> { new CompanionDeviceInfo("A1", "Phone", new ConfigData(null, new byte[0], QuavilorPassType.Unknown, DeviceKind.Phone, 0x020000000001UL, 13), string.Empty) };
+            StartSession();
+            Call("StartClipboard", true);
+            NextCallback("OnClipboardStatusChanged", ((int)ClipboardStatus.Connected).ToString());
+            Assert.Equal((int)ClipboardStatus.Connected, Call("GetClipboardStatus"));
+            Assert.True(AuthenticationLocalSettings.FindAuthenticatedCompanionDevice().Settings.IsClipboardOn);
+
+            Call("StopClipboard");
+            NextCallback("OnClipboardStatusChanged", ((int)ClipboardStatus.ClosedByUser).ToString());
+            WaitUntil(() => !AuthenticationLocalSettings.FindAuthenticatedCompanionDevice().Settings.IsClipboardOn);
+        }
     }
 }

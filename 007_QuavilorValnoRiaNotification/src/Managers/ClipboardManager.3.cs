@@ -239,10 +239,11 @@ namespace Quavilor.ValnoRia.Notification.Managers
         private void UpdateCompanionDeviceClipboardStatus(bool isClipboardOn)
         {
             var companions = AuthenticationLocalSettings.FindCompanionDevices();
+            var deviceId = AuthenticationLocalSettings.AuthenticatedDevice?.DeviceId;
 
             var authenticatedCompanionDevice =
                 companions.FirstOrDefault(x =>
-                    x.DeviceId == AuthenticationLocalSettings.AuthenticatedDevice?.DeviceId);
+                    x.DeviceId == deviceId);
 
             if (authenticatedCompanionDevice == null)
                 return;
