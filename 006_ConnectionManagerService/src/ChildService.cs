@@ -676,6 +676,7 @@ namespace ConnectionManagerService
             ShareManager.Instance.DragStart += ShareManager_DragStart;
 
             ClipboardManager.Instance.StatusChanged += ClipboardManager_StatusChanged;
+            ClipboardManager.Instance.ClipboardChangedEventRequested += ClipboardManager_ClipboardChangedEventRequested;
         }
 
         /// <summary>
@@ -686,6 +687,7 @@ namespace ConnectionManagerService
         internal async Task Deinitialize()
         {
             ClipboardManager.Instance.StatusChanged -= ClipboardManager_StatusChanged;
+            ClipboardManager.Instance.ClipboardChangedEventRequested -= ClipboardManager_ClipboardChangedEventRequested;
 
             ShareManager.Instance.FileTransferProgressChanged -= ShareManager_FileTransferProgressChanged;
             ShareManager.Instance.FileTransferFinished -= ShareManager_FileTransferFinished;
@@ -774,6 +776,14 @@ namespace ConnectionManagerService
         internal void ClipboardManager_StatusChanged(object sender, int status)
         {
             ChildServiceCallback.CreateCallback().OnClipboardStatusChanged(status);
+        }
+
+        internal void ClipboardManager_ClipboardChangedEventRequested(object sender, ClipboardData clipboardData)
+        {
+            if (clipboardData.Type != (int)ClipboardType.NULL)
+            {
+                ClipboardManager.Instance.WaitAndSetClipboard(clipboardData);
+            }
         }
 
         /// <summary>
