@@ -70,12 +70,15 @@ namespace Tests
         private static NotificationData StoredFile(Guid shareId) =>
             NotificationDataManager.Instance.GetNotificationDataList(true).Result.FirstOrDefault(n => n.ShareID == shareId.ToString());
 
+        private static int FileToasts() =>
+            ToastNotificationManager.History.GetHistory().Count(t => t.Content.DocumentElement.GetAttribute("launch").StartsWith("Category=FileTransfer;"));
+
         /// <summary>
         /// The app's calls that share the files from the PC; gives their paths as the app gives them.
         /// </summary>
         private List<string> ShareFromThePc(string[] files, Guid packageId, List<Guid> shareIds, List<Guid> uniqueIds)
         {
-            var sizes = files.Select(f => (ulong)new FileInfo(f).Length).ToList();
+            var sizes = files.Select(f => File.Exists(f) ? (ulong)new FileInfo(f).Length : 1000UL).ToList();
             var empties = files.Select(f => string.Empty).ToList();
             var noFolders = files.Select(f => Guid.Empty).ToList();
 
@@ -123,6 +126,18 @@ namespace Tests
             Call("SetFileSharing", false);
             Assert.Equal(false, Call("IsFileSharing"));
             Assert.True((long)Call("GetFreeSpace", string.Empty) > 0);
+        }
+
+        [Fact]
+        public void FileShareFromThePcOfAMissingFileFailsAtOnceWithItsToastAndIsRecorded()
+        {
+            StartSession();
+            var toasts = FileToasts();
+            var packageId = Guid.NewGuid();
+            ShareFromThePc(new[] { Path.Combine(TestData.Folder, "missing.bin") }, packageId, new List<Guid> { Guid.NewGuid() }, new List<Guid> { Guid.NewGuid() });
+
+            WaitUntil(() => FileToasts() == toasts + 1);
+            WaitUntil(() => StoredFile(packageId)?.FileTransferStatus == FileShareStatus.SendingCanceled);
         }
 
         [Fact]
@@ -189,7 +204,7 @@ namespace Tests
 
             Assert.Equal("OnFileTransferFinished 0", NextCallback("OnFileTransferFinished"));
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(FlowFolders.GetFlowFolderPath().Result, "photo.jpg")));
-            WaitUntil(() => ToastNotificationManager.History.GetHistory().Any(t => t.Content.DocumentElement.GetAttribute("launch").StartsWith("Category=FileTransfer;")));
+            WaitUntil(() => FileToasts() > 0);
         }
 
         [Fact]

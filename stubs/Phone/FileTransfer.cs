@@ -158,7 +158,7 @@ namespace Phone
                 return;
             }
 
-            var received = await receiving[completed.ShareId];
+            var received = completed.IsSuccess && await receiving[completed.ShareId];
             incoming.Remove(completed.ShareId);
             await Send(FlowCommandType.RecvSocketTransferCompletedCommand, new FlowMessageBody { SocketTransferCompleted = new TransferCompletedDataContract { IsSuccess = received, ShareId = completed.ShareId, RemainCount = incoming.Count } });
         }
