@@ -17,7 +17,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
         public async override Task Execute()
         {
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
             ClipboardSyncDataContract clipboardMsgCon = Message.Body.Clipboard;
             // The clipboard part of the body is passed on as is, null included.
             await ClipboardManager.Instance.ProcessReceiveClipboardData(clipboardMsgCon);

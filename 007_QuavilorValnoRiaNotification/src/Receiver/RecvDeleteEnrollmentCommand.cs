@@ -21,7 +21,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
         public async override Task Execute()
         {
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
 
             // delete authenticated device
             var connectionInfo = AuthenticationLocalSettings.FindAuthenticatedCompanionDevice();

@@ -20,7 +20,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
         public async override Task Execute()
         {
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
             DragStartDataContract dragStartMessage = Message.Body.DragStart;
             // Current ticks make each thumbnail file name unique per drag.
             string thumbnailFile = GetThumbnailFile(dragStartMessage.Thumbnail, DateTime.Now.Ticks);

@@ -25,7 +25,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
         public override async Task Execute()
         {
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
 
             VersionChecker.Instance.SetTargetDeviceNotificationVersion(Message.ProtocolVersion);
 

@@ -17,7 +17,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
         public override async Task Execute()
         {
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
 
             // A message without HDMI data is ignored instead of clearing the state.
             if (Message.Body == null || Message.Body.Hdmi == null)

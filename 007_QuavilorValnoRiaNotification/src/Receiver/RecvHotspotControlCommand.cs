@@ -25,7 +25,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
         public async override Task Execute()
         {
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
 
             // A "true" result in the body takes priority over the top-level result code.
             if (Message.Body != null && Message.Body.Hotspot != null && Message.Body.Hotspot.Result == True)

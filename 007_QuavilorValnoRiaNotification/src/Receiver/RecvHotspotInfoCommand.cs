@@ -18,7 +18,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
         public override async Task Execute()
         {
 
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
 
             // Messages without hotspot data leave the current status untouched.
             if (Message.Body == null || Message.Body.Hotspot == null)

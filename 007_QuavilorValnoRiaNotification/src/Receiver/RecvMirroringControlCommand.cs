@@ -18,7 +18,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
         public async override Task Execute()
         {
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
             // Assumes the body is present; a bodiless message throws here.
             AppServiceManager.OnMirroringServerOpened(Message.Body.MirroringInfo);
         }

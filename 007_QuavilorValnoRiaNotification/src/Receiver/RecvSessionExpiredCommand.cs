@@ -18,7 +18,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
         public async override Task Execute()
         {
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
 
             // Only the cached device is cleared; the registration is kept, unlike on enrollment
             // deletion.

@@ -19,7 +19,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
         public async override Task Execute()
         {
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
             List<ShareContentsDataContract> shareContentsList = Message.Body.ShareContentsList;
             // The share manager decides when the start actually runs.
             await ShareManager.Instance.WaitAndRunShareStartCommand(shareContentsList);

@@ -18,7 +18,7 @@ namespace Quavilor.ValnoRia.Notification.Receiver
 
         public async override Task Execute()
         {
-            LogManager.Instance.Write("(+)");
+            LogManager.Instance.Write();
 
             // The top-level result carries the stop reason.
             string reason = Message.Result;

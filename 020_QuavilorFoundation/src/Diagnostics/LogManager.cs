@@ -111,7 +111,7 @@ namespace Quavilor.Foundation.Diagnostics
         /// wrappers must pass them on explicitly, or the tag names the wrapper instead of the real
         /// caller.
         /// </summary>
-        public void Write(string log, [CallerMemberName] string methodName = "",
+        public void Write(string log = "", [CallerMemberName] string methodName = "",
             [CallerFilePath] string filePath = "", [CallerLineNumber] int line = 0)
         {
             // If you do not want to write log in Release version, modify here.
