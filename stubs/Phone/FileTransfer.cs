@@ -28,6 +28,7 @@ namespace Phone
         private Task handling = Task.FromResult(0);
         private TcpClient fileSocket;
         private TcpClient checkSocket;
+        private TcpClient clipboardSocket;
 
         public FileTransfer(NotificationChannel channel, PhoneDevice phone, string folder)
         {
@@ -36,11 +37,6 @@ namespace Phone
             this.folder = folder;
             channel.Received += json => { lock (this) { handling = handling.ContinueWith(_ => Handle(JsonDataSerializer.Deserialize<FlowMessage>(json))).Unwrap(); } };
         }
-
-        /// <summary>
-        /// The clipboard socket the PC opened last.
-        /// </summary>
-        public TcpClient ClipboardSocket { get; private set; }
 
         private async Task Handle(FlowMessage message)
         {
@@ -100,8 +96,8 @@ namespace Phone
 
                     break;
                 default:
-                    ClipboardSocket?.Close();
-                    ClipboardSocket = client;
+                    clipboardSocket?.Close();
+                    clipboardSocket = client;
                     break;
             }
         }

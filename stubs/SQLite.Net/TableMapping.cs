@@ -39,7 +39,7 @@ namespace SQLite.Net
 
         public Column FindColumnWithPropertyName(string propertyName)
         {
-            return Columns.FirstOrDefault(c => c.PropertyName == propertyName);
+            return Columns.FirstOrDefault(c => c.Name == propertyName);
         }
 
         public class Column
@@ -55,8 +55,6 @@ namespace SQLite.Net
             }
 
             public string Name => property.Name;
-
-            public string PropertyName => property.Name;
 
             public Type ColumnType => property.PropertyType;
 

@@ -17,9 +17,3 @@ int32_t Wow64RevertWow64FsRedirection(void *oldValue)
 {
     return 1;
 }
-
-/* The stand-ins record no error. */
-uint32_t GetLastError(void)
-{
-    return 0;
-}

@@ -113,13 +113,3 @@ int32_t ConnlibConnectionClose(void *connection)
 {
     return CONN_ERROR_INVALID_HANDLE;
 }
-
-int32_t ConnlibConnectionGetIpAddr(void *connection, char *ipAddr)
-{
-    return CONN_ERROR_INVALID_HANDLE;
-}
-
-int32_t ConnlibConnectionGetPort(void *connection, int32_t *port)
-{
-    return CONN_ERROR_INVALID_HANDLE;
-}

@@ -20,8 +20,6 @@ namespace Windows.ApplicationModel.AppService
     public enum AppServiceConnectionStatus
     {
         Success,
-        AppNotInstalled,
-        AppUnavailable,
         AppServiceUnavailable,
         Unknown,
     }
@@ -30,8 +28,6 @@ namespace Windows.ApplicationModel.AppService
     {
         Success,
         Failure,
-        ResourceLimitsExceeded,
-        Unknown,
     }
 
     public enum AppServiceClosedStatus

@@ -18,7 +18,6 @@ namespace Windows.Devices.WiFiDirect
 {
     public enum WiFiDirectDeviceSelectorType
     {
-        DeviceInterface = 0,
         AssociationEndpoint = 1,
     }
 

@@ -20,8 +20,6 @@ namespace Windows.Storage.AccessCache
     public struct AccessListEntry
     {
         public string Token;
-
-        public string Metadata;
     }
 
     public sealed class AccessListEntryView : ReadOnlyCollection<AccessListEntry>
@@ -43,7 +41,7 @@ namespace Windows.Storage.AccessCache
 
         public uint MaximumItemsAllowed => 1000;
 
-        public AccessListEntryView Entries => new AccessListEntryView(Read().Select(item => new AccessListEntry { Token = item.Key, Metadata = string.Empty }).ToList());
+        public AccessListEntryView Entries => new AccessListEntryView(Read().Select(item => new AccessListEntry { Token = item.Key }).ToList());
 
         public string Add(IStorageItem file)
         {

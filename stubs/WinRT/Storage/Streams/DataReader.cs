@@ -60,11 +60,14 @@ namespace Windows.Storage.Streams
         }
     }
 
-    public sealed class DataReaderLoadOperation : IAsyncOperation<uint>, ITaskAsyncInfo<uint>
+    /// <summary>
+    /// A load of the reader or a store of the writer: the count of bytes, and a cancel.
+    /// </summary>
+    public abstract class DataStreamOperation : IAsyncOperation<uint>, ITaskAsyncInfo<uint>
     {
         private readonly IAsyncOperation<uint> operation;
 
-        internal DataReaderLoadOperation(IAsyncOperation<uint> operation)
+        internal DataStreamOperation(IAsyncOperation<uint> operation)
         {
             this.operation = operation;
         }
@@ -74,6 +77,14 @@ namespace Windows.Storage.Streams
         public void Cancel()
         {
             operation.Cancel();
+        }
+    }
+
+    public sealed class DataReaderLoadOperation : DataStreamOperation
+    {
+        internal DataReaderLoadOperation(IAsyncOperation<uint> operation)
+            : base(operation)
+        {
         }
     }
 }

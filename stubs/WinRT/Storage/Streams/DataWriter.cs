@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices.WindowsRuntime;
-using System.Threading.Tasks;
 using Windows.Foundation;
 
 namespace Windows.Storage.Streams
@@ -43,20 +42,11 @@ namespace Windows.Storage.Streams
         }
     }
 
-    public sealed class DataWriterStoreOperation : IAsyncOperation<uint>, ITaskAsyncInfo<uint>
+    public sealed class DataWriterStoreOperation : DataStreamOperation
     {
-        private readonly IAsyncOperation<uint> operation;
-
         internal DataWriterStoreOperation(IAsyncOperation<uint> operation)
+            : base(operation)
         {
-            this.operation = operation;
-        }
-
-        Task<uint> ITaskAsyncInfo<uint>.Task => operation.AsTask();
-
-        public void Cancel()
-        {
-            operation.Cancel();
         }
     }
 }

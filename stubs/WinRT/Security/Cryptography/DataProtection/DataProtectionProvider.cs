@@ -11,10 +11,6 @@ namespace Windows.Security.Cryptography.DataProtection
 {
     public sealed class DataProtectionProvider
     {
-        public DataProtectionProvider()
-        {
-        }
-
         public DataProtectionProvider(string protectionDescriptor)
         {
         }
