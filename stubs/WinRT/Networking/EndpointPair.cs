@@ -3,7 +3,7 @@ namespace Windows.Networking
 {
     public sealed class EndpointPair
     {
-        public EndpointPair(HostName localHostName, string localServiceName, HostName remoteHostName, string remoteServiceName)
+        public EndpointPair(HostName localHostName, HostName remoteHostName)
         {
             LocalHostName = localHostName;
             RemoteHostName = remoteHostName;

@@ -73,7 +73,7 @@ namespace Windows.Devices.WiFiDirect
 
         public IReadOnlyList<EndpointPair> GetConnectionEndpointPairs()
         {
-            return new List<EndpointPair> { new EndpointPair(new HostName("127.0.0.1"), string.Empty, new HostName("127.0.0.1"), string.Empty) };
+            return new List<EndpointPair> { new EndpointPair(new HostName("127.0.0.1"), new HostName("127.0.0.1")) };
         }
 
         public void Dispose()
