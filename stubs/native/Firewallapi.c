@@ -2,7 +2,7 @@
    exempt from the loopback restriction are kept as a list of SIDs, one "S-1-..." line each, in
    LoopbackExemptions.txt in the app data folder (PROGRAM_DATA_DIR, or .program-data in the home
    folder), so every process sees the same list. */
-#include <sys/stat.h>
+#include "data_folder.h"
 #include "sid.h"
 
 #define ERROR_SUCCESS 0
@@ -13,19 +13,6 @@ typedef struct {
     void *Sid;
     uint32_t Attributes;
 } SID_AND_ATTRIBUTES;
-
-static void list_path(char *path, size_t size)
-{
-    const char *folder = getenv("PROGRAM_DATA_DIR");
-
-    if (folder != NULL && folder[0] != '\0') {
-        snprintf(path, size, "%s", folder);
-    } else {
-        snprintf(path, size, "%s/.program-data", getenv("HOME"));
-    }
-    mkdir(path, 0777);
-    snprintf(path + strlen(path), size - strlen(path), "/%s", LIST_FILE_NAME);
-}
 
 /* Hands out the exempt SIDs; the array and the SIDs are the caller's (malloc). */
 uint32_t NetworkIsolationGetAppContainerConfig(uint32_t *count, SID_AND_ATTRIBUTES **sids)
@@ -38,7 +25,7 @@ uint32_t NetworkIsolationGetAppContainerConfig(uint32_t *count, SID_AND_ATTRIBUT
     uint32_t found = 0;
     FILE *file;
 
-    list_path(path, sizeof path);
+    data_path(path, sizeof path, LIST_FILE_NAME);
     file = fopen(path, "r");
     if (file != NULL) {
         while (fgets(line, sizeof line, file) != NULL) {
@@ -71,7 +58,7 @@ uint32_t NetworkIsolationSetAppContainerConfig(uint32_t count, const SID_AND_ATT
         if (sids[i].Sid == NULL)
             return ERROR_INVALID_PARAMETER;
     }
-    list_path(path, sizeof path);
+    data_path(path, sizeof path, LIST_FILE_NAME);
     file = fopen(path, "w");
     if (file == NULL)
         return ERROR_INVALID_PARAMETER;

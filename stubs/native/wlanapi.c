@@ -6,10 +6,7 @@
    while the radio is on; no network is reached. Strings are UTF-16 (WCHAR), kept as UTF-8. */
 #include <iconv.h>
 #include <stdint.h>
-#include <stdio.h>
-#include <stdlib.h>
-#include <string.h>
-#include <sys/stat.h>
+#include "data_folder.h"
 
 #define ERROR_SUCCESS 0
 #define ERROR_INVALID_PARAMETER 87
@@ -82,19 +79,6 @@ typedef struct {
 
 static const GUID interface_guid = { 0x6f1c2a3e, 0x4b5d, 0x4c6e, { 0x8f, 0x90, 0xa1, 0xb2, 0xc3, 0xd4, 0xe5, 0xf6 } };
 
-static void state_path(char *path, size_t size, const char *name)
-{
-    const char *folder = getenv("PROGRAM_DATA_DIR");
-
-    if (folder != NULL && folder[0] != '\0') {
-        snprintf(path, size, "%s", folder);
-    } else {
-        snprintf(path, size, "%s/.program-data", getenv("HOME"));
-    }
-    mkdir(path, 0777);
-    snprintf(path + strlen(path), size - strlen(path), "/%s", name);
-}
-
 /* The file's first line; empty when there is no file. */
 static void read_text(const char *name, char *text, size_t size)
 {
@@ -102,7 +86,7 @@ static void read_text(const char *name, char *text, size_t size)
     FILE *file;
 
     text[0] = '\0';
-    state_path(path, sizeof path, name);
+    data_path(path, sizeof path, name);
     file = fopen(path, "r");
     if (file == NULL)
         return;
@@ -119,7 +103,7 @@ static void write_text(const char *name, const char *text)
     char temporary[4110];
     FILE *file;
 
-    state_path(path, sizeof path, name);
+    data_path(path, sizeof path, name);
     if (text == NULL) {
         remove(path);
         return;
@@ -175,7 +159,7 @@ static char *read_profiles(void)
     char *profiles = calloc(1, 1);
     FILE *file;
 
-    state_path(path, sizeof path, PROFILES_FILE);
+    data_path(path, sizeof path, PROFILES_FILE);
     file = fopen(path, "r");
     if (file == NULL)
         return profiles;
