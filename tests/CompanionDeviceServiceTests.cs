@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using Quavilor.ApplicationModel.AppService;
@@ -112,8 +113,10 @@ namespace Tests
                 Assert.True(app.WaitConnected());
                 app.Connection.SendMessageAsync(new MessageContainer("InstallUsbDriver", null).ToValueSet());
 
-                Assert.True(process.WaitForExit(20000));
-                Assert.Contains("CryptographicException", process.StandardError.ReadToEnd());
+                var log = Path.Combine(TestData.Folder, "CompanionDeviceService_Channel.log");
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(log) && File.ReadAllText(log).Contains("Exception : "), 20000));
+                Assert.False(process.HasExited);
+                process.Kill();
             }
 
             Assert.True(File.Exists(Path.Combine(TestData.Folder, "TorvaDor.zip")));

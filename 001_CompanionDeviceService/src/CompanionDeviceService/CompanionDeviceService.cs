@@ -134,11 +134,18 @@ namespace CompanionDeviceService
 
         private async void CopyAndLaunchFileFromDesktopAppFolder(string zipFileName, string exeFileName)
         {
-            var packageFolder = await Package.Current.InstalledLocation.GetFolderAsync(DesktopAppFolderName);
-            var zipFileStorageFile = await packageFolder.GetFileAsync(zipFileName);
-            zipFileStorageFile = await zipFileStorageFile.CopyAsync(ApplicationData.Current.LocalFolder, zipFileName, NameCollisionOption.ReplaceExisting);
-            Compression.ExtractFile(zipFileStorageFile.Path, ApplicationData.Current.LocalFolder.Path, true);
-            LaunchFile(ApplicationData.Current.LocalFolder.Path, exeFileName, CertificateHashString);
+            try
+            {
+                var packageFolder = await Package.Current.InstalledLocation.GetFolderAsync(DesktopAppFolderName);
+                var zipFileStorageFile = await packageFolder.GetFileAsync(zipFileName);
+                zipFileStorageFile = await zipFileStorageFile.CopyAsync(ApplicationData.Current.LocalFolder, zipFileName, NameCollisionOption.ReplaceExisting);
+                Compression.ExtractFile(zipFileStorageFile.Path, ApplicationData.Current.LocalFolder.Path, true);
+                LaunchFile(ApplicationData.Current.LocalFolder.Path, exeFileName, CertificateHashString);
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.Write("Exception : " + ex.Message);
+            }
         }
 
         internal void LaunchFile(string filePath, string fileName, string certificateHashString)
