@@ -66,7 +66,7 @@ namespace Tests
             {
                 url = site.Root + "/page";
                 site.Add("/page", "text/html; charset=utf-8", "<html lang=\"en\"><head><title>Loopback page</title>" +
-                    "<meta property=\"og:description\" content=\"Served &amp; read here\">" +
+                    "<meta property=\"og:description\" content=\"Kim's page, served &amp; read here\">" +
                     "<meta property=\"og:image\" content=\"" + site.Root + "/thumb.png\">" +
                     "<link rel=\"icon\" href=\"" + site.Root + "/icon.png\"></head><body></body></html>");
                 site.Add("/thumb.png", "image/png", Image);
@@ -74,7 +74,7 @@ namespace Tests
 
                 info = await HtmlParser.LoadUrlInformation(url, id);
                 Assert.Equal("Loopback page", info.Title);
-                Assert.Equal("Served & read here", info.Description);
+                Assert.Equal("Kim's page, served & read here", info.Description);
                 Assert.Equal("en", info.Language);
                 Assert.Equal("127.0.0.1_" + id + "_thumb.png", info.ImageFileName);
                 Assert.Equal(Image, File.ReadAllBytes(Path.Combine(folder, info.ImageFileName)));

@@ -337,7 +337,7 @@ namespace Quavilor.Network
                         {
                             attributeValuePositionStart = index + 1;
                         }
-                        else
+                        else if (element[index] == element[attributeValuePositionStart - 1])
                         {
                             attributeValuePositionEnd = index;
                             break;
