@@ -128,6 +128,7 @@ namespace Quavilor.Network
         public void Dispose()
         {
             NetworkIsolationFreeAppContainers(_enumAppsPointer);
+            _enumAppsPointer = IntPtr.Zero;
         }
 
         /// <summary>
