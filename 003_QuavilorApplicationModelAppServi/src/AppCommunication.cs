@@ -106,9 +106,12 @@ namespace Quavilor.ApplicationModel.AppService
             LogManager.Instance.Write("[" + methodName + "] Start");
             bool isSuccess = false;
 
-            defaultReturnValue = Convert.ChangeType(defaultReturnValue, typeof(T));
+            if (defaultReturnValue != null)
+            {
+                defaultReturnValue = Convert.ChangeType(defaultReturnValue, typeof(T));
+            }
 
-            T returnValue = (T)defaultReturnValue;
+            T returnValue = defaultReturnValue == null ? default(T) : (T)defaultReturnValue;
             MessageContainer messageContainer = new MessageContainer(methodName, parameters);
             ValueSet requestMessage = messageContainer.ToValueSet();
 
