@@ -17,7 +17,7 @@ namespace Quavilor.Collections.ObjectModel
             {
                 // Positions before i already hold their sorted items, so each pass moves one item
                 // into slot i. An empty collection skips the loop.
-                collection.Move(collection.IndexOf(sortableList[i]), i);
+                collection.Move(IndexOfFrom(collection, sortableList[i], i), i);
             }
         }
 
@@ -26,7 +26,7 @@ namespace Quavilor.Collections.ObjectModel
             var sortableList = collection.OrderByDescending(x => x).ToList();
             for (int i = 0; i < sortableList.Count(); i++)
             {
-                collection.Move(collection.IndexOf(sortableList[i]), i);
+                collection.Move(IndexOfFrom(collection, sortableList[i], i), i);
             }
         }
 
@@ -37,7 +37,7 @@ namespace Quavilor.Collections.ObjectModel
             var sortableList = collection.OrderBy(condition).ThenBy(y => y).ToList();
             for (int i = 0; i < sortableList.Count(); i++)
             {
-                collection.Move(collection.IndexOf(sortableList[i]), i);
+                collection.Move(IndexOfFrom(collection, sortableList[i], i), i);
             }
         }
 
@@ -48,8 +48,21 @@ namespace Quavilor.Collections.ObjectModel
             var sortableList = collection.OrderByDescending(condition).ThenByDescending(y => y).ToList();
             for (int i = 0; i < sortableList.Count(); i++)
             {
-                collection.Move(collection.IndexOf(sortableList[i]), i);
+                collection.Move(IndexOfFrom(collection, sortableList[i], i), i);
             }
+        }
+
+        private static int IndexOfFrom<T>(ObservableCollection<T> collection, T item, int start)
+        {
+            var comparer = System.Collections.Generic.EqualityComparer<T>.Default;
+            for (int j = start; j < collection.Count; j++)
+            {
+                if (comparer.Equals(collection[j], item))
+                {
+                    return j;
+                }
+            }
+            return -1;
         }
     }
 }
