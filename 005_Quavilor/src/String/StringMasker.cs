@@ -144,7 +144,7 @@ namespace Quavilor.Strings
             // pattern as is, so regex metacharacters in it change the match. Group 3 holds the
             // whole value, quotes included, and group 4 holds the body of a {...} value.
             var regex = new Regex($@"(""|\""|\\"")" + key +
-                                      $@"(""|\""|\\""):({{([^{{}}]*)}}|""(.*?)""|\""(.*?)\""|\\""(.*?)\\""|([^,}}]+))");
+                                      $@"(""|\""|\\""):({{((?>[^{{}}]+|{{(?<d>)|}}(?<-d>))*(?(d)(?!)))}}|\[(?>[^\[\]]+|\[(?<a>)|\](?<-a>))*(?(a)(?!))\]|""(.*?)""|\""(.*?)\""|\\""(.*?)\\""|([^,}}]+))");
             var match = regex.Match(json);
             if (!match.Success)
             {
