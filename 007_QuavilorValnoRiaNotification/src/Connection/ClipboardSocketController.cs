@@ -373,13 +373,16 @@ namespace Quavilor.ValnoRia.Notification.Connection
                     {
                         isSuccess = true;
                     }
-                    // The reader is detached only on the normal path. After an exception,
-                    // disposing the reader also disposes the socket's input stream.
-                    reader.DetachStream();
                 }
                 catch (Exception e)
                 {
                     LogManager.Instance.Write($"Exception : {e.Message}");
+                }
+                finally
+                {
+                    // The reader is detached on every path, so disposing it does not dispose
+                    // the socket's input stream.
+                    reader.DetachStream();
                 }
             }
             OnCompleted(false, isSuccess, (ClipboardType)clipboardData.Type, fileList, clipboardData.ClipboardString);
