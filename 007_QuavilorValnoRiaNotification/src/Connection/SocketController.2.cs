@@ -305,11 +305,14 @@ namespace Quavilor.ValnoRia.Notification.Connection
 
                     byte[] encryptedBytes = GetReceivedBytes(reader, readBytesLength, fileData, sessionCipher);
 
-                    // A null result ends the loop without setting either flag, so the loop stops
-                    // with no completed step.
+                    // A null result marks the file as failed and ends the loop as an abnormal
+                    // interruption.
                     if (encryptedBytes == null)
                     {
                         LogManager.Instance.Write("Decrypt failed");
+                        content.FileStatus = FileShareStatus.ReceivingFailed;
+                        fileData.UpdateStatus(content.FileStatus);
+                        isAbnormallyInterrupted = true;
                         break;
                     }
 
