@@ -305,7 +305,7 @@ namespace Quavilor.ValnoRia.Notification.Connection
         }
 
         /// <summary>
-        /// Returns whether the socket is still usable, and whether the completed command arrived.
+        /// Returns whether sending may go on, and whether the completed command arrived.
         /// </summary>
         private (bool, bool) ProcessSendCompleted(SocketFileTransferData fileData, ShareContentsDataContract content)
         {
@@ -323,7 +323,7 @@ namespace Quavilor.ValnoRia.Notification.Connection
                 // returns before the later cleanup.
                 RemoveTempFolderFile(content.FileInfoData.FilePath);
                 // when completed command not received in time (20sec)
-                return (true, false);
+                return (false, false);
             }
 
             return (true, true);
@@ -421,7 +421,7 @@ namespace Quavilor.ValnoRia.Notification.Connection
                 isReceivedCompletedCommand = result.Item2;
                 if (result.Item1 == false)
                 {
-                    // when socket is already closing
+                    // when socket is already closing or completed command not received
                     return (true, result.Item2, sendCompleted);
                 }
             }
