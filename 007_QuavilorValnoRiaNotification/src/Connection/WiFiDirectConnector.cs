@@ -318,6 +318,8 @@ namespace Quavilor.ValnoRia.Notification.Connection
         {
             if (null != wifiDirectDevice)
             {
+                wifiDirectDevice.ConnectionStatusChanged -= OnWiFiDirectConnectionStatusChanged;
+                wifiDirectDevice.Dispose();
                 wifiDirectDevice = null;
             }
 
