@@ -423,8 +423,8 @@ namespace Quavilor.ValnoRia.Notification.Managers
         {
             var bitmapInfoHeader = ByteArrayStructConverter.FromByteArray<BITMAPINFOHEADER>(dibBuffer);
 
-            // bfOffsetBits points past both headers and the colour table of biClrUsed entries, 4
-            // bytes each, to where pixel data starts.
+            // bfOffsetBits points past both headers, any bitfield masks and the colour table, 4
+            // bytes per entry, to where pixel data starts.
             return ByteArrayStructConverter.ToByteArray(new BITMAPFILEHEADER
             {
                 bfType = BITMAPFILEHEADER.BM,
@@ -432,7 +432,11 @@ namespace Quavilor.ValnoRia.Notification.Managers
                 bfReserved1 = 0,
                 bfReserved2 = 0,
                 bfOffsetBits = GetBitmapFileHeaderSize() + bitmapInfoHeader.biSize +
-                               bitmapInfoHeader.biClrUsed * 4
+                               bitmapInfoHeader.biClrUsed * 4 +
+                               (bitmapInfoHeader.biClrUsed == 0 && bitmapInfoHeader.biBitCount <= 8
+                                   ? 4 << bitmapInfoHeader.biBitCount
+                                   : 0) +
+                               (bitmapInfoHeader.biCompression == 3 && bitmapInfoHeader.biSize == 40 ? 12 : 0)
             });
         }
 
