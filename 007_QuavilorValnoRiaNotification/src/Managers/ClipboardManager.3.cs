@@ -329,8 +329,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
         }
 
         /// <summary>
-        /// Runs func on a new STA thread and completes with the Task it returns, so awaiting this
-        /// gives that inner Task rather than its result.
+        /// Runs func on a new STA thread and completes when the Task it returns completes.
         /// </summary>
         private Task StartSTATask(Func<Task> func)
         {
@@ -350,7 +349,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
             t.SetApartmentState(global::System.Threading.ApartmentState.STA);
             t.Start();
 
-            return tcs.Task;
+            return tcs.Task.Unwrap();
         }
 
         public string GetAttributeValue(string element, string attribute)
