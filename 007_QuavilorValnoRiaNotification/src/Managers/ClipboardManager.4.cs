@@ -109,6 +109,11 @@ namespace Quavilor.ValnoRia.Notification.Managers
         {
             LogManager.Instance.Write("(+)");
 
+            // Runs are serialized by transmissionTaskQueue, so checking here keeps an item in
+            // progress from being replaced; ContinueClipboard starts the next one later.
+            if (!IsPossibleToProcessClipboard())
+                return;
+
             ClipboardData clipboardData = DequeueClipboard();
 
             // A null dequeue returns at once; it is taken to mean the queue is empty.
