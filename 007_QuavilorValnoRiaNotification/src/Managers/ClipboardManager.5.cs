@@ -366,6 +366,8 @@ namespace Quavilor.ValnoRia.Notification.Managers
                     Windows.ApplicationModel.DataTransfer.HtmlFormatHelper.CreateHtmlFormat(
                         SetMultipleImageDataInDataObjectAndGetHtmlFragment(clipboardData, clipboardFolderPath, dataObject));
 
+                dataObject.SetData(DataFormats.Html, htmlFormat);
+
                 LogManager.Instance.Write("htmlstring(Image) : " + htmlFormat);
 
                 previousClipboardString = htmlFormat;
