@@ -136,6 +136,11 @@ namespace Quavilor.ValnoRia.Notification.Managers.DragAndDrop
                 return false;
             }
 
+            if (!File.Exists(fullPath))
+            {
+                return false;
+            }
+
             // Both markers are deleted before the drop folder is recorded; the delete also raises
             // events, but by then no file with the marker name remains in the drop folder.
             RemoveTempFiles(fullPath);
