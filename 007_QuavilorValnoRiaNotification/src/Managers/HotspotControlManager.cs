@@ -169,7 +169,8 @@ namespace Quavilor.ValnoRia.Notification.Managers
                 }
                 HotspotStatus = Data.HotspotStatus.Unsupported;
             }
-            else // supported
+            else if (HotspotStatus != Data.HotspotStatus.Connected
+                && HotspotStatus != Data.HotspotStatus.Starting) // supported
             {
                 HotspotStatus = Data.HotspotStatus.Disconnected;
             }
