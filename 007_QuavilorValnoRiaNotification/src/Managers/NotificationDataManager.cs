@@ -2293,7 +2293,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
 
                 foreach (var target in targets)
                 {
-                    target.IsReplyEnable = false;
+                    target.IsReplyEnable = isReplyEnable;
                     await SQLiteAsyncManager.Update(target, DatabaseFilePath, true);
                 }
             }
