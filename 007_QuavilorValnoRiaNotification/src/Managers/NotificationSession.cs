@@ -429,10 +429,17 @@ namespace Quavilor.ValnoRia.Notification.Managers
 
             // The result file is truncated even when handling threw, so a bad command is not read
             // again on the next change event. FileMode.Open throws if the file is missing, and
-            // nothing here catches it.
-            using (FileStream fileStream = new FileStream(filePath, FileMode.Open))
+            // that is logged.
+            try
             {
-                fileStream.SetLength(0);
+                using (FileStream fileStream = new FileStream(filePath, FileMode.Open))
+                {
+                    fileStream.SetLength(0);
+                }
+            }
+            catch (Exception exception)
+            {
+                LogManager.Instance.Write("Exception : " + exception.Message);
             }
         }
 
