@@ -223,9 +223,9 @@ namespace Quavilor.ValnoRia.Notification.Managers
             bool isAlreadyFailed = (currentFileItem == null || currentFileItem.FileStatus.IsFailed());
             LogManager.Instance.Write(string.Format("isAlreadyFailed = {0}", isAlreadyFailed));
 
-            // Only files with an empty parent id enter this branch, so the group counted is the
-            // loose files that are still connecting.
-            if (currentFileItem != null && string.IsNullOrEmpty(currentFileItem.ParentId))
+            // Only files with a parent id enter this branch, so the group counted is the rest of
+            // that folder that is still connecting.
+            if (currentFileItem != null && !string.IsNullOrEmpty(currentFileItem.ParentId))
             {
                 var remainedFolderFileItems = connectingList.Where(x => x.ParentId == currentFileItem.ParentId);
                 if (remainedFolderFileItems.Any() == false)
@@ -471,7 +471,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
             // SocketProgress에서 비동기 처리해주면 가장 늦게 완료된 파일이 Package Progress의 마지막 파일로 보고됨
             // 즉 마지막으로 완료되었지만 실제 가장 마지막 파일이 아닐 수도 있음.
             // fileShareId로 실제 최종 파일을 체크해서 마저 처리해 줌
-            if (inProgressFileList.Where(x => x.PackageId == packageId).LastOrDefault()?.ShareId == fileShareId)
+            if (inProgressFileList?.Where(x => x.PackageId == packageId).LastOrDefault()?.ShareId == fileShareId)
             {
                 FileTransferProgressChanged?.Invoke(this, SocketProgressChangedEventArgs.CreateContinuePackageTransferArgs(groupId, packageId.ToString(), FileShareStatus.Sent, fileShareId, FileShareStatus.Sent));
                 NotificationDataManager.Instance.UpdatePackageTransferCompletedResult(packageId.ToString(), isSuccess, true);
