@@ -49,7 +49,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
                     CheckCompletedShareContentsStatus(completedShareContents);
                 }
 
-                if (shareQueue.Count <= 0)
+                if (shareQueue.Count <= 0 && args.RemoteRemainCount <= 0)
                 {
                     currentFileTransferList = null;
                     await WaitAndStopFileTransfer(true, false);
