@@ -316,7 +316,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
                 foreach (var f in packageNotification.Files) // Multi file 보내는 경우
                 {
                     // send share stop
-                    if (f.FolderId != Guid.Empty) // folder
+                    if (f.FolderId == Guid.Empty) // file
                     {
                         parentId = Guid.Empty;
                         await FlowSessionManager.Instance.SendFlowMessage(new SendShareStopCommand(f.ShareID));
