@@ -216,9 +216,16 @@ namespace Quavilor.ValnoRia.Notification.Managers
             }
             else
             {
-                return (type == DropFileContentType && !string.IsNullOrEmpty(dropFolderPath))
-                    ? Path.Combine(dropFolderPath, relativeFilePath)
-                    : Path.Combine(FlowFolders.IncomingFolder, relativeFilePath);
+                string baseFolder = (type == DropFileContentType && !string.IsNullOrEmpty(dropFolderPath))
+                    ? dropFolderPath
+                    : FlowFolders.IncomingFolder;
+                string combinedPath = Path.Combine(baseFolder, relativeFilePath);
+                string basePath = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                if (!Path.GetFullPath(combinedPath).StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+                {
+                    throw new InvalidDataException("Relative file path is outside the target folder.");
+                }
+                return combinedPath;
             }
         }
 
