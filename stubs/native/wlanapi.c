@@ -274,6 +274,26 @@ uint32_t WlanSetInterface(void *clientHandle, const GUID *interfaceGuid, int32_t
     return ERROR_SUCCESS;
 }
 
+/* The profile's XML gives the name with its markup characters escaped. */
+static void unescape_xml(char *text)
+{
+    static const char *entities[][2] = { { "&lt;", "<" }, { "&gt;", ">" }, { "&quot;", "\"" }, { "&apos;", "'" }, { "&amp;", "&" } };
+    char *out = text;
+    size_t i;
+
+    while (*text != '\0') {
+        for (i = 0; i < 5 && strncmp(text, entities[i][0], strlen(entities[i][0])) != 0; i++)
+            ;
+        if (i < 5) {
+            *out++ = entities[i][1][0];
+            text += strlen(entities[i][0]);
+        } else {
+            *out++ = *text++;
+        }
+    }
+    *out = '\0';
+}
+
 /* Stores the profile under the name its XML gives; one of the same name is replaced. */
 uint32_t WlanSetProfile(void *clientHandle, const GUID *interfaceGuid, uint32_t flags, const WCHAR *profileXml, const WCHAR *allUserProfileSecurity, int32_t overwrite, void *reserved, uint32_t *reasonCode)
 {
@@ -295,6 +315,7 @@ uint32_t WlanSetProfile(void *clientHandle, const GUID *interfaceGuid, uint32_t 
     }
     name += strlen("<name>");
     *end = '\0';
+    unescape_xml(name);
     profiles = read_profiles();
     if (find_profile(profiles, name) == NULL) {
         profiles = realloc(profiles, strlen(profiles) + strlen(name) + 2);

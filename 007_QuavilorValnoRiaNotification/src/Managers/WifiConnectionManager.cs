@@ -32,8 +32,8 @@ namespace Quavilor.ValnoRia.Notification.Managers
         private const int ConnectTimeout = 10000;
         private string profileNameSsid;
         /// <summary>
-        /// Set to false at the start of Connect and to true by Disconnect; Connect reads it only
-        /// right after clearing it, so that early return in Connect never fires.
+        /// Set to false at the start of Connect and to true by Disconnect; Connect reads it right
+        /// after clearing it, where that early return never fires, and again before reporting success.
         /// </summary>
         private bool needDisconnect;
         public static WifiConnectionManager Instance
@@ -130,7 +130,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
 
                                 //Authentication fail -> state : NotReady
                                 //Assoiciating / Authenticating done -> state : Connected
-                                if (wlanIface.InterfaceState == Wlan.WlanInterfaceState.Connected)
+                                if (wlanIface.InterfaceState == Wlan.WlanInterfaceState.Connected && !needDisconnect)
                                 {
                                     // Remembered so the profile name is known later; Disconnect
                                     // itself matches on the ssid argument.
@@ -194,13 +194,13 @@ namespace Quavilor.ValnoRia.Notification.Managers
         {
             // A null or empty password selects an open profile with no encryption; any other value
             // selects WPA2-PSK with AES.
-            return !string.IsNullOrEmpty(password) ? GetSecuredProfile(password, ssid, mac) : GetNonSecuredProfile(ssid, mac);
+            return !string.IsNullOrEmpty(password) ? GetSecuredProfile(System.Security.SecurityElement.Escape(password), System.Security.SecurityElement.Escape(ssid), mac) : GetNonSecuredProfile(System.Security.SecurityElement.Escape(ssid), mac);
         }
 
         private string GetSecuredProfile(string password, string profileName, string mac)
         {
-            // Values are inserted into the XML without escaping, so an SSID or password holding
-            // characters like less-than or ampersand yields an invalid profile.
+            // Values arrive already escaped for XML by GetProfileXml, so characters like less-than
+            // or ampersand in an SSID or password stay plain text.
             var profileFormat = "<?xml version=\"1.0\"?>"
                 + "<WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\">"
                 + "<name>{0}</name>"
