@@ -21,9 +21,9 @@ namespace Quavilor.ValnoRia.Notification.Toast.Maker
 
         protected ActivationTypeOption GetActionType()
         {
-            // With no reply task available, button clicks are activated in the background instead
+            // With a reply task available, button clicks are activated in the background instead
             // of bringing the app forward.
-            if (!ToastReply.IsReplyTaskAvailable())
+            if (ToastReply.IsReplyTaskAvailable())
             {
                 return ActivationTypeOption.Background;
             }
