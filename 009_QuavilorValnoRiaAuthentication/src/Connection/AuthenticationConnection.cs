@@ -334,7 +334,7 @@ namespace Quavilor.ValnoRia.Authentication.Connection
                         return;
                     }
 
-                    (uint valueSize, byte[] valueBytes) = await GetValueBytes(reader, GetValueLength(lengthBytes));
+                    (uint valueSize, byte[] valueBytes) = await GetValueBytes(reader, GetValueLength((byte[])lengthBytes.Clone()));
 
                     var tlvData = new TlvData().SetTag(tagSize, tagBytes).SetLength(lengthSize, lengthBytes).SetValue(valueSize, valueBytes);
                     reader.DetachStream();
