@@ -191,7 +191,14 @@ namespace Quavilor.ValnoRia.Authentication.Identity
                 LogManager.Instance.Write("TimeOut");
 
                 //CreateTimer 는 따로 Dispatcher 를 사용하지 않고 ThreadPool Thread 를 사용합니다.
-                await ConnectUsbWithDefaultPort();
+                try
+                {
+                    await ConnectUsbWithDefaultPort();
+                }
+                catch (Exception ex)
+                {
+                    LogManager.Instance.WriteException(ex);
+                }
             }, TimeSpan.FromMilliseconds(2500));
         }
 
