@@ -223,7 +223,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
                 AuthenticationLocalSettings.DeregisterDevice(Device);
 
                 ConfigData config = new ConfigData(null, Device.Configuration.AuthKey,
-                  QuavilorPassType.Unknown, Device.Configuration.DeviceTypeV2, Device.Configuration.BluetoothAddress,
+                  Device.Configuration.QuavilorPassType, Device.Configuration.DeviceTypeV2, Device.Configuration.BluetoothAddress,
                   authenticationVersion.GetPCVersion());
 
                 CompanionDeviceInfo deviceInfo = new CompanionDeviceInfo(Device.DeviceId, Device.DeviceFriendlyName, config, usbId);
