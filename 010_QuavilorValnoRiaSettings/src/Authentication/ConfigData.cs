@@ -46,8 +46,8 @@ namespace Quavilor.ValnoRia.Settings.Authentication
         { }
 
         /// <summary>
-        /// Parses UTF-8 XML with DTDs prohibited. QuavilorPassType and IsQuavilorPass are not
-        /// copied over, so they keep their defaults; an empty result leaves all members at
+        /// Parses UTF-8 XML with DTDs prohibited. QuavilorPassType and IsQuavilorPass are
+        /// copied over with the other members; an empty result leaves all members at
         /// defaults.
         /// </summary>
         public ConfigData([ReadOnlyArray()]byte[] data)
@@ -68,6 +68,8 @@ namespace Quavilor.ValnoRia.Settings.Authentication
             {
                 AuthInfo = resultData.AuthInfo;
                 AuthKey = resultData.AuthKey;
+                IsQuavilorPass = resultData.IsQuavilorPass;
+                QuavilorPassType = resultData.QuavilorPassType;
                 DeviceTypeV2 = resultData.DeviceTypeV2;
                 BluetoothAddress = resultData.BluetoothAddress;
                 this.Version = resultData.Version;
