@@ -69,6 +69,7 @@ namespace Quavilor.ValnoRia.Connection.Bluetooth
             catch (Exception exception)
             {
                 LogManager.Instance.Write($"Exception : {exception.Message}");
+                this.StopAdvertising();
             }
 
             // Calling this again replaces both fields without stopping the previous provider or
