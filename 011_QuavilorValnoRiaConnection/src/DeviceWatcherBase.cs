@@ -68,9 +68,9 @@ namespace Quavilor.ValnoRia.Connection
             {
                 lock (this)
                 {
-                    // Stop is attempted only from the Started status. Exceptions are logged and
-                    // swallowed.
-                    if (DeviceWatcher != null && DeviceWatcher.Status == DeviceWatcherStatus.Started)
+                    // Stop is attempted only from the Started or EnumerationCompleted status.
+                    // Exceptions are logged and swallowed.
+                    if (DeviceWatcher != null && (DeviceWatcher.Status == DeviceWatcherStatus.Started || DeviceWatcher.Status == DeviceWatcherStatus.EnumerationCompleted))
                     {
                         DeviceWatcher.Stop();
                     }
@@ -111,7 +111,7 @@ namespace Quavilor.ValnoRia.Connection
         {
             LogManager.Instance.Write("In");
             // StopWatcher is requested before EnumerationCompleted is raised. It acts only if the
-            // status is still Started.
+            // status is Started or EnumerationCompleted.
             StopWatcher();
             EnumerationCompleted?.Invoke(this, args);
         }
