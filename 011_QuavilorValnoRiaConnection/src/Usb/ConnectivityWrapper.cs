@@ -118,35 +118,38 @@ namespace Quavilor.ValnoRia.Connection.Usb
 			bool result = false;
 			if (!this.IsUsbOpening)
 			{
-				CONN_ERROR errorV2 = CONN_ERROR.CONN_ERROR_FAILURE;
-				CONN_ERROR errorV1 = CONN_ERROR.CONN_ERROR_FAILURE;
-				// Tears down both stacks, their connections and the device counts before starting
-				// again.
-				this.CloseUsb();
-				this.IsUsbOpening = true;
-				this.stackV2 = new ConnectivityStackV2();
-				errorV2 = this.OpenUsb(this.stackV2, target);
-				if (errorV2 != CONN_ERROR.CONN_ERROR_NO_ERROR)
+				lock (this)
 				{
-					LogManager.Instance.Write(string.Format("errorV2 : {0}", errorV2), "OpenUsb", "D:\\#ValnoRia\\Git\\Quavilor.ValnoRia.Connection.UWP\\Usb\\ConnectivityWrapper.cs", 88);
-					this.stackV1 = new ConnectivityStackV1();
-					// usbDevicesCountV2 is set only once V2 has listed its devices; if V2 failed
-					// earlier, it is still 0 from CloseUsb and the target is passed on unchanged.
-					errorV1 = this.OpenUsb(this.stackV1, target - this.usbDevicesCountV2);
-					if (errorV1 == CONN_ERROR.CONN_ERROR_NO_ERROR)
+					CONN_ERROR errorV2 = CONN_ERROR.CONN_ERROR_FAILURE;
+					CONN_ERROR errorV1 = CONN_ERROR.CONN_ERROR_FAILURE;
+					// Tears down both stacks, their connections and the device counts before starting
+					// again.
+					this.CloseUsb();
+					this.IsUsbOpening = true;
+					this.stackV2 = new ConnectivityStackV2();
+					errorV2 = this.OpenUsb(this.stackV2, target);
+					if (errorV2 != CONN_ERROR.CONN_ERROR_NO_ERROR)
 					{
-						result = true;
+						LogManager.Instance.Write(string.Format("errorV2 : {0}", errorV2), "OpenUsb", "D:\\#ValnoRia\\Git\\Quavilor.ValnoRia.Connection.UWP\\Usb\\ConnectivityWrapper.cs", 88);
+						this.stackV1 = new ConnectivityStackV1();
+						// usbDevicesCountV2 is set only once V2 has listed its devices; if V2 failed
+						// earlier, it is still 0 from CloseUsb and the target is passed on unchanged.
+						errorV1 = this.OpenUsb(this.stackV1, target - this.usbDevicesCountV2);
+						if (errorV1 == CONN_ERROR.CONN_ERROR_NO_ERROR)
+						{
+							result = true;
+						}
+						else
+						{
+							LogManager.Instance.Write(string.Format("errorV1 : {0}", errorV1), "OpenUsb", "D:\\#ValnoRia\\Git\\Quavilor.ValnoRia.Connection.UWP\\Usb\\ConnectivityWrapper.cs", 97);
+						}
 					}
 					else
 					{
-						LogManager.Instance.Write(string.Format("errorV1 : {0}", errorV1), "OpenUsb", "D:\\#ValnoRia\\Git\\Quavilor.ValnoRia.Connection.UWP\\Usb\\ConnectivityWrapper.cs", 97);
+						result = true;
 					}
+					this.IsUsbOpening = false;
 				}
-				else
-				{
-					result = true;
-				}
-				this.IsUsbOpening = false;
 			}
 			return result;
 		}
@@ -243,13 +246,16 @@ namespace Quavilor.ValnoRia.Connection.Usb
 		public void CloseUsb()
 		{
 			LogManager.Instance.Write("(+)", "CloseUsb", "D:\\#ValnoRia\\Git\\Quavilor.ValnoRia.Connection.UWP\\Usb\\ConnectivityWrapper.cs", 174);
-			this.Cleanup(this.stackV2);
-			this.Cleanup(this.stackV1);
-			this.stackV2 = null;
-			this.stackV1 = null;
-			this.usbDevicesCountV1 = 0;
-			this.usbDevicesCountV2 = 0;
-			this.IsUsbOpening = false;
+			lock (this)
+			{
+				this.Cleanup(this.stackV2);
+				this.Cleanup(this.stackV1);
+				this.stackV2 = null;
+				this.stackV1 = null;
+				this.usbDevicesCountV1 = 0;
+				this.usbDevicesCountV2 = 0;
+				this.IsUsbOpening = false;
+			}
 		}
 
 		/// <summary>
@@ -391,14 +397,17 @@ namespace Quavilor.ValnoRia.Connection.Usb
 		/// </summary>
 		public void CloseConnection(int port)
 		{
-			ConnectivityInfo connectivityInfo = ConnectivityWrapper.Connections.FirstOrDefault<ConnectivityInfo>((ConnectivityInfo x) => x.Param.Port == port);
-			if (connectivityInfo == null)
+			lock (this)
 			{
-				return;
+				ConnectivityInfo connectivityInfo = ConnectivityWrapper.Connections.FirstOrDefault<ConnectivityInfo>((ConnectivityInfo x) => x.Param.Port == port);
+				if (connectivityInfo == null)
+				{
+					return;
+				}
+				IConnectivityStack connectivityStack = null;
+				connectivityStack = (connectivityInfo.Version != 1 ? this.stackV2 : this.stackV1);
+				this.CloseConnection(connectivityStack, connectivityInfo);
 			}
-			IConnectivityStack connectivityStack = null;
-			connectivityStack = (connectivityInfo.Version != 1 ? this.stackV2 : this.stackV1);
-			this.CloseConnection(connectivityStack, connectivityInfo);
 		}
 
 		private void CloseConnection(IConnectivityStack connectivityStack, ConnectivityInfo connection)
