@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading;
 using System.Threading.Tasks;
 using Windows.Devices.Enumeration;
 using Windows.Foundation;
@@ -41,6 +42,8 @@ namespace Quavilor.ValnoRia.Connection.Usb
         private List<ConnectionInformation> addedDevices = null;
 
         private static List<ConnectionInformation> connectedDevices = new List<ConnectionInformation>();
+
+        private static int findingDevices = 0;
 
         public UsbWatcher()
         {
@@ -91,41 +94,51 @@ namespace Quavilor.ValnoRia.Connection.Usb
         }
 
         /// <summary>
-        /// Runs once at start and then every 3 seconds on a thread-pool timer; nothing stops a
-        /// later pass from overlapping an earlier one. Being async void, an exception thrown here
-        /// is not returned to the caller.
+        /// Runs once at start and then every 3 seconds on a thread-pool timer; a pass that starts
+        /// while an earlier one is still running is skipped. Being async void, an exception thrown
+        /// here is not returned to the caller.
         /// </summary>
         private async void FindUsbDevices()
         {
-            var devices = await GetUsbDevices();
+            if (Interlocked.CompareExchange(ref findingDevices, 1, 0) != 0)
+                return;
 
-            // addedDevices stays null until StartWatcher runs, so a pass before that raises no
-            // events.
-            if (addedDevices != null)
+            try
             {
-                foreach (var device in devices)
-                {
-                    if (addedDevices.Any(x => x.DeviceId == device.DeviceId) == false)
-                        addedDevices.Add(device);
+                var devices = await GetUsbDevices();
 
-                    // Added fires for every phone found on every pass, not just new ones, so
-                    // handlers see the same device again about every 3 seconds and must tolerate
-                    // repeats.
-                    Added?.Invoke(this, device);
-                }
-
-                // Walks backwards so that RemoveAt(i) does not shift the items still to be
-                // checked.
-                for (var i = addedDevices.Count - 1; i >= 0; i--)
+                // addedDevices stays null until StartWatcher runs, so a pass before that raises no
+                // events.
+                if (addedDevices != null)
                 {
-                    // A phone missing from one pass is reported as removed, so a scan that fails
-                    // or returns empty reports every known phone as gone.
-                    if (devices.Any(x => x.DeviceId == addedDevices[i].DeviceId) == false)
+                    foreach (var device in devices)
                     {
-                        Removed?.Invoke(this, new ConnectionInformationUpdate(addedDevices[i].DeviceId, ConnectionKind.Usb, null));
-                        addedDevices.RemoveAt(i);
+                        if (addedDevices.Any(x => x.DeviceId == device.DeviceId) == false)
+                            addedDevices.Add(device);
+
+                        // Added fires for every phone found on every pass, not just new ones, so
+                        // handlers see the same device again about every 3 seconds and must tolerate
+                        // repeats.
+                        Added?.Invoke(this, device);
+                    }
+
+                    // Walks backwards so that RemoveAt(i) does not shift the items still to be
+                    // checked.
+                    for (var i = addedDevices.Count - 1; i >= 0; i--)
+                    {
+                        // A phone missing from one pass is reported as removed, so a scan that fails
+                        // or returns empty reports every known phone as gone.
+                        if (devices.Any(x => x.DeviceId == addedDevices[i].DeviceId) == false)
+                        {
+                            Removed?.Invoke(this, new ConnectionInformationUpdate(addedDevices[i].DeviceId, ConnectionKind.Usb, null));
+                            addedDevices.RemoveAt(i);
+                        }
                     }
                 }
+            }
+            finally
+            {
+                Interlocked.Exchange(ref findingDevices, 0);
             }
         }
 
