@@ -13,6 +13,8 @@ namespace Quavilor.Data.SQLite
     {
         private static SQLiteAsyncConnection sqliteAsyncConnection;
 
+        private static readonly Dictionary<string, SQLiteAsyncConnection> sqliteAsyncConnections = new Dictionary<string, SQLiteAsyncConnection>();
+
         /// <summary>
         /// Event for completed
         /// </summary>
@@ -25,17 +27,18 @@ namespace Quavilor.Data.SQLite
         /// <returns></returns>
         private static SQLiteAsyncConnection GetAsyncConnection(string databasePath)
         {
-            // The connection is created once and reused for every later call, so the databasePath
-            // passed after the first call has no effect.
-            if (sqliteAsyncConnection == null)
+            // A connection is created once per databasePath and reused for every later call
+            // with the same databasePath.
+            if (!sqliteAsyncConnections.TryGetValue(databasePath, out sqliteAsyncConnection))
             {
                 var connectionWithLock = new SQLiteConnectionWithLock(
                    new SQLitePlatformGeneric(),
                    new SQLiteConnectionString(databasePath, true));
 
                 // The factory always hands back the same locked connection, so all async
-                // operations share one underlying SQLite connection.
+                // operations on this database share one underlying SQLite connection.
                 sqliteAsyncConnection = new SQLiteAsyncConnection(() => connectionWithLock);
+                sqliteAsyncConnections[databasePath] = sqliteAsyncConnection;
             }
 
             return sqliteAsyncConnection;
