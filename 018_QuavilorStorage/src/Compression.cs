@@ -74,10 +74,11 @@ namespace Quavilor.Storage
 			}
 			catch (Exception ex)
 			{
-				// Failures are logged and swallowed, so callers cannot tell a partial extraction
+				// Failures are logged and rethrown, so callers can tell a partial extraction
 				// from a full one.
 				LogManager.Instance.Write("ExtractFile Failed. " + ex.Message);
 				LogManager.Instance.Write(ex.StackTrace);
+				throw;
 			}
 			finally
 			{
