@@ -33,6 +33,10 @@ namespace Tests
             FileManager.RemoveFile(copy);
             Assert.False(FileManager.IsFileExist(copy));
             Assert.Null(FileManager.GetFilesContainKeyword(folder, "missing"));
+
+            var album = Directory.CreateDirectory(Path.Combine(folder, "photo album")).FullName;
+            File.WriteAllText(Path.Combine(album, "notes.txt"), "text");
+            Assert.Null(FileManager.GetFilesContainKeyword(album, "photo"));
         }
 
         [Fact]

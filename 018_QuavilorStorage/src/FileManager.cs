@@ -210,11 +210,11 @@ namespace Quavilor.Storage
         {
             try
             {
-                // The keyword is matched case-sensitively against the whole path, not just the
-                // file name. A folder path that contains the keyword therefore matches every file.
+                // The keyword is matched case-sensitively against the file name only, so the
+                // folder path itself does not affect the result.
                 // Only the top level of the folder is searched.
                 var files = from filePath in Directory.GetFiles(folderPath).ToList()
-                            where filePath.Contains(keyword)
+                            where Path.GetFileName(filePath).Contains(keyword)
                             select filePath;
 
                 // This returns null, not an empty list, both when nothing matches and when the
