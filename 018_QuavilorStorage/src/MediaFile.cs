@@ -276,10 +276,10 @@ namespace Quavilor.Storage
         /// </summary>
         public static MimeTypePrefix GetMimeType(string extension)
         {
-            // ToUpper uses the current culture, and a null extension throws. Rows such as "MP4_A"
+            // Upper-casing uses the invariant culture, and a null extension throws. Rows such as "MP4_A"
             // or "3GP_A" only match input that literally contains the underscore suffix, so a real
             // ".mp4" file resolves to Video.
-            var mediaFileInfo = MediaFileInfoMap.FirstOrDefault((m) => m.Extension == extension.ToUpper());
+            var mediaFileInfo = MediaFileInfoMap.FirstOrDefault((m) => m.Extension == extension.ToUpperInvariant());
             if (mediaFileInfo != null)
             {
                 return mediaFileInfo.MimeType;
