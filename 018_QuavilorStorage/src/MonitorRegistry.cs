@@ -41,7 +41,12 @@ namespace Quavilor.Storage
 				{
 					if (monitorThread != null)
 					{
+						Thread previousThread = monitorThread;
 						StopMonitorRegistry();
+						if (previousThread != Thread.CurrentThread)
+						{
+							previousThread.Join();
+						}
 					}
 
 					Hive = hive;
