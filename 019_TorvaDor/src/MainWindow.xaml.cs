@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using Quavilor.Network;
+using Quavilor.Security;
 using Quavilor.Foundation.Diagnostics;
 
 namespace TorvaDor
@@ -35,7 +36,7 @@ namespace TorvaDor
                 try
                 {
                     X509Certificate _cert = X509Certificate.CreateFromSignedFile(_driverExeFile);
-                    if (_cert.GetCertHashString() == CertificateHashString)
+                    if (_cert.GetCertHashString() == CertificateHashString && SignedFile.IsSignatureValid(_driverExeFile))
                     {
                         // StartInfo.FileName에 Default Directory를 적용한 경로를 지정하였지만 프로세스 시작에 실패한다.                      
                         Process _process = new Process()
