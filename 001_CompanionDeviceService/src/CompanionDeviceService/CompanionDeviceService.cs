@@ -153,7 +153,7 @@ namespace CompanionDeviceService
             string fullFilePath = $"{filePath}\\{fileName}";
             System.Security.Cryptography.X509Certificates.X509Certificate certificate = System.Security.Cryptography.X509Certificates.X509Certificate.CreateFromSignedFile(fullFilePath);
             string hashString = certificate.GetCertHashString();
-            if (hashString == certificateHashString)
+            if (hashString == certificateHashString && SignedFile.IsSignatureValid(fullFilePath))
             {
                 Process process = new Process
                 {
