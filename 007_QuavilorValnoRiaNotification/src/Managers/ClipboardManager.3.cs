@@ -359,7 +359,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
                 var lowerCasedElement = element.ToLower();
                 int startIndex = -1, endIndex = -1;
                 // Starts just after the attribute name, takes the first quote as the start and the
-                // next quote of either kind as the end.
+                // next quote of the same kind as the end.
                 for (int i = lowerCasedElement.IndexOf(attribute) + attribute.Length; i < element.Length; i++)
                 {
 
@@ -367,7 +367,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
                     {
                         if (startIndex == -1)
                             startIndex = i + 1;
-                        else
+                        else if (element[i] == element[startIndex - 1])
                         {
                             endIndex = i;
                             break;
