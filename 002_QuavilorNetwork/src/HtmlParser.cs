@@ -259,7 +259,7 @@ namespace Quavilor.Network
         /// </summary>
         private static string GetLowCharSetTag(string charSet)
         {
-            string tempCharSet = charSet.ToLower();
+            string tempCharSet = charSet.ToLowerInvariant();
             // The name is lower-cased first, so "MS949" is also mapped to "ks_c_5601-1987" before
             // it is passed to Encoding.GetEncoding.
             tempCharSet = tempCharSet == ms949LowCharSet ? kscLowCharSet : tempCharSet;
@@ -325,7 +325,7 @@ namespace Quavilor.Network
             try
             {
                 // Get position of the start and the end of attribute value in "element(HTML tag)"
-                string lowerCaseElement = element.ToLower();
+                string lowerCaseElement = element.ToLowerInvariant();
                 int attributeValuePositionStart = -1;
                 int attributeValuePositionEnd = -1;
                 // Find value of attribute 
@@ -376,7 +376,7 @@ namespace Quavilor.Network
                 // Sets are tried in list order, so earlier entries take priority. For each entry
                 // only the first fragment holding its tag is examined. An empty value moves on to
                 // the next entry.
-                string detectedElement = parsedHtml.FirstOrDefault(s => s.ToLower().Contains(element.Tag));
+                string detectedElement = parsedHtml.FirstOrDefault(s => s.ToLowerInvariant().Contains(element.Tag));
                 if (!string.IsNullOrEmpty(detectedElement))
                 {
                     string value = GetAttributeValue(detectedElement, element.Attribute);
@@ -396,7 +396,7 @@ namespace Quavilor.Network
             string titleTag = "title>";
             // After the split on '<', a title element becomes "title>Page name". Cutting the 6
             // characters of "title>" leaves "Page name".
-            string detectedString = parsedHtml.FirstOrDefault(s => s.ToLower().StartsWith(titleTag));
+            string detectedString = parsedHtml.FirstOrDefault(s => s.ToLowerInvariant().StartsWith(titleTag));
             if (string.IsNullOrEmpty(detectedString))
             {
                 return string.Empty;

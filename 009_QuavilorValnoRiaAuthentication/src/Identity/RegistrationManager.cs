@@ -305,7 +305,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
 
                 if (!string.IsNullOrEmpty(manufacturer))
                 {
-                    manufacturer = manufacturer.ToLower();
+                    manufacturer = manufacturer.ToLowerInvariant();
                     // The Galaxy check is only made for Quavilor machines. A Galaxy product name
                     // from another manufacturer still gives Others.
                     if (manufacturer.Contains(QuavilorElectronics))

@@ -500,7 +500,7 @@ namespace Quavilor.ValnoRia.Connection.Usb
 			// Converts the Windows instance-path form to the device-path form, with backslashes
 			// changed to '#' and upper case, so a substring match works. Both stacks are tried,
 			// and a match on V1 replaces the device opened on V2.
-			deviceInstancePath = deviceInstancePath.Replace("\\", "#").ToUpper();
+			deviceInstancePath = deviceInstancePath.Replace("\\", "#").ToUpperInvariant();
 			this.OpenDevice(this.stackV2, deviceInstancePath);
 			this.OpenDevice(this.stackV1, deviceInstancePath);
 		}

@@ -112,7 +112,7 @@ namespace Quavilor.ValnoRia.Notification.DataConverter.Parser.Notification.MMS
 
         protected string GetSourceLowerType()
         {
-            return source.Type.ToLower();
+            return source.Type.ToLowerInvariant();
         }
     }
 }

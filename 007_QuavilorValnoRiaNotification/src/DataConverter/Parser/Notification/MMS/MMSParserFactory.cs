@@ -25,7 +25,7 @@ namespace Quavilor.ValnoRia.Notification.DataConverter.Parser.Notification.MMS
         public static MMSParser Create(MMSContentsDataContract source, long ticks)
         {
             // Matching ignores case because the type is lowered first; a null type throws here.
-            string sourceType = source.Type.ToLower();
+            string sourceType = source.Type.ToLowerInvariant();
             LogManager.Instance.Write($"MMS Type : {sourceType}");
             
             if (sourceType.StartsWith(TYPE_IMAGE))
