@@ -422,22 +422,22 @@ namespace Quavilor.ValnoRia.Authentication.Identity
         /// <returns> 인증 처리에 필요한 authentication request body</returns>
         internal CdfAuthenticationRequestBody GetInAppAuthenticationRequestBodyAsync(IBuffer svcNonc, IBuffer authKey)
         {
-            IBuffer nonceDk = CryptographicBuffer.GenerateRandom(32);
             IBuffer nonceSk = CryptographicBuffer.GenerateRandom(32);
+            IBuffer nonceDk = CryptographicBuffer.GenerateRandom(32);
             // HMAC-SHA256 under the unprotected AuthKey, over the three 32-byte nonces joined into
             // 96 bytes. The result is 32 bytes.
-            IBuffer deviceHmac = CryptographicEngine.Sign(GetCryptoAuthKey(authKey), GetNonceAllForInAppAuthentication(svcNonc, nonceDk, nonceSk));
+            IBuffer deviceHmac = CryptographicEngine.Sign(GetCryptoAuthKey(authKey), GetNonceAllForInAppAuthentication(svcNonc, nonceSk, nonceDk));
 
             // Side effect: this sets localSessionKey and sessionCipher. The phone's encrypted
             // session key in the response is decrypted with this same cipher. A newer request
             // replaces both, so only the reply to the latest request can be decrypted.
             byte[] encryptedSessionKey = GetEncryptedSessionKey(authKey);
 
-            CdfAuthenticationRequestBody authenticationRequestBody = new CdfAuthenticationRequestBody(svcNonc.ToArray(), nonceDk.ToArray(), nonceSk.ToArray(), deviceHmac.ToArray(), encryptedSessionKey);
+            CdfAuthenticationRequestBody authenticationRequestBody = new CdfAuthenticationRequestBody(svcNonc.ToArray(), nonceSk.ToArray(), nonceDk.ToArray(), deviceHmac.ToArray(), encryptedSessionKey);
 
-            // The field keeps the device nonce sent in this request. Verification appends it after
+            // The field keeps the session nonce sent in this request. Verification appends it after
             // the phone's device HMAC, so it must survive until the response arrives.
-            this.nonceSk = nonceDk.ToArray();
+            this.nonceSk = nonceSk.ToArray();
 
             return authenticationRequestBody;
         }
