@@ -17,7 +17,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Pairing and authentication of the phone stand-in through 009 over Wi-Fi on 127.0.0.1, and the
+    /// Pairing and authentication of the phone stand-in through Quavilor.ValnoRia.Authentication over Wi-Fi on 127.0.0.1, and the
     /// Bluetooth and USB transports, which end where a device would be needed.
     /// </summary>
     public class AuthenticationTests

@@ -89,7 +89,7 @@ namespace Tests
         [Fact]
         public void UsbDriverHelperIsCopiedAndExtractedButNotStartedWithoutItsSignature()
         {
-            var program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "001_CompanionDeviceService.exe");
+            var program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompanionDeviceService.exe");
             var package = Path.Combine(TestData.Folder, "Package");
             Directory.CreateDirectory(Path.Combine(package, "DesktopApp"));
             foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))

@@ -163,7 +163,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// The smallest connection on ConnectionBase, shaped like those of 007 and 009: a stream
+        /// The smallest connection on ConnectionBase, shaped like those of Quavilor.ValnoRia.Notification and 009: a stream
         /// socket whose Dispose stops the keep-alive timers and closes the socket.
         /// </summary>
         private sealed class KeepAliveLink : ConnectionBase

@@ -16,7 +16,7 @@ namespace Tests
         Received
     }
 
-    // Shaped like 007's NotificationData and FileData.
+    // Shaped like Quavilor.ValnoRia.Notification's NotificationData and FileData.
     public class Parcel
     {
         [PrimaryKey]
@@ -49,7 +49,7 @@ namespace Tests
     public class DataTests
     {
         // SQLiteAsyncManager keeps the connection of the first path it is given. The path is built
-        // like 007's, with a Windows separator.
+        // like Quavilor.ValnoRia.Notification's, with a Windows separator.
         private static readonly string DatabasePath = TestData.Folder + @"\Notifications.db";
 
         private static async Task<List<SQLiteCompletedEventArgs>> Record(Func<Task> action)

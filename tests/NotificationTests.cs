@@ -24,7 +24,7 @@ namespace Tests
 {
     /// <summary>
     /// The notification session's frames and cipher, the parsing of a phone notification and the
-    /// toasts, through 007's own classes.
+    /// toasts, through Quavilor.ValnoRia.Notification's own classes.
     /// </summary>
     public class NotificationTests : IDisposable
     {

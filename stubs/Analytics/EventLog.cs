@@ -1,5 +1,5 @@
 // Stand-in for the analytics SDK's event entities: an event's ids, value and custom dimension as
-// the 017 events set them and the stand-in sender reads them.
+// the Quavilor.ValnoRia.Analytics.Events events set them and the stand-in sender reads them.
 using System.Collections.Generic;
 
 namespace QuavilorAnalyticsCommon.Domain.Entities

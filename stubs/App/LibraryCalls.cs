@@ -1,10 +1,10 @@
 // Stand-in for the UWP app: its own calls into the libraries, typed on standard input.
 //   ConnectionType <Bluetooth|WiFi|Usb>  the connection method chosen in the app's settings
-//   Pair [address]                       pairs with the phone at the address (009); prints the PIN
+//   Pair [address]                       pairs with the phone at the address (Quavilor.ValnoRia.Authentication); prints the PIN
 //   Confirm <yes|no>                     the user's answer to the PIN; yes registers the phone
 //   Authenticate [device id]             authenticates a paired phone (the last one paired unless
 //                                        given) and prints the session key
-//   Preview <url>                        the link preview of a page (002)
+//   Preview <url>                        the link preview of a page (Quavilor.Network)
 using System;
 using System.IO;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for the spreadsheet program's interop types (a host program reached through COM): the
-// members 012's ExcelShaper calls, declarations only. No object of these types exists here, as
+// members Quavilor.Microsoft.Office's ExcelShaper calls, declarations only. No object of these types exists here, as
 // attaching to the running program fails before any is obtained.
 using System.Collections;
 using Microsoft.Office.Core;

@@ -1,5 +1,5 @@
 // Stand-in for the word processor's interop types (a host program reached through COM): the members
-// 012's WordShaper calls, declarations only. No object of these types exists here, as attaching to
+// Quavilor.Microsoft.Office's WordShaper calls, declarations only. No object of these types exists here, as attaching to
 // the running program fails before any is obtained.
 using System.Collections;
 
