@@ -19,7 +19,7 @@ namespace Quavilor.ValnoRia.Security.Cipher
         override protected IBufferedCipher GetEncryptionCipher()
         {
             var cipher = GetCipher();
-            cipher.Init(true, (ICipherParameters)GetParametersWithIV());
+            cipher.Init(true, GetParametersWithIV());
 
             return cipher;
         }
@@ -27,14 +27,14 @@ namespace Quavilor.ValnoRia.Security.Cipher
         override protected IBufferedCipher GetDecryptionCipher()
         {
             var cipher = GetCipher();
-            cipher.Init(false, (ICipherParameters)GetParametersWithIV());
+            cipher.Init(false, GetParametersWithIV());
 
             return cipher;
         }
 
         private ParametersWithIV GetParametersWithIV()
         {
-            return new ParametersWithIV((ICipherParameters)ParameterUtilities.CreateKeyParameter(AES, key), iv);
+            return new ParametersWithIV(ParameterUtilities.CreateKeyParameter(AES, key), iv);
         }
     }
 }

@@ -516,7 +516,7 @@ namespace Quavilor.ValnoRia.Authentication.Identity
 
             // The packet carries this PC's id, Bluetooth address, name and flow version. The phone
             // relies on these to identify the sender.
-            requestPacket = new RequestPacket(TagType.Cdf, SubTagType.AuthenticationRequest, AuthenticationCDFOperation, requestBody, localDeviceId, ValnoRiaSettings.LocalBluetoothAddress, LocalDeviceName, ((FlowVersion)AuthenticationVersion.Create()).GetPCVersion());
+            requestPacket = new RequestPacket(TagType.Cdf, SubTagType.AuthenticationRequest, AuthenticationCDFOperation, requestBody, localDeviceId, ValnoRiaSettings.LocalBluetoothAddress, LocalDeviceName, AuthenticationVersion.Create().GetPCVersion());
 
             SendPacket(requestPacket.ToCommandBytes());
         }

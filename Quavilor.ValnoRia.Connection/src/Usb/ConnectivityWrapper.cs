@@ -298,7 +298,7 @@ namespace Quavilor.ValnoRia.Connection.Usb
 							// Entries are read one after another from a native array, each the
 							// marshalled size of CONN_DEVICE_INFO. The array is freed only after
 							// every entry has been copied out.
-							current = new IntPtr((long)current + (long)Marshal.SizeOf<CONN_DEVICE_INFO>());
+							current = new IntPtr((long)current + Marshal.SizeOf<CONN_DEVICE_INFO>());
 						}
 						error = connectivityStack.GetDeviceListFree(deviceListPtr);
 						if (error != CONN_ERROR.CONN_ERROR_NO_ERROR)

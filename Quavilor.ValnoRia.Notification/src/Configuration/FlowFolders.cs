@@ -172,7 +172,7 @@ namespace Quavilor.ValnoRia.Notification.Configuration
           }
           catch (Exception e)
           {
-              result.ErrorCode = (int)e.HResult;
+              result.ErrorCode = e.HResult;
 
               LogManager.Instance.Write($@"Exception: {e.Message}" +
                   $@"({string.Format("0x{0:x8}", result.ErrorCode)})");

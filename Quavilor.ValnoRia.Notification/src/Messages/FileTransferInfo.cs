@@ -163,7 +163,7 @@ namespace Quavilor.ValnoRia.Notification.Messages
                 AddItemByForce = message.AddItemByForce,
                 PackageId = message.PackageId,
                 IvStrings = message.IvStrings?.ToList(),
-                ProtocolVersion = (int)NotificationVersion.Create().GetPCVersion()
+                ProtocolVersion = NotificationVersion.Create().GetPCVersion()
             }; 
 
             return info;
