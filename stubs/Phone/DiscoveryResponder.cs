@@ -20,7 +20,7 @@ namespace Phone
         public DiscoveryResponder(PhoneDevice phone)
         {
             this.phone = phone;
-            var answering = AnswerAsync();
+            _ = AnswerAsync();
         }
 
         private async Task AnswerAsync()

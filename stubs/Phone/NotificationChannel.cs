@@ -35,7 +35,7 @@ namespace Phone
             this.answerHandshake = answerHandshake;
             listener = new TcpListener(IPAddress.Loopback, phone.NotificationPort);
             listener.Start();
-            var accepting = AcceptAsync();
+            _ = AcceptAsync();
         }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -62,7 +62,7 @@ namespace Phone
                 }
 
                 Console.WriteLine("PC connected : notification channel");
-                var receiving = ReceiveAsync(client);
+                _ = ReceiveAsync(client);
             }
         }
 

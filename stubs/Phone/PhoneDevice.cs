@@ -63,7 +63,7 @@ namespace Phone
             listener.Start();
             AuthenticationPort = ((IPEndPoint)listener.LocalEndpoint).Port;
             discovery = new DiscoveryResponder(this);
-            var accepting = AcceptAsync();
+            _ = AcceptAsync();
         }
 
         private async Task AcceptAsync()
@@ -80,7 +80,7 @@ namespace Phone
                     return;
                 }
 
-                var session = new AuthenticationSession(this, client).RunAsync();
+                _ = new AuthenticationSession(this, client).RunAsync();
             }
         }
 

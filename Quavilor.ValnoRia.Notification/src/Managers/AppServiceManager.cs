@@ -218,7 +218,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
             LogManager.Instance.Write("(+)");
             var iconPath = NotificationData.SharedContentsToastIconPath;
 
-            var flowFolder = await FlowFolders.GetFlowFolder();
+            await FlowFolders.GetFlowFolder();
             // The id is the current UTC time in 100 ns ticks, for example "638000000000000000".
             var uniqueId = DateTime.UtcNow.Ticks.ToString();
             // URL items use the shared-contents icon and an empty Guid.
@@ -246,7 +246,7 @@ namespace Quavilor.ValnoRia.Notification.Managers
         {
             LogManager.Instance.Write("(+)");
 
-            var flowFolder = await FlowFolders.GetFlowFolder();
+            await FlowFolders.GetFlowFolder();
             var uniqueId = DateTime.UtcNow.Ticks.ToString();
             // The title is the phone's name rather than a sender, and shareId is passed on as
             // given.

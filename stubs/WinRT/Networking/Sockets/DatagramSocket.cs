@@ -43,7 +43,7 @@ namespace Windows.Networking.Sockets
         private UdpClient Bind(int port)
         {
             client = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
-            var receiving = ReceiveAsync(client);
+            _ = ReceiveAsync(client);
             return client;
         }
 

@@ -61,7 +61,6 @@ namespace Quavilor.ValnoRia.Notification.DataConverter.Parser.Notification.MMS
             string fileName = this.source.FileName;
             string base64 = this.source.String;
             int hashCode = this.source.HashCode;
-            string sourceType = GetSourceLowerType();
 
             // Only text after the last dot counts as the extension, so "photo.backup.jpg" yields
             // "jpg"; a name with no dot falls back to the type-specific extension.
