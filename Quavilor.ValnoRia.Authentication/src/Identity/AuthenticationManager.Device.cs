@@ -349,11 +349,11 @@ namespace Quavilor.ValnoRia.Authentication.Identity
         {
             // These fixed ports are used when discovery does not answer within 2500 ms: 45921 for
             // authentication and 45922 for notifications.
-            ValnoRiaSettings.AuthenticationPortNumber = 45921;
+            ValnoRiaSettings.AuthenticationPortNumber = ValnoRiaSettings.DefaultAuthenticationPortNumber;
 
             await Task.Delay(100);
 
-            ValnoRiaSettings.NotificationPortNumber = 45922;
+            ValnoRiaSettings.NotificationPortNumber = ValnoRiaSettings.DefaultNotificationPortNumber;
             authenticationConnection.Connect(new HostName("127.0.0.1"), ValnoRiaSettings.AuthenticationPortNumber.ToString(), SocketProtectionLevel.PlainSocket, true, false);
         }
 
