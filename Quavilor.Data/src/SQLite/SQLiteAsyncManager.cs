@@ -11,8 +11,6 @@ namespace Quavilor.Data.SQLite
 {
     public partial class SQLiteAsyncManager
     {
-        private static SQLiteAsyncConnection sqliteAsyncConnection;
-
         private static readonly Dictionary<string, SQLiteAsyncConnection> sqliteAsyncConnections = new Dictionary<string, SQLiteAsyncConnection>();
 
         /// <summary>
@@ -29,7 +27,7 @@ namespace Quavilor.Data.SQLite
         {
             // A connection is created once per databasePath and reused for every later call
             // with the same databasePath.
-            if (!sqliteAsyncConnections.TryGetValue(databasePath, out sqliteAsyncConnection))
+            if (!sqliteAsyncConnections.TryGetValue(databasePath, out SQLiteAsyncConnection sqliteAsyncConnection))
             {
                 var connectionWithLock = new SQLiteConnectionWithLock(
                    new SQLitePlatformGeneric(),
