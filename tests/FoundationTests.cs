@@ -15,12 +15,14 @@ namespace Tests
             var logFile = TestData.LogFile;
             LogManager.Instance.WriteFlowJsonMessage(
                 "{\"MACAddress\":\"AA:BB:CC\",\"deviceName\":\"Galaxy Phone\",\"content\":\"secret text\"}");
+            LogManager.Instance.WriteFlowJsonMessage("[{\"deviceName\":\"First Phone\"},{\"deviceName\":\"Second Phone\"}]");
 
             var log = File.ReadAllText(logFile);
             Assert.Contains("\"MACAddress\":\"A*:B*:C* (", log);
             Assert.Contains("\"deviceName\":\"G***** P****\"", log);
             Assert.Contains("\"content\":\"****\"", log);
             Assert.DoesNotContain("secret", log);
+            Assert.Contains("\"deviceName\":\"S***** P****\"", log);
         }
 
         [Fact]

@@ -272,6 +272,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ClipboardOverWiFiDirectTakesThePhonesDataOnceItsSocketIsUp()
+        {
+            new Radios(phone, phoneChannel, TestData.Folder);
+            StartSession();
+            ValnoRiaSettings.ValnoRiaConnectionType = ValnoRiaConnectionType.WiFiDirect;
+            Call("StartClipboard", false);
+            NextPhoneCommand("RecvWidiStartMemberCommand");
+            NextPhoneCommand("RecvSocketServerOpenedCommand", "\"CLIPBOARD\"");
+            WaitUntil(() => (int)Call("GetClipboardStatus") == (int)ClipboardStatus.Connected);
+
+            var logged = File.ReadAllText(TestData.LogFile).Length;
+            phoneChannel.Send("{\"CMD\":\"RecvClipdataSyncCommand\",\"VERSION\":14,\"BODY\":{\"clipboardSyncData\":{\"isSync\":true,\"type\":1,\"clipData\":\"hello\"}}}").Wait();
+            WaitUntil(() => File.ReadAllText(TestData.LogFile).Substring(logged).Contains("[ReceiveClipboard]"));
+            Call("StopClipboard");
+        }
+
+        [Fact]
         public void ClipboardStartedWithSavingReachesConnectedAndStoresTheSetting()
         {
             AuthenticationLocalSettings.AppCompanionDevices = new List<CompanionDeviceInfo> { new CompanionDeviceInfo("A1", "Phone", new ConfigData(null, new byte[0], QuavilorPassType.Unknown, DeviceKind.Phone, 0x020000000001UL, 13), string.Empty) };

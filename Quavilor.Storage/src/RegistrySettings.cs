@@ -221,10 +221,11 @@ namespace Quavilor.Storage
 			}
 			catch (Exception ex)
 			{
-				// Errors such as access denied on LocalMachine are logged only; the write is
-				// simply lost.
+				// Errors such as access denied on LocalMachine are logged and passed on, so the
+				// caller knows the value was not stored.
 				LogManager.Instance.Write(ex.Message);
 				LogManager.Instance.Write(ex.StackTrace);
+				throw;
 			}
 
 		}

@@ -56,6 +56,10 @@ namespace Quavilor.ValnoRia.Notification.Managers
             // later reconnect does not run OnStart again.
             ClipboardSocketController.Instance.Connected -= ClipboardSocketController_Connected;
             OnStart();
+
+            // The queue held since the Wi-Fi Direct link came up is let go now that the socket is up.
+            if (_internalClipboardStatus == ClipboardStatus.Ready)
+                await ContinueClipboard();
         }
 
         private async void ClipboardSocketController_ConnectionFailed(object sender, EventArgs e)

@@ -140,9 +140,10 @@ namespace Quavilor.Strings
         // type = KeepFirstCharacterWithSeperator : "value" -> "v*****" and "value#value2" -> "v****#v*****"
         public static string MaskJson(string json, string key, StringMaskType type = StringMaskType.All)
         {
-            // Only the first occurrence of the key is replaced. The key is inserted into the
-            // pattern as is, so regex metacharacters in it change the match. Group 3 holds the
-            // whole value, quotes included, and group 4 holds the body of a {...} value.
+            // Every occurrence of the key is replaced: the text after a match is masked in turn.
+            // The key is inserted into the pattern as is, so regex metacharacters in it change the
+            // match. Group 3 holds the whole value, quotes included, and group 4 holds the body of
+            // a {...} value.
             var regex = new Regex($@"(""|\""|\\"")" + key +
                                       $@"(""|\""|\\""):({{((?>[^{{}}]+|{{(?<d>)|}}(?<-d>))*(?(d)(?!)))}}|\[(?>[^\[\]]+|\[(?<a>)|\](?<-a>))*(?(a)(?!))\]|""(.*?)""|\""(.*?)\""|\\""(.*?)\\""|([^,}}]+))");
             var match = regex.Match(json);
@@ -156,7 +157,7 @@ namespace Quavilor.Strings
             // The replacement always writes the key with plain quotes, even when the match was an
             // escaped \"key\" inside a string.
             var maskedText = GetMaskJsonReplacement(key, match, type);
-            return json.Substring(0, headIndex) + maskedText + json.Substring(endIndex);
+            return json.Substring(0, headIndex) + maskedText + MaskJson(json.Substring(endIndex), key, type);
         }
         
         internal static string GetMaskJsonReplacement(string key, Match match, StringMaskType type)
